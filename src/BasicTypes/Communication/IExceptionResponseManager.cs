@@ -1,0 +1,16 @@
+using DotNetAgent.BasicTypes.Exceptions;
+
+namespace DotNetAgent.BasicTypes.Communication
+{
+    /// <summary>
+    /// Maps each kind of communication exception to a response code.
+    /// </summary>
+    public interface IExceptionResponseManager
+    {
+        IResponseCode CheckWebExceptionResponse(AgentWebException ex);
+
+        IResponseCode CheckStatusCodeException(StatusCodeException ex);
+
+        IResponseCode CheckNoConnection(NoConnectionException ex);
+    }
+}

@@ -1,0 +1,10 @@
+namespace DotNetAgent.BasicTypes.JSON
+{
+    /// <summary>
+    /// Reads a JSON string into the object.
+    /// </summary>
+    public interface IJSONReader
+    {
+        void ReadJSON(string json);
+    }
+}

@@ -1,0 +1,6 @@
+namespace DotNetAgent.BasicTypes.Trackers.db
+{
+    public interface IDbConnectionTracker:ITracker{
+        string ConnectionString { get; }
+    }
+}

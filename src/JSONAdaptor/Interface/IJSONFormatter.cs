@@ -1,0 +1,23 @@
+namespace JSONAdaptor.Interface
+{
+    /// <summary>
+    /// Converts between objects and JSON, and reads and writes JSON files.
+    /// </summary>
+    public interface IJSONFormatter
+    {
+        string ToJSON(object obj);
+
+        object ToObject(string jsonString);
+
+        /// <summary>
+        /// The bool result reports whether the write succeeded.
+        /// </summary>
+        bool WriteToFile(string filePath, string jsonString);
+
+        bool WriteToFile(string filePath, object obj);
+
+        string ReadStringFromFile(string filePath);
+
+        object ReadObjectFromFile(string filePath);
+    }
+}

@@ -1,0 +1,102 @@
+using System;
+using System.Collections.Generic;
+using DotNetAgent.BasicTypes.Metrics;
+using WelreRel.DotNetAgent.Logging;
+using System.Collections;
+
+/// <summary>
+/// Stores all app parameters during an agent cycle
+/// </summary>
+namespace DotNetAgent.Metrics.MetricData
+{
+    /// <summary>
+    /// Parameters are keyed by "key-type", so the same key with different types is kept separately,
+    /// e.g. "hits-avg" and "hits-sum".
+    /// </summary>
+    public class AppParameterStore : IAppParameterStore
+    {
+        private readonly Dictionary<string, IAppParameterMetricData> currAppParamMetricDataDict = new Dictionary<string, IAppParameterMetricData>();
+
+        /// <summary>
+        /// Returns the metric corresp to key if present else create one and return
+        /// for AppParamTransTracker
+        /// </summary>
+        /// <param name="appParamData"></param>
+        /// <returns></returns>
+        public IAppParameterMetricData GetAppParamMetricData(DotNetAgent.BasicTypes.Trackers.IAppParamData appParamData)
+        {
+            IAppParameterMetricData appParamMetricData = null;
+            try
+            {
+                // A null or empty key returns null, and no entry is created for it.
+                if (!string.IsNullOrEmpty(appParamData.Key))
+                {
+                    string seqName = string.Format("{0}-{1}", appParamData.Key, appParamData.ParamType);
+                    currAppParamMetricDataDict.TryGetValue(seqName, out appParamMetricData);
+                    if (appParamMetricData == null)
+                    {
+                        appParamMetricData = new AppParameterMetricData(appParamData.ParamType, appParamData.Key);
+                        currAppParamMetricDataDict.Add(seqName, appParamMetricData);
+                    }
+                }
+            }
+            catch (Exception e)
+            {
+                AgentLogger.Instance.Log.ErrorFormat("Exception :{0}", e.ToString());
+            }
+            return appParamMetricData;
+        }
+
+        public void AddJSONObject(IList<object> jsonList)
+        {
+            Hashtable customParam = new Hashtable();
+            Hashtable avgParam = new Hashtable();
+            if (currAppParamMetricDataDict.Count > 0)
+            {
+                foreach (string key in currAppParamMetricDataDict.Keys)
+                {                    
+                    IAppParameterMetricData appParamValue = currAppParamMetricDataDict[key];
+                    if (appParamValue.ParamType == "avg")
+                    {
+                        List<object> avgList = new List<object>();
+                        appParamValue.AddJSONObject(avgList);
+                        // Hashtable.Add throws on a duplicate key. The same Key under two
+                        // non-"avg" types collides here, and the exception is not caught.
+                        avgParam.Add(appParamValue.Key, avgList);
+                    }
+                    else
+                    {
+                        customParam.Add(appParamValue.Key, appParamValue.TotalValue);
+                    }                    
+                }
+
+                List<object> appParamList = new List<object>();
+                // Only one group is emitted: when any "avg" parameter exists, the other custom
+                // parameters are left out of the output.
+                if (avgParam.Count > 0)
+                {
+                    appParamList.Add(avgParam);
+                }
+                else if (customParam.Count > 0)
+                {
+                    appParamList.Add(customParam);
+                }
+
+                // The output shape is [[ {params} ]]. Nothing is added when the store is empty.
+                List<object> list = new List<object>();
+                list.Add(appParamList);
+                jsonList.Add(list);
+            }
+        }
+
+        public bool HasData
+        {
+            get { return currAppParamMetricDataDict.Count > 0; }
+        }
+
+        public void ResetData()
+        {
+            currAppParamMetricDataDict.Clear();
+        }
+    }
+}

@@ -1,0 +1,28 @@
+using System.Net.Sockets;
+using WelreRel.DotNetAgent.Logging;
+using DotNetAgent.BasicTypes;
+using DotNetAgent.BasicTypes.Trackers.Components;
+using DotNetAgent.BasicTypes.Trackers.Cloud;
+using DotNetAgent.BasicTypes.Config.Cloud;
+
+namespace DotNetAgent.Trackers.ConnectionBuilders
+{
+    /// <summary>
+    /// Uses the signature's component name directly; server and URI building stay empty.
+    /// </summary>
+    public class AzureFunctionConnBuilder : ConnectionInfoBuilder
+    {
+        #region Constructor
+        public AzureFunctionConnBuilder(IJointPointSignature signature)
+            : base(signature)
+        { }
+        #endregion Constructor
+
+        #region Methods
+        public override void BuildComponent()
+        {
+            this.ComponentName = Signature.ComponentName;
+        }
+        #endregion Methods
+    }
+}

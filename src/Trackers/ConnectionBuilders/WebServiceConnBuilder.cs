@@ -1,0 +1,144 @@
+using System;
+using DotNetAgent.BasicTypes;
+using DotNetAgent.Messaging;
+using WelreRel.DotNetAgent.Logging;
+using System.Reflection;
+using System.IO;
+
+#pragma warning disable 0618
+
+namespace DotNetAgent.Trackers.ConnectionBuilders
+{
+    /// <summary>
+    /// Builds the endpoint and label for a web service proxy call. It finds the target address
+    /// through the proxy's service channel.
+    /// </summary>
+    public class WebServiceConnBuilder : ConnectionInfoBuilder
+    {
+        private Uri uri;
+        public WebServiceConnBuilder(IJointPointSignature signature) : base(signature)
+        {
+            this.IsExternal = true;
+        }
+
+        public override void BuildServer()
+        {
+            try
+            {
+                string scheme = string.Empty;
+                string host = "UnknownHost";
+                int port = 0;
+                ConstructUri();
+                if (uri != null)
+                {
+                    host = this.uri.Host;
+                    port = this.uri.Port;
+                }
+                this.SetConnectionInfo(host, port);
+            }
+            catch(Exception ex)
+            {
+                AgentLogger.Instance.Log.ErrorFormat("Exception at BuildServer in WebServiceConnBuilder : {0}", ex.Message);
+            }
+        }
+
+        public override void BuildUri()
+        {
+            try
+            {
+                ConstructUri();
+                this.SetExternalUrl(uri);
+            }
+            catch (Exception ex)
+            {
+                AgentLogger.Instance.Log.ErrorFormat("Exception at BuildUri in WebClientConnBuilder : {0}", ex.Message);
+            }
+        }
+
+        /// <summary>
+        /// The label defaults to "POCO" when no address is found or its extension is neither .svc
+        /// nor .asmx.
+        /// </summary>
+        public override void BuildComponent()
+        {
+            string componentName = "POCO";
+            try
+            {
+                ConstructUri();
+                if (uri != null)
+                {
+                    // StartsWith also matches extensions with trailing text, such as ".svc/op".
+                    // AbsoluteUri keeps any query string, so ".asmx?wsdl" is still labelled ASMX.
+                    string ext = Path.GetExtension(uri.AbsoluteUri).ToLower();
+                    if (ext.StartsWith(".svc"))
+                        componentName = "WCF";
+                    else if (ext.StartsWith(".asmx"))
+                        componentName = "ASMX";
+                }
+                this.ComponentName = componentName;
+            }
+            catch (Exception ex)
+            {
+                AgentLogger.Instance.Log.ErrorFormat("ex : {0}, st : {1}", ex.Message, ex.StackTrace);
+            }
+        }
+
+        /// <summary>
+        /// The Uri is cached after the first success, so the reflective lookup runs at most once
+        /// while it keeps succeeding.
+        /// </summary>
+        private void ConstructUri()
+        {
+            if (uri != null) return;
+            try
+            {
+                object via = null;
+                
+                // The method is invoked with no arguments, so an overload that needs parameters
+                // makes Invoke throw, and that is logged.
+                MethodInfo miGetServicePath = this.Signature.ThisObject.GetType().GetMethod("GetServiceChannel", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
+                if (miGetServicePath != null)
+                {
+                    object rtObj = null;
+                    rtObj = miGetServicePath.Invoke(this.Signature.ThisObject, null);
+                    if (rtObj != null)
+                    {
+                        if (rtObj.GetType().GetProperty("Via", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public) != null)
+                            via = rtObj.GetType().GetProperty("Via", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(rtObj, null);
+                        if (via != null)
+                        {
+                            // The channel's Via value is used only when it is a Uri; any other
+                            // type leaves the address unresolved.
+                            if (via is Uri)
+                            {
+                                uri = via as Uri;
+                            }
+                        }
+                    }
+                }
+                // This fallback never sets uri, so when the channel gives no address the endpoint
+                // stays "UnknownHost".
+                if (uri == null)
+                {
+                    object thisObj = this.Signature.ThisObject;
+                    if (thisObj != null)
+                    {
+                        PropertyInfo piHttpContext = thisObj.GetType().GetProperty("Application");
+                        if (piHttpContext != null)
+                        {
+                            object httpContext = piHttpContext.GetGetMethod().Invoke(thisObj, null);
+                            if (httpContext != null)
+                            {
+
+                            }
+                        }
+                    }
+                }
+            }
+            catch(Exception ex)
+            {
+                AgentLogger.Instance.Log.ErrorFormat("Exception at ConstructUri in WebServiceConnBuilder : {0}", ex.Message);
+            }
+        }
+    }
+}

@@ -1,0 +1,13 @@
+namespace DotNetAgent.Util.Cloud
+{
+    /// <summary>
+    /// Not in CloudDetector's list, so never probed there.
+    /// </summary>
+    public class DigitalOceanCloudEnvironment : CloudEnvironment
+    {
+        public DigitalOceanCloudEnvironment() {
+            this.Name = "DIGITALOCEAN";
+            this.detectionStrategy = new UrlDetectionStrategy("http://169.254.169.254/metadata/v1/");
+        }
+    }
+}

@@ -1,0 +1,13 @@
+namespace DotNetAgent.Util.Cloud
+{
+    /// <summary>
+    /// Not in CloudDetector's list, so never probed there.
+    /// </summary>
+    public class GoogleCloudEnvironment : CloudEnvironment
+    {
+        public GoogleCloudEnvironment() {
+            this.Name = "GOOGLECLOUD";
+            this.detectionStrategy = new UrlDetectionStrategy("http://169.254.169.254/computeMetadata/v1/");
+        }
+    }
+}

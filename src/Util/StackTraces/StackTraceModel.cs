@@ -1,0 +1,165 @@
+using System;
+using System.Diagnostics;
+using System.Collections.Generic;
+using DotNetAgent.BasicTypes.StackTraces;
+using DotNetAgent.Handlers.Instrumentation;
+using WelreRel.DotNetAgent.Logging;
+#if !NET20 && !NET35
+using System.Runtime.CompilerServices;
+#endif
+
+namespace DotNetAgent.Util.StackTraces
+{
+    public class StackTraceModel : IStackTrace
+    {
+        /// <summary>
+        /// Gets the exception stack trace identifier
+        /// </summary>
+        public IStackTraceIdentifier StackTraceID { get; private set; }
+
+        /// <summary>
+        /// Gets the stack frames contained in this stack trace
+        /// </summary>
+        public IList<IStackFrame> Frames { get; private set; }
+
+        public int RetrivelCount { get; private set; }
+
+        public StackTraceModel(int frameCount)
+        {
+            Initialize(frameCount);
+        }
+
+        public StackTraceModel(int frameCount, System.Exception e)
+        {
+            Initialize(frameCount, e);
+        }
+
+        public StackTraceModel(int frameCount, StackTrace st)
+        {
+            Initialize(frameCount, st);
+        }
+
+        public void IncrementRetrievelCount()
+        {
+            RetrivelCount++;
+        }
+
+        public IEnumerable<object> GetJsonMap()
+        {
+            List<object> stackFrames = new List<object>();
+            if (Frames != null)
+            {
+                for (int i = 0; i < Frames.Count; i++)
+                {
+                    stackFrames.Add(Frames[i].GetJsonMap());
+                }
+            }
+            return stackFrames;
+        }
+
+        public  void FillTrace(StackTrace trace, int frameCount)
+        {
+            try
+            {
+                if (Frames.Count == 0)
+                {
+                    StackFrame[] frames = null;
+                    if (trace != null) frames = trace.GetFrames();
+                    if (frames == null) return;
+
+                    StackFrame firstFrame = null;
+                    StackFrame lastFrame = null;
+                    int itertrace = 0;
+                    for (int i = 0; i < frames.Length; i++)
+                    {
+                        StackFrameModel ft0 = new StackFrameModel(frames[i]);
+                        if (ft0.IsDotNetProfilerFrame)
+                        {
+                            continue;
+                        }
+
+                        if (ft0.MethodName.ToString().ToLower() == "system.environment.get_stacktrace()")
+                        {
+                            continue;
+                        }
+
+                        if (i == 0) firstFrame = frames[i];
+                        if (i == frames.Length-1) lastFrame = frames[i];
+
+                        Frames.Add(ft0);
+                        itertrace++;
+
+                        if (!(frameCount > itertrace))
+                        {
+                            break;
+                        }
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                AgentLogger.Instance.Log.DebugFormat("ex: {0}", ex);
+            }
+        }
+
+        protected virtual bool IsIgnoreFrame(IStackFrame frame)
+        {
+            return false;
+        }
+
+        private void Initialize(int frameCount, Exception e = null)
+        {
+            if (Frames != null)
+            {
+                Frames.Clear();
+            }
+            else
+            {
+                Frames = new List<IStackFrame>(frameCount);
+            }
+
+            try
+            {
+                StackTrace trace = null;
+                if (e != null)
+                {
+                    trace = new StackTrace(e, true);
+                }
+                else
+                {
+                    trace = new StackTrace(new System.Exception(), true);
+                }
+                FillTrace(trace, frameCount);
+            }
+            catch (Exception ex)
+            {
+                AgentLogger.Instance.Log.DebugFormat("ex: {0}", ex);
+            }
+        }
+
+        private void Initialize(int frameCount, StackTrace trace)
+        {
+            if (Frames != null)
+            {
+                Frames.Clear();
+            }
+            else
+            {
+                Frames = new List<IStackFrame>(frameCount);
+            }
+            
+            try
+            {
+                if (trace == null)
+                {
+                    trace = new StackTrace((Exception)null, true);
+                }
+                FillTrace(trace, frameCount);
+            }
+            catch (Exception ex)
+            {
+                AgentLogger.Instance.Log.DebugFormat("ex: {0}", ex);
+            }
+        }
+    }
+}
