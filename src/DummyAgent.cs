@@ -11,7 +11,7 @@ namespace DotNetAgent
     /// Can be used in case of any error in agent initialization.
     /// We can have the dummy implementations for all the methods, it helps to avoid unwanted error in customer application.
     /// </summary>
-    public class DummyAgent : IAgent
+    public class DummyAgent : IAgent, IDummyAgent
     {
         /// <summary>
         /// Sentinel values such as int.MinValue, Guid.Empty and empty strings, plus null services,

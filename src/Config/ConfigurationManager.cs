@@ -7,9 +7,9 @@ namespace DotNetAgent.Config
   using System.Linq;
 
   using WelreRel.DotNetAgent.Logging;
-  using DotNetAgent.BasicTypes.Config;
+  using global::DotNetAgent.BasicTypes.Config;
   using System.Collections.Concurrent;
-  using DotNetAgent.Util;
+  using global::DotNetAgent.Util;
 
   /// <summary>
   /// The manager holds one handler per config interface type, keyed by that type. Lookups return

@@ -1,6 +1,5 @@
 using System;
 using DotNetAgent.BasicTypes.Sequences;
-using DotNetAgent.BasicTypes.Factories;
 using DotNetAgent.BasicTypes;
 using WelreRel.DotNetAgent.Logging;
 using DotNetAgent.Sequences;

@@ -36,7 +36,7 @@ namespace DotNetAgent.Sequences
         }
         public void Write(TextWriter writer)
         {
-            writer.Write(JSONAdaptor.JSONFormatter.Instance.ToJSON(startTime, itemName, component, duration, exclusive, details));
+            writer.Write(JSONAdaptor.JSONFormatter.Instance.ToJSON(new object[] { startTime, itemName, component, duration, exclusive, details }));
             foreach (SequenceTrackItem item in children)
             {
                 item.Write(writer);

@@ -16,7 +16,7 @@ namespace DotNetAgent.Services
     /// Builds trace records for finished transactions on pool threads and keeps the slowest trace
     /// per sequence name.
     /// </summary>
-    public class SequenceTrackService : ISequenceTrackService
+    public class SequenceTrackService : ISequenceTrackService, IPrepareListener
     {
         int workerCount;
         /// <summary>

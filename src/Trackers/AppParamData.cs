@@ -3,7 +3,7 @@ using System.Linq;
 
 namespace DotNetAgent.Trackers
 {
-    public class AppParamData : DotNetAgent.BasicTypes.Trackers.IAppParamData
+    public class AppParamData : global::DotNetAgent.BasicTypes.Trackers.IAppParamData
     {
         public double MinValue { get; private set; }
 

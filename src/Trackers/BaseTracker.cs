@@ -1,13 +1,11 @@
 using DotNetAgent.BasicTypes;
 using DotNetAgent.BasicTypes.Config;
 using DotNetAgent.BasicTypes.Exceptions;
-using DotNetAgent.BasicTypes.Instrumenter;
 using DotNetAgent.BasicTypes.Managers;
 using DotNetAgent.BasicTypes.Sequences;
 using DotNetAgent.BasicTypes.Trackers;
 using DotNetAgent.BasicTypes.Trackers.Components;
 using DotNetAgent.BasicTypes.Trackers.CountStore;
-using DotNetAgent.BasicTypes.Trackers.Threshold;
 using WelreRel.DotNetAgent.Logging;
 using System;
 using System.Collections.Generic;
@@ -159,9 +157,9 @@ namespace DotNetAgent.Trackers
             return null;
         }
 
-        public virtual DotNetAgent.BasicTypes.StackTraceTypes GetTraceType(DotNetAgent.BasicTypes.Config.IConfigurationManager configManager)
+        public virtual global::DotNetAgent.BasicTypes.StackTraceTypes GetTraceType(global::DotNetAgent.BasicTypes.Config.IConfigurationManager configManager)
         {
-            return DotNetAgent.BasicTypes.StackTraceTypes.None;
+            return global::DotNetAgent.BasicTypes.StackTraceTypes.None;
         }
 
         public virtual void TrackComponent(IRootTracker rootTracker, IAPMApplicationConfig config)
@@ -191,6 +189,11 @@ namespace DotNetAgent.Trackers
         }
 
         public abstract bool HasMetricToReport
+        {
+            get;
+        }
+
+        public abstract object UniqueId
         {
             get;
         }

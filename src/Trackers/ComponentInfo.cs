@@ -1,4 +1,3 @@
-using DotNetAgent.BasicTypes.Instrumenter;
 using DotNetAgent.BasicTypes.Trackers;
 using DotNetAgent.BasicTypes.Trackers.CountStore;
 

@@ -8,7 +8,7 @@ namespace DotNetAgent.Trackers
 {
     public class CustomMethodTracker : DefaultTracker, ICustomMethodTracker
     {
-        public CustomMethodTracker(ISequence sequence, DotNetAgent.BasicTypes.IJointPointSignature signature,
+        public CustomMethodTracker(ISequence sequence, global::DotNetAgent.BasicTypes.IJointPointSignature signature,
                                         IMetricManager metricManager) : base(sequence, signature, metricManager)
         {
         }

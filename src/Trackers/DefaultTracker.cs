@@ -5,7 +5,6 @@ using DotNetAgent.BasicTypes.Sequences;
 using DotNetAgent.BasicTypes.StackTraces;
 using DotNetAgent.BasicTypes.Trackers;
 using DotNetAgent.BasicTypes.Trackers.CountStore;
-using DotNetAgent.BasicTypes.Trackers.JavaCollections.Impl;
 using DotNetAgent.BasicTypes.Managers;
 using DotNetAgent.Metrics;
 using DotNetAgent.Util.StackTraces;

@@ -1,5 +1,4 @@
 using DotNetAgent.BasicTypes.Http;
-using DotNetAgent.BasicTypes.HTTPMethods;
 using System;
 using System.Collections.Generic;
 

@@ -58,7 +58,7 @@ namespace DotNetAgent.Trackers
                 {
                     if(configManager.GetCurrentConfig<ITransactionRewriterConfig>().UrlRewriteMap.Count > 0)
                     {
-                        uri = DotNetAgent.Util.UrlUtility.UrlRewrite(uri, configManager.GetCurrentConfig<ITransactionRewriterConfig>().UrlRewriteMap);
+                        uri = global::DotNetAgent.Util.UrlUtility.UrlRewrite(uri, configManager.GetCurrentConfig<ITransactionRewriterConfig>().UrlRewriteMap);
                     }
                     else
                         uri = tidyUriMatcherPattern.Replace(uri, "*");

@@ -154,7 +154,7 @@ namespace DotNetAgent.Updater
         public static int SetNewAgent(string newAgentVersion, string agentZipPath)
         {
             int status = Constants.ERROR_SUCCESS;
-            string agentHomePath = DotNetAgent.Util.AgentUtility.GetAgentHomePath();
+            string agentHomePath = global::DotNetAgent.Util.AgentUtility.GetAgentHomePath();
             string agentDownloadPath = Utility.GetAgentDownloadPath();
             try
             {

@@ -70,7 +70,7 @@ namespace DotNetAgent.Updater
                 UpdateConfig(this.configManager);
         }
 
-        public virtual bool CanRunUpdate(Hashtable data, DotNetAgent.BasicTypes.Config.IUpdaterConfig currentConfig)
+        public virtual bool CanRunUpdate(Hashtable data, global::DotNetAgent.BasicTypes.Config.IUpdaterConfig currentConfig)
         {
             if (data == null || currentConfig == null)
                 return false;
@@ -89,7 +89,7 @@ namespace DotNetAgent.Updater
             return newVersion != updateInfo.UpdateVersion;
         }
 
-        public virtual void RunUpdate(IAgentInstanceInfo agentInfo, DotNetAgent.BasicTypes.Config.IConfigurationManager configManager)
+        public virtual void RunUpdate(IAgentInstanceInfo agentInfo, global::DotNetAgent.BasicTypes.Config.IConfigurationManager configManager)
         {
             if (!(agentInfo != null && configManager != null) || updateInfo == null)
             {
@@ -191,7 +191,7 @@ namespace DotNetAgent.Updater
                 if (Directory.Exists(Utility.GetAgentExtractedFolder()))
                     Directory.Delete(Utility.GetAgentExtractedFolder(), true);
 
-                string homePath = DotNetAgent.Util.AgentUtility.GetAgentHomePath();
+                string homePath = global::DotNetAgent.Util.AgentUtility.GetAgentHomePath();
                 Utility.RemoveBackUpFiles(Utility.AgentStorePath);
                 
                 string x86BkpFile = Utility.GetProfilerDLLPath(homePath, "ClrProfilerAgent_bkp.dll", true);
@@ -213,13 +213,13 @@ namespace DotNetAgent.Updater
             }
         }
 
-        protected virtual bool UpdateConfig(DotNetAgent.BasicTypes.Config.IConfigurationManager configManager)
+        protected virtual bool UpdateConfig(global::DotNetAgent.BasicTypes.Config.IConfigurationManager configManager)
         {
             bool isConfigChanged = true;
             try
             {
                 configManager.RefreshConfiguration();
-                DotNetAgent.BasicTypes.Config.IUpdaterConfig currentConfig = configManager.GetCurrentConfig<DotNetAgent.BasicTypes.Config.IUpdaterConfig>();
+                global::DotNetAgent.BasicTypes.Config.IUpdaterConfig currentConfig = configManager.GetCurrentConfig<global::DotNetAgent.BasicTypes.Config.IUpdaterConfig>();
 
                 bool autoUpdateStatus = currentConfig.EnableAutoUpdate;
 
@@ -271,7 +271,7 @@ namespace DotNetAgent.Updater
             Dictionary<string, string> updateDictionary = new Dictionary<string, string>();
             updateDictionary["filename"] = this.latestAgentZipPath;
 
-            string licenseKey = configManager.GetCurrentConfig<DotNetAgent.BasicTypes.Config.IAgentConfig>().CollectorInfo.LicenseKey;
+            string licenseKey = configManager.GetCurrentConfig<global::DotNetAgent.BasicTypes.Config.IAgentConfig>().CollectorInfo.LicenseKey;
             updateDictionary["uri"] = Utility.GetAgentUpdateUrl(licenseKey);
 
             updateDictionary["version"] = "agent.version";
@@ -387,8 +387,8 @@ namespace DotNetAgent.Updater
             try
             {
                 IWebProxy proxy = null;
-                DotNetAgent.BasicTypes.Config.IAgentConfig agentConfig = configManager.GetCurrentConfig<DotNetAgent.BasicTypes.Config.IAgentConfig>();
-                DotNetAgent.BasicTypes.Config.ICollectorInfo collectorInfo = agentConfig.CollectorInfo;
+                global::DotNetAgent.BasicTypes.Config.IAgentConfig agentConfig = configManager.GetCurrentConfig<global::DotNetAgent.BasicTypes.Config.IAgentConfig>();
+                global::DotNetAgent.BasicTypes.Config.ICollectorInfo collectorInfo = agentConfig.CollectorInfo;
                 if (collectorInfo.IsBehindProxy)
                 {
                     proxy = HttpSendData.GetWebProxy(collectorInfo.ProxyServerHost, collectorInfo.ProxyServerPort, collectorInfo.ProxyAuthUser, collectorInfo.ProxyAuthPassword, collectorInfo.LicenseKey);
@@ -467,7 +467,7 @@ namespace DotNetAgent.Updater
                     AgentLogger.Instance.Log.ErrorFormat(" [{1}] {0}", "Config manager not initialized", serviceDisplayName);
                     return updateUrl;
                 }
-                DotNetAgent.BasicTypes.Config.IAgentConfig agentConfig = configManager.GetCurrentConfig<DotNetAgent.BasicTypes.Config.IAgentConfig>();
+                global::DotNetAgent.BasicTypes.Config.IAgentConfig agentConfig = configManager.GetCurrentConfig<global::DotNetAgent.BasicTypes.Config.IAgentConfig>();
 
                 if (agentConfig.IsLicenseKeyAvailable)
                 {

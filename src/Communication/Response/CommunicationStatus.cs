@@ -4,7 +4,7 @@ namespace DotNetAgent.Communication.Response
 {
     public class CommunicationStatus : ICommunicationStatus { 
         
-        public CommunicationStatus(IResponseCode status, object data)
+        public CommunicationStatus(IResponseCode status, object data = null)
         {
             this.Status = status;
             this.Data = data;

@@ -1,6 +1,5 @@
 using WelreRel.DotNetAgent.BasicTypes.Logging;
 using WelreRel.DotNetAgent.Logging;
-using WelreRel.DotNetAgent.Logging.Diagnostics;
 
 using System;
 

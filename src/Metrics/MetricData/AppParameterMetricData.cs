@@ -30,7 +30,7 @@ namespace DotNetAgent.Metrics.MetricData
             Count = 0;
             ParamType = paramType;
         }
-        public void RecordData(DotNetAgent.BasicTypes.Trackers.IAppParamData appParamData)
+        public void RecordData(global::DotNetAgent.BasicTypes.Trackers.IAppParamData appParamData)
         {
             if (ParamType == "avg")
             {

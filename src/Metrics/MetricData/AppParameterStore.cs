@@ -23,7 +23,7 @@ namespace DotNetAgent.Metrics.MetricData
         /// </summary>
         /// <param name="appParamData"></param>
         /// <returns></returns>
-        public IAppParameterMetricData GetAppParamMetricData(DotNetAgent.BasicTypes.Trackers.IAppParamData appParamData)
+        public IAppParameterMetricData GetAppParamMetricData(global::DotNetAgent.BasicTypes.Trackers.IAppParamData appParamData)
         {
             IAppParameterMetricData appParamMetricData = null;
             try

@@ -9,7 +9,6 @@ using DotNetAgent.BasicTypes.Protocol;
 using DotNetAgent.BasicTypes.Trackers;
 using DotNetAgent.Util;
 using DotNetAgent.BasicTypes.Trackers.Exceptions;
-using DotNetAgent.BasicTypes.Trackers.Http;
 using DotNetAgent.BasicTypes;
 using WelreRel.DotNetAgent.Logging;
 using DotNetAgent.BasicTypes.JSON;

@@ -1,10 +1,8 @@
 using System.Collections.Generic;
 using DotNetAgent.BasicTypes;
 using DotNetAgent.BasicTypes.Metrics;
-using DotNetAgent.BasicTypes.ServerBound.Models;
 using System.IO;
 using DotNetAgent.BasicTypes.Trackers.http;
-using DotNetAgent.BasicTypes.SQL;
 
 namespace DotNetAgent.Metrics.MetricData
 {

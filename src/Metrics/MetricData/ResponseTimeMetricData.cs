@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using DotNetAgent.BasicTypes;
 using DotNetAgent.BasicTypes.Metrics;
-using DotNetAgent.BasicTypes.ServerBound.Models;
 using WelreRel.DotNetAgent.Util;
 using WelreRel.DotNetAgent.Logging;
 using System.IO;

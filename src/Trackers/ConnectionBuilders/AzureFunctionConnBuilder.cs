@@ -2,8 +2,6 @@ using System.Net.Sockets;
 using WelreRel.DotNetAgent.Logging;
 using DotNetAgent.BasicTypes;
 using DotNetAgent.BasicTypes.Trackers.Components;
-using DotNetAgent.BasicTypes.Trackers.Cloud;
-using DotNetAgent.BasicTypes.Config.Cloud;
 
 namespace DotNetAgent.Trackers.ConnectionBuilders
 {

@@ -1,7 +1,4 @@
 using DotNetAgent.BasicTypes;
-using DotNetAgent.Configuration;
-using DotNetAgent.Logging;
-using DotNetAgent.Messaging;
 using WelreRel.DotNetAgent.Logging;
 
 namespace DotNetAgent.Trackers.ConnectionBuilders

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Specialized;
 using DotNetAgent.BasicTypes;
-using DotNetAgent.Messaging;
 using WelreRel.DotNetAgent.Logging;
 
 namespace DotNetAgent.Trackers.ConnectionBuilders

@@ -1,5 +1,4 @@
 using DotNetAgent.BasicTypes;
-using DotNetAgent.Messaging;
 using WelreRel.DotNetAgent.Logging;
 
 namespace DotNetAgent.Trackers.ConnectionBuilders

@@ -1,5 +1,4 @@
 using DotNetAgent.BasicTypes;
-using DotNetAgent.Messaging;
 
 namespace DotNetAgent.Trackers.ConnectionBuilders
 {

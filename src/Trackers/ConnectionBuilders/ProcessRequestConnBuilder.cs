@@ -1,5 +1,4 @@
 using DotNetAgent.BasicTypes;
-using DotNetAgent.Messaging;
 using DotNetAgent.Trackers;
 
 namespace DotNetAgent.Trackers.ConnectionBuilders

@@ -1,6 +1,5 @@
 using System;
 using DotNetAgent.BasicTypes;
-using DotNetAgent.Messaging;
 using WelreRel.DotNetAgent.Logging;
 
 namespace DotNetAgent.Trackers.ConnectionBuilders

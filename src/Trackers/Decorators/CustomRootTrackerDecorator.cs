@@ -1,10 +1,7 @@
 using DotNetAgent.BasicTypes.Trackers;
 using DotNetAgent.BasicTypes.Config;
-using DotNetAgent.Var;
 using System;
 using WelreRel.DotNetAgent.Logging;
-using D = DotNetAgent.BasicTypes.Data.SQL.Desc;
-using DotNetAgent.Configuration.URLGrouping;
 using DotNetAgent.BasicTypes;
 
 namespace DotNetAgent.Trackers.Decorators

@@ -1,3 +1,4 @@
+using DotNetAgent.BasicTypes;
 using DotNetAgent.BasicTypes.Config;
 using DotNetAgent.BasicTypes.Exceptions;
 using DotNetAgent.BasicTypes.Trackers;

@@ -1,11 +1,10 @@
-using DotNetAgent.Configuration;
 using DotNetAgent.BasicTypes.Trackers;
 using System;
 using System.Collections.Generic;
 using WelreRel.DotNetAgent.Logging;
-using DotNetAgent.Var.JSONAdaptor;
 using DotNetAgent.Util;
 using DotNetAgent.BasicTypes.Config;
+using JSONAdaptor;
 
 namespace DotNetAgent.Trackers.DistributedTracing
 {

@@ -1,9 +1,6 @@
 using DotNetAgent.BasicTypes.DistributedTracing;
 using System;
 using System.Collections.Generic;
-using DotNetAgent.Instrumentation.Security;
-using DotNetAgent.Configuration;
-using DotNetAgent.Var;
 
 namespace DotNetAgent.Trackers.DistributedTracing
 {    

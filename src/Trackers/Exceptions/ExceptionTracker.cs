@@ -1,21 +1,18 @@
 using System;
 using System.Collections.Generic;
 using BT = DotNetAgent.BasicTypes;
-using Err = DotNetAgent.BasicTypes.Error;
 using M = DotNetAgent.Metrics;
 
+using DotNetAgent.BasicTypes;
 using DotNetAgent.BasicTypes.Exceptions;
 using DotNetAgent.BasicTypes.Sequences;
 using DotNetAgent.BasicTypes.Trackers.CountStore;
 using DotNetAgent.BasicTypes.Trackers.Exceptions;
 using DotNetAgent.BasicTypes.Managers;
 using DotNetAgent.BasicTypes.Metrics;
-using DotNetAgent.Configuration;
-using DotNetAgent.BasicTypes.Transaction;
 using WelreRel.DotNetAgent.Logging;
 using DotNetAgent.Trackers.http;
 using DotNetAgent.BasicTypes.Http;
-using Crypto = DotNetAgent.Instrumentation.Security.Crypto;
 using DotNetAgent.BasicTypes.Trackers;
 using DotNetAgent.BasicTypes.Config;
 using DotNetAgent.Metrics;

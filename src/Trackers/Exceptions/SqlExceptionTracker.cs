@@ -1,3 +1,4 @@
+using DotNetAgent.BasicTypes;
 using DotNetAgent.BasicTypes.Exceptions;
 using DotNetAgent.BasicTypes.Managers;
 using DotNetAgent.BasicTypes.Sequences;

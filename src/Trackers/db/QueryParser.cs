@@ -1,4 +1,3 @@
-using WelreRel.DotNetAgent.Commons;
 using WelreRel.DotNetAgent.Logging;
 using System;
 using System.Collections.Generic;
@@ -11,7 +10,7 @@ namespace DotNetAgent.Trackers.db
     /// Holds the statement text with the operation and table parsed from it; unparsed parts fall
     /// back to placeholder values set in the constructor.
     /// </summary>
-    public class QueryInfo : DotNetAgent.BasicTypes.Trackers.db.IQueryInfo
+    public class QueryInfo : global::DotNetAgent.BasicTypes.Trackers.db.IQueryInfo
     {
         public const string UNKNOWN_OPERATION = "unknown-operation";
 

@@ -1,14 +1,12 @@
 using DotNetAgent.BasicTypes;
 using DotNetAgent.BasicTypes.Config;
 using DotNetAgent.BasicTypes.Http;
-using DotNetAgent.BasicTypes.HTTPMethods;
 using DotNetAgent.BasicTypes.Metrics;
 using DotNetAgent.BasicTypes.Sequences;
 using DotNetAgent.BasicTypes.StackTraces;
 using DotNetAgent.BasicTypes.Trackers;
 using DotNetAgent.BasicTypes.Trackers.CountStore;
 using DotNetAgent.BasicTypes.Trackers.http;
-using DotNetAgent.BasicTypes.Trackers.JavaCollections.Impl;
 using DotNetAgent.BasicTypes.Managers;
 using DotNetAgent.Metrics;
 using DotNetAgent.Trackers.ConnectionBuilders;

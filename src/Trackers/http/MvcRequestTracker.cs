@@ -7,7 +7,6 @@ using System;
 using System.Reflection;
 using System.Text;
 using BT = DotNetAgent.BasicTypes;
-using Crypto = DotNetAgent.Instrumentation.Security.Crypto;
 using M = DotNetAgent.Metrics;
 using MT = DotNetAgent.BasicTypes.Metrics;
 

@@ -1,7 +1,6 @@
 using System;
 using DotNetAgent.BasicTypes.Exceptions;
 using DotNetAgent.Util.StackTraces;
-using DotNetAgent.Handlers.Instrumentation;
 
 using DotNetAgent.BasicTypes.StackTraces;
 

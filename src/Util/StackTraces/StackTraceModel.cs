@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.Collections.Generic;
 using DotNetAgent.BasicTypes.StackTraces;
-using DotNetAgent.Handlers.Instrumentation;
 using WelreRel.DotNetAgent.Logging;
 #if !NET20 && !NET35
 using System.Runtime.CompilerServices;

@@ -8,11 +8,6 @@ using WelreRel.DotNetAgent.Logging;
 using DotNetAgent.Trackers.ConnectionBuilders;
 using DotNetAgent.Instrumenter.Factories;
 using DotNetAgent.BasicTypes.Sequences;
-using DotNetAgent.Protocol.External;
-using DotNetAgent.Trackers.External;
-using DotNetAgent.UI.Factories.External;
-using DotNetAgent.BasicTypes.Utils;
-using DotNetAgent.BasicTypes.Utils.Http;
 using Microsoft.AspNetCore.Builder;
 
 namespace DotNetAgent.Instrumenter.Factories.Web

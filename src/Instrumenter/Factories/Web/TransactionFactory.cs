@@ -3,10 +3,8 @@ using System;
 using DotNetAgent.BasicTypes;
 using DotNetAgent.BasicTypes.Sequences;
 using DotNetAgent.BasicTypes.Http;
-using DotNetAgent.BasicTypes.Factories;
 using DotNetAgent.BasicTypes.Trackers.http;
 using DotNetAgent.Trackers.http;
-using DotNetAgent.Protocol.Web;
 using DotNetAgent.Trackers.ConnectionBuilders;
 using DotNetAgent.Sequences;
 

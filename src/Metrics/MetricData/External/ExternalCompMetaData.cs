@@ -1,8 +1,6 @@
 using DotNetAgent.BasicTypes.Metrics;
 using DotNetAgent.BasicTypes;
 using DotNetAgent.BasicTypes.Trackers;
-using DotNetAgent.Protocol.External;
-using DotNetAgent.BasicTypes.ServerBound.Models;
 
 namespace DotNetAgent.Metrics.MetricData.External
 {

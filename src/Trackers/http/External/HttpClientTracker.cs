@@ -6,7 +6,6 @@ using WelreRel.DotNetAgent.Logging;
 using System;
 using System.Collections.Generic;
 using BT = DotNetAgent.BasicTypes;
-using Err = DotNetAgent.BasicTypes.Error;
 
 namespace DotNetAgent.Trackers.http.External
 {    

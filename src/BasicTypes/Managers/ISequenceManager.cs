@@ -1,0 +1,9 @@
+namespace DotNetAgent.BasicTypes.Managers
+{
+    /// <summary>
+    /// Holds the current sequence.
+    /// </summary>
+    public interface ISequenceManager
+    {
+    }
+}

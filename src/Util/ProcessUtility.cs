@@ -1,0 +1,9 @@
+using System;
+
+namespace DotNetAgent.Util
+{
+    public static class ProcessUtility
+    {
+        public static bool Is64BitProcess { get { return Environment.Is64BitProcess; } }
+    }
+}
