@@ -39,9 +39,9 @@ namespace DotNetAgent
         {
         }
 
-        private static readonly AgentSingleton singleton = new AgentSingleton();
-
         private static readonly IAgent dummyAgent = new DummyAgent();
+
+        private static readonly AgentSingleton singleton = new AgentSingleton();
 
         /// <summary>
         /// Returns the dummy agent if the singleton lookup throws NullReferenceException, so

@@ -30,7 +30,7 @@ namespace DotNetAgent.Communication
         /// </summary>
         public override void Initialize(string instanceName)
         {
-            string infoDir=AgentUtility.GetDotNetAgentPath()+"\\"+instanceName;
+            string infoDir=AgentUtility.GetDotNetAgentPath()+AgentUtility.PATHSEPERATOR+instanceName;
             if(!Directory.Exists(infoDir))
             {
                 Directory.CreateDirectory(infoDir);

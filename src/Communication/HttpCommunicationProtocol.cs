@@ -73,9 +73,8 @@ namespace DotNetAgent.Communication
         public override void Initialize(string instanceName)
         {
             StringBuilder instanceInfoFile = new StringBuilder();
-            // The path has two backslashes in a row before the file name; AgentInstanceInfo reads
-            // the instance id from this file.
-            instanceInfoFile.Append(AgentUtility.GetDotNetAgentPath()).Append("\\").Append("\\").Append("apminsight.net.info");
+            // AgentInstanceInfo reads the instance id from this file.
+            instanceInfoFile.Append(AgentUtility.GetDotNetAgentPath()).Append(AgentUtility.PATHSEPERATOR).Append("apminsight.net.info");
             AgentInstanceInfo = new AgentInstanceInfo(string.Empty, instanceInfoFile.ToString());
         }
 

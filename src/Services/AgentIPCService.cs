@@ -15,7 +15,7 @@ namespace DotNetAgent.Services
     /// reacts to licence, shutdown and enable/disable replies by enabling, disabling or stopping
     /// the agent.
     /// </summary>
-    public class AgentIPCService : IAgentCommunicationService
+    public class AgentIPCService : IAgentCommunicationService, ISender
     {
         private readonly IAgent agent;
         private readonly ICommunicationProtocol communicationProtocol;
@@ -32,7 +32,6 @@ namespace DotNetAgent.Services
             // The protocol is built and initialized here, so it exists before any caller can reach
             // Send or Connect.
             this.communicationProtocol = new AgentInstanceCommunicationProtocol(this.agent.ConfigManager, this.agent.ApplicationName, true);
-            communicationProtocol.Initialize(this.agent.ApplicationName);
         }
 
         public bool IsConnectionSucessful
@@ -138,13 +137,13 @@ namespace DotNetAgent.Services
                         // handle unknown codes and when agent shutsdown
                         bool isInstanceIdUnable = true;
                         // Codes that stopped the agent above are only logged.
-                        // LicenseInstancesExceeded and InsufficientCredits are not in this list,
-                        // so they still reach the start branch after the shutdown.
                         if (CommunicationStatus.Status.CodeType == ResponseCodeType.AgentDelete ||
                             CommunicationStatus.Status.CodeType == ResponseCodeType.AgentInvalid ||
                             CommunicationStatus.Status.CodeType == ResponseCodeType.AgentShutdown ||
                             CommunicationStatus.Status.CodeType == ResponseCodeType.Exception ||
-                            CommunicationStatus.Status.CodeType == ResponseCodeType.LicenseExpired)
+                            CommunicationStatus.Status.CodeType == ResponseCodeType.LicenseExpired ||
+                            CommunicationStatus.Status.CodeType == ResponseCodeType.LicenseInstancesExceeded ||
+                            CommunicationStatus.Status.CodeType == ResponseCodeType.InsufficientCredits)
                         {
                             AgentLogger.Instance.Log.InfoFormat("Communication msg: {0}",CommunicationStatus.Status.Message);
                             isInstanceIdUnable = false;
@@ -328,8 +327,8 @@ namespace DotNetAgent.Services
 
                 if (agent != null)
                 {
-                    (agent.AgentService as IThreadAliveReporter).IsAlive = false;
-                    (agent.ThreadProfilingService as IThreadAliveReporter).IsAlive = false;
+                    (agent.AgentService as IThreadAliveReporter)?.IsAlive = false;
+                    (agent.ThreadProfilingService as IThreadAliveReporter)?.IsAlive = false;
 
 					(agent as IAgent).StopAgent();
                 }

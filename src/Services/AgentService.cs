@@ -21,7 +21,7 @@ namespace DotNetAgent.Services
 	/// Sends collected metrics and transaction traces at the configured interval, and applies agent
 	/// updates announced by the response manager.
 	/// </summary>
-	public class AgentService : IAgentService
+	public class AgentService : IAgentService, IThreadAliveReporter
 	{
 		readonly IAgent agent;
 		TimeSpan initialDelay;

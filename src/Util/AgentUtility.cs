@@ -17,7 +17,7 @@ namespace DotNetAgent.Util
     public sealed class AgentUtility
     {
         // Path seperator
-        public const string PATHSEPERATOR = @"\";
+        public static readonly string PATHSEPERATOR = Path.DirectorySeparatorChar.ToString();
 
         public const string APMAPPLICATION_CONFIGFILE = "apmapplication.conf";
         public const string APMINSIGHT_CONFIGFILE = "apminsight.conf";
@@ -146,7 +146,7 @@ namespace DotNetAgent.Util
         {
             string dotNetAgentPath = GetAgentHomePath();
 
-            dotNetAgentPath = Path.Combine(dotNetAgentPath, DOTNETAGENT);
+            dotNetAgentPath = Path.Combine(dotNetAgentPath ?? string.Empty, DOTNETAGENT);
             if (!Directory.Exists(dotNetAgentPath))
                 Directory.CreateDirectory(dotNetAgentPath);
             return dotNetAgentPath;
@@ -162,8 +162,6 @@ namespace DotNetAgent.Util
 
         public static string GetAPMInsightConfigPath()
         {
-            // These paths join with a backslash rather than Path.Combine, so they carry that
-            // separator on every platform.
             string apmInsightConfigPath = GetDotNetAgentPath() + PATHSEPERATOR + APMINSIGHT_CONFIGFILE;
             return apmInsightConfigPath;
         }

@@ -6,8 +6,8 @@ namespace DotNetAgent.Util.Cloud
         {
             this.Name = "AWS";
             // Probe address and instance id address share the link-local metadata host.
-            this.detectionStrategy = new UrlDetectionStrategy("http://169.254.169.254/latest/meta-data");
-            string instanceMetaData = "http://169.254.169.254/latest/meta-data/instance-id";
+            this.detectionStrategy = new UrlDetectionStrategy("http://" + MetadataHost + "/latest/meta-data");
+            string instanceMetaData = "http://" + MetadataHost + "/latest/meta-data/instance-id";
             // Runs in the constructor, so the instance id is null when not running there.
             InstanceName = GetInstanceId(instanceMetaData);
         }

@@ -9,8 +9,8 @@ namespace DotNetAgent.Util.Cloud
         public AzureCloudEnvironment()
         {
             this.Name = "AZURE_VM";
-            this.detectionStrategy = new UrlDetectionStrategy("http://169.254.169.254/metadata/v1/maintenance");
-            string instanceMetaData = "http://169.254.169.254/metadata/v1/InstanceInfo";
+            this.detectionStrategy = new UrlDetectionStrategy("http://" + MetadataHost + "/metadata/v1/maintenance");
+            string instanceMetaData = "http://" + MetadataHost + "/metadata/v1/InstanceInfo";
             InstanceName = GetInstanceId(instanceMetaData);
         }
         /// <summary>

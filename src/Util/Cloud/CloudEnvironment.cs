@@ -7,6 +7,19 @@ namespace DotNetAgent.Util.Cloud
     {
         protected CloudDetectionStrategyBase detectionStrategy;
 
+        /// <summary>
+        /// The metadata service address, 169.254.169.254 unless the environment variable
+        /// APMINSIGHT_CLOUD_METADATA_HOST names another host (and port).
+        /// </summary>
+        protected static string MetadataHost
+        {
+            get
+            {
+                string host = AgentUtility.GetEnvironmentVariable("APMINSIGHT_CLOUD_METADATA_HOST");
+                return string.IsNullOrEmpty(host) ? "169.254.169.254" : host;
+            }
+        }
+
         public string Name { get; protected set; }
         public string InstanceName { get; protected set; }
         public CloudEnvironment()

@@ -7,7 +7,7 @@ namespace DotNetAgent.Util.Cloud
     {
         public DigitalOceanCloudEnvironment() {
             this.Name = "DIGITALOCEAN";
-            this.detectionStrategy = new UrlDetectionStrategy("http://169.254.169.254/metadata/v1/");
+            this.detectionStrategy = new UrlDetectionStrategy("http://" + MetadataHost + "/metadata/v1/");
         }
     }
 }

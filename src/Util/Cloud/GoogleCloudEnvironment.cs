@@ -7,7 +7,7 @@ namespace DotNetAgent.Util.Cloud
     {
         public GoogleCloudEnvironment() {
             this.Name = "GOOGLECLOUD";
-            this.detectionStrategy = new UrlDetectionStrategy("http://169.254.169.254/computeMetadata/v1/");
+            this.detectionStrategy = new UrlDetectionStrategy("http://" + MetadataHost + "/computeMetadata/v1/");
         }
     }
 }

@@ -264,7 +264,7 @@ namespace WelreRel.DotNetAgent.Logging
             // App, process host with id 1234 gives
             // C:\Logs\DotNetAgentManaged.App.host.1234-dd-MM-yyyy.log.
             string formatedDateTime = System.DateTime.Now.ToString("dd-MM-yyyy");
-            path.Append("\\").Append("DotNetAgentManaged").Append(".").Append(appDomain).Append(".").
+            path.Append(System.IO.Path.DirectorySeparatorChar).Append("DotNetAgentManaged").Append(".").Append(appDomain).Append(".").
                             Append(processName).Append(".").Append(processId).Append("-").Append(formatedDateTime).
                             Append(extension);
             return path.ToString();
