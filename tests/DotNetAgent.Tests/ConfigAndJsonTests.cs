@@ -1,0 +1,97 @@
+using System;
+using System.IO;
+using DotNetAgent.BasicTypes.Communication;
+using DotNetAgent.BasicTypes.Config;
+using DotNetAgent.Communication;
+using DotNetAgent.Communication.Response;
+using DotNetAgent.Config;
+using Xunit;
+
+namespace AgentTests
+{
+    /// <summary>
+    /// The config job (PropertyFileReader under ConfigurationManager) and the reply decoding
+    /// (SimpleJSON under HttpResponseManager), each through its callers. Nothing here connects:
+    /// no DotNetAgent.Instance, no HttpSendData.SendData; the reply string is decoded the way
+    /// HttpSendData.SendData does it and handed to the response manager as Send does.
+    /// </summary>
+    public class ConfigAndJsonTests : IDisposable
+    {
+        private readonly string root = Path.Combine(Path.GetTempPath(), "cfgjson-" + Guid.NewGuid().ToString("N"));
+        private readonly string appDir;
+        private readonly string oldHome = Environment.GetEnvironmentVariable("CORECLR_EVSAVO_HOME");
+
+        public ConfigAndJsonTests()
+        {
+            appDir = Directory.CreateDirectory(Path.Combine(root, "app")).FullName;
+            // The agent folder (apminsight.conf, instance info) goes under a temporary home.
+            Environment.SetEnvironmentVariable("CORECLR_EVSAVO_HOME", Directory.CreateDirectory(Path.Combine(root, "home")).FullName);
+        }
+
+        public void Dispose()
+        {
+            Environment.SetEnvironmentVariable("CORECLR_EVSAVO_HOME", oldHome);
+            Directory.Delete(root, true);
+        }
+
+        private ConfigurationManager ManagerOver(params string[] lines)
+        {
+            // ConfigurationManager.Initialize joins this one with Path.Combine (no backslash), so
+            // the file it opens is <folder>/apmapplication.conf.
+            File.WriteAllLines(Path.Combine(appDir, "apmapplication.conf"), lines);
+            return new ConfigurationManager(appDir);
+        }
+
+        private const string Reply = "{\"result\":true,\"data\":{\"response-code\":910,\"custom_config_info\":{\"apdex.threshold\":0.7}}}";
+
+        [Fact]
+        public void AppConfigIsReadFromTheFolderAndABadValueFallsBackToItsDefault()
+        {
+            var config = ManagerOver("# comment", "apdex.threshold=0.8", "transaction.trace.threshold = 4",
+                "agent.polling.interval=2", "tidy.url.pattern=true", "transaction.tracestore.size=abc")
+                .GetCurrentConfig<IAPMApplicationConfig>();
+
+            Assert.Equal(800f, config.ApdexT, 3);              // raw values are exposed x1000
+            Assert.Equal(4000f, config.STT, 3);
+            Assert.Equal(2000f, config.TrackMetricInterval, 3);
+            Assert.True(config.TidyUrlPattern);                 // default false
+            Assert.Equal(30, config.TransactionStoreBucketSize); // "abc" -> default 30
+        }
+
+        [Fact]
+        public void CollectorReplyIsDecodedAndItsCodeAndPushedConfigAreActedOn()
+        {
+            var manager = ManagerOver("apdex.threshold=0.5");
+            var protocol = new AgentInstanceCommunicationProtocol(manager, "app", true);
+            Assert.IsType<HttpResponseManager>(protocol.ResponseManager);
+            ConfigUpdateEventArgs pushed = null;
+            protocol.ResponseManager.ConfigUpdated += (s, e) => pushed = e;
+
+            // A connect reply: ConnectionResponse acts on "data" only when "result" is true.
+            IResponseCode code = protocol.ResponseManager.ConnectionResponse(JSONAdaptor.JSONFormatter.Instance.ToObject(Reply));
+
+            Assert.Equal(910, code.Code);
+            Assert.Equal(ResponseCodeType.UnManageAgent, code.CodeType);
+            Assert.False(protocol.AgentInstanceInfo.IsInstanceManaged);
+            Assert.Equal(0.7, Convert.ToDouble(pushed.CustomConfigTable["apdex.threshold"]), 6);
+            // The protocol's own handler applies the pushed map and writes it back to the file.
+            Assert.Equal(700f, manager.GetCurrentConfig<IAPMApplicationConfig>().ApdexT, 3);
+            Assert.Contains("apdex.threshold=0.7", File.ReadAllText(manager.GetConfigFile<IAPMApplicationConfig>()));
+        }
+
+        [Fact]
+        public void MalformedReplyIsHandledWithoutAnExceptionOrAnyChange()
+        {
+            var manager = ManagerOver("apdex.threshold=0.5");
+            var protocol = new AgentInstanceCommunicationProtocol(manager, "app", true);
+
+            // A reply to a data post, as the sending loop hands it over.
+            IResponseCode code = protocol.ResponseManager.SendResponse(
+                JSONAdaptor.JSONFormatter.Instance.ToObject("<html>502 Bad Gateway</html>"));
+
+            Assert.Equal(ResponseCodeType.NotConnected, code.CodeType);
+            Assert.True(protocol.AgentInstanceInfo.IsInstanceManaged);
+            Assert.Equal(500f, manager.GetCurrentConfig<IAPMApplicationConfig>().ApdexT, 3);
+        }
+    }
+}
