@@ -15,22 +15,20 @@ namespace AgentTests
     /// no DotNetAgent.Instance, no HttpSendData.SendData; the reply string is decoded the way
     /// HttpSendData.SendData does it and handed to the response manager as Send does.
     /// </summary>
+    [Collection("agent")]
     public class ConfigAndJsonTests : IDisposable
     {
         private readonly string root = Path.Combine(Path.GetTempPath(), "cfgjson-" + Guid.NewGuid().ToString("N"));
         private readonly string appDir;
-        private readonly string oldHome = Environment.GetEnvironmentVariable("CORECLR_EVSAVO_HOME");
 
-        public ConfigAndJsonTests()
+        // The agent folder (apminsight.conf, instance info) is the fixture's temporary home.
+        public ConfigAndJsonTests(AgentFixture fixture)
         {
             appDir = Directory.CreateDirectory(Path.Combine(root, "app")).FullName;
-            // The agent folder (apminsight.conf, instance info) goes under a temporary home.
-            Environment.SetEnvironmentVariable("CORECLR_EVSAVO_HOME", Directory.CreateDirectory(Path.Combine(root, "home")).FullName);
         }
 
         public void Dispose()
         {
-            Environment.SetEnvironmentVariable("CORECLR_EVSAVO_HOME", oldHome);
             Directory.Delete(root, true);
         }
 

@@ -234,6 +234,7 @@ namespace DotNetAgent.Communication.Response
                 if (dataDict.ContainsKey("agent_specific_info"))
                 {
                     var agentInfo = dataDict["agent_specific_info"] as Hashtable;
+                    updateConfig = updateConfig ?? new Hashtable();
                     foreach (var key in agentInfo.Keys)
                     {
                         updateConfig[key] = agentInfo[key];
