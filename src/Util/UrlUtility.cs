@@ -7,7 +7,8 @@ namespace DotNetAgent.Util
 {
     /// <summary>
     /// Applies the transaction merge and drop patterns. A pattern is a regular expression that
-    /// must match the whole url, case insensitive; an invalid pattern is logged and skipped.
+    /// matches a url when it is found in it, case insensitive (^ and $ anchor it); an invalid
+    /// pattern is logged and skipped.
     /// </summary>
     public static class UrlUtility
     {
@@ -46,7 +47,7 @@ namespace DotNetAgent.Util
         {
             try
             {
-                return Regex.IsMatch(url, "^(?:" + pattern + ")$", RegexOptions.IgnoreCase);
+                return Regex.IsMatch(url, pattern, RegexOptions.IgnoreCase);
             }
             catch (ArgumentException ex)
             {

@@ -18,6 +18,7 @@ using Microsoft.Extensions.Logging;
 using DotNetAgent.BasicTypes;
 using DotNetAgent.BasicTypes.Communication;
 using DotNetAgent.BasicTypes.Config;
+using DotNetAgent.BasicTypes.Protocol;
 using DotNetAgent.Instrumenter.Factories.Web;
 using DotNetAgent.Services;
 using DotNetAgent.Util;
@@ -79,9 +80,9 @@ namespace AgentTests
 
             WriteAppFile("apmapplication.conf", "application.name=AgentTests", "agent.polling.interval=1",
                 "startup.debug.enabled=true", "apminsight.log.level=DEBUG", "tidy.url.pattern=true",
-                "transaction.skip.listening=.css", "transaction.trace.threshold=0.2", "apdex.threshold=0.5");
-            WriteAppFile("transaction_merge_patterns.conf", "/orders/[0-9]+=/orders/*");
-            WriteAppFile("transaction_drop_patterns.conf", "/health.*");
+                "transaction.skip.listening=*.css", "transaction.tracking.request.interval=1", "transaction.trace.threshold=0.2", "apdex.threshold=0.5");
+            WriteAppFile("transaction_merge_patterns.conf", "^/orders/[0-9]+$=/orders/*");
+            WriteAppFile("transaction_drop_patterns.conf", "^health/");
 
             WebApplicationBuilder builder = WebApplication.CreateBuilder();
             builder.Logging.ClearProviders();
@@ -136,12 +137,20 @@ namespace AgentTests
         }
 
         /// <summary>
-        /// Leaves the agent as an accepted connect would (the test's own step, by reflection) and
-        /// starts it through the product's StartAgent.
+        /// Leaves the agent as an accepted connect would: the instance id saved and the
+        /// connection flag set (the test's own step, by reflection); then starts it through the
+        /// product's StartAgent.
         /// </summary>
         public void StartBehindLicenceCheck()
         {
+            // A run of an earlier test ends at the stand-in's refusal of its next post.
+            Thread sending = (Thread)typeof(DotNetAgent.DotNetAgent).GetField("sendingThread", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Agent);
+            Assert.True(sending == null || sending.Join(60000));
             ReopenLog();
+            IAgentInstanceInfo instanceInfo = ((IHttpCommunicationProtocol)Agent.CommunicationService.CommProtocol).AgentInstanceInfo;
+            instanceInfo.InstanceId = "test-instance";
+            instanceInfo.IsInstanceManaged = true;
+            instanceInfo.SaveAgentInfo();
             typeof(AgentIPCService).GetField("isConnectionSucessful", BindingFlags.NonPublic | BindingFlags.Instance)
                 .SetValue(Agent.CommunicationService, true);
             Agent.StartAgent();

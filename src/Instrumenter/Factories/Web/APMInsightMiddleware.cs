@@ -77,7 +77,7 @@ namespace DotNetAgent.Instrumenter.Factories.Web
                 }
                 if (error == null)
                 {
-                    TransactionFactory.EndTransaction();
+                    TransactionFactory.EndTransaction(context.Response.StatusCode);
                 }
                 else {
                     // The errored path finishes the sequence itself, so EndTransaction is not

@@ -65,8 +65,14 @@ namespace DotNetAgent.Instrumenter.Factories.Web
             }
         }
 
-        public static void EndTransaction()
-        {            
+        /// <summary>
+        /// Hands the response's status code to the root HTTP tracker, then finishes it.
+        /// </summary>
+        public static void EndTransaction(int statusCode)
+        {
+            IHttpTracker httpTracker = Sequence.CurrentSequence?.RootTracker as IHttpTracker;
+            if (httpTracker != null)
+                httpTracker.SetResponseStatus(statusCode);
             FinishTrackerFactory.FinishTracker("MiddleWarePipeline.Invoke");            
         }
     }
