@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using WelreRel.DotNetAgent.Logging;
 using DotNetAgent.BasicTypes.Sequences;
 using DotNetAgent.BasicTypes.Trackers;
@@ -397,8 +398,9 @@ namespace DotNetAgent.Sequences
             return currTracker;
         }
         /// <summary>
-        /// Pops trackers until one whose method name matches has been finished, or until the stack
-        /// is empty. A null or empty name finishes only the top tracker.
+        /// Pops trackers until one whose method name matches has been finished. A name that no
+        /// tracker on the stack carries finishes nothing. A null or empty name finishes only the
+        /// top tracker.
         /// </summary>
         public void FinishTracker(string trackerMethodName, IAgent agent)
         {
@@ -411,6 +413,10 @@ namespace DotNetAgent.Sequences
                 }
                 ITracker curtracker = TrackerAtStart;
                 if (curtracker == null)
+                    return;
+                // A factory that started no tracker (capture off, another object) is still
+                // finished by name; popping for it would close the request's own transaction.
+                if (!callStack.Any(t => string.Equals(trackerMethodName, t.Signature.MethodName)))
                     return;
                 ITracker currentTracker = curtracker;
                 bool found;

@@ -71,8 +71,10 @@ namespace DotNetAgent.Instrumenter.Factories.Db
                 {
                     return;
                 }  
+                // The exception itself is the joint point's object, so the entry is not folded into
+                // the DB call it sits in as a repeat of that call.
                 ExceptionTracker tracker = new SqlExceptionTracker(sequence,
-                                                        new JointPointSignature(thisObj, Convert.ToString(methodName), thisObj.GetType().FullName), null
+                                                        new JointPointSignature(sqlEx, Convert.ToString(methodName), thisObj.GetType().FullName), null
                                                         , sqlExm);
                 tracker.SetConnectionInfoBuilder(new ExceptionConnBuilder());
                 // reportError is false here, so this entry is always marked as droppable.
