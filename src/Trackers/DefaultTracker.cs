@@ -158,7 +158,9 @@ namespace DotNetAgent.Trackers
                         if(AgentLogger.Instance.Log.IsDebugEnabled) AgentLogger.Instance.Log.DebugFormat("Error recorded...! {0}", compositeMetricData.ToString());
                     }
                 }
-                else
+                // The duration is recorded once as well, by the root tracker: nested trackers
+                // only add their components.
+                else if (IsRootTracker)
                 {
                     compositeMetricData.RecordData((long)Duration.TotalMilliseconds);
                 }
@@ -203,7 +205,7 @@ namespace DotNetAgent.Trackers
                     {
                         if (IsRootTracker) (transactionCompositeMetricData as IErrorMetricData).RecordError();
                     }
-                    else transactionCompositeMetricData.RecordData((long)Duration.TotalMilliseconds);
+                    else if (IsRootTracker) transactionCompositeMetricData.RecordData((long)Duration.TotalMilliseconds);
                     
          
                     if (ParentTracker == null && this.enablePerformanceData && transCompMetricData is ICompositeMetricData)

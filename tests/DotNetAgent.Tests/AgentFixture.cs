@@ -75,7 +75,7 @@ namespace AgentTests
             Environment.SetEnvironmentVariable("CORECLR_EVSAVO_HOME", Home);
             Environment.SetEnvironmentVariable("APMINSIGHT_CLOUD_METADATA_HOST", "127.0.0.1:1");
             File.WriteAllLines(Path.Combine(Home, "DotNetAgent", "apminsight.conf"), new[] {
-                "license.key=" + LicenseKey, "apm.host=127.0.0.1:" + CollectorPort, "apm.protocol.https=false" });
+                "license.key=" + LicenseKey, "apm.host=127.0.0.1:" + CollectorPort, "apm.protocol.https=false", "instrument.native.apps=true" });
             File.WriteAllLines(Path.Combine(Home, "DotNetAgent", "host.info"), new[] { "host.type=WINDOWS", "host.name=test-host" });
 
             WriteAppFile("apmapplication.conf", "application.name=AgentTests", "agent.polling.interval=1",

@@ -114,7 +114,7 @@ namespace DotNetAgent.Instrumenter.Factories.Web.External
                     {
                         AgentLogger.Instance.Log.ErrorFormat("ex: {0}",e.ToString());
                     }
-                });
+                }, TaskContinuationOptions.ExecuteSynchronously);
                 
             }
            
