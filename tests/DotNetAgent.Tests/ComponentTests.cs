@@ -1,0 +1,108 @@
+using System;
+using System.Collections;
+using System.Linq;
+using System.Net.Http;
+using System.Text.Json;
+using System.Threading;
+using System.Threading.Tasks;
+using Microsoft.AspNetCore.Http;
+using DotNetAgent.Instrumenter.Factories.Custom;
+using DotNetAgent.Instrumenter.Factories.Web.External;
+using Xunit;
+
+namespace AgentTests
+{
+    /// <summary>
+    /// Jobs 5 and 7: an outgoing HttpClient call and a custom method, hooked as the profiler hooks
+    /// them, become components of the request's transaction; a slow one is posted to trace.
+    /// </summary>
+    [Collection("agent")]
+    public class ComponentTests
+    {
+        private readonly AgentFixture fixture;
+        private string seenId;
+
+        public ComponentTests(AgentFixture fixture)
+        {
+            this.fixture = fixture;
+            fixture.Handle("/called", context =>
+            {
+                seenId = context.Request.Headers["X-EVSAVO-ID"].ToString();
+                return context.Response.WriteAsync("called");
+            });
+            fixture.Handle("/outgoing", Outgoing);
+            fixture.Handle("/fast", Outgoing);
+        }
+
+        // Sends to /called through HttpClient, then runs a custom method of ?delay= ms.
+        private async Task Outgoing(HttpContext context)
+        {
+            HttpClient client = new HttpClient();
+            HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Get, new Uri(fixture.Client.BaseAddress, "/called"));
+            HttpClientTrackerFactory.InvokeTracker(client, request, "SendAsync", "WEBREQUEST");
+            Task<HttpResponseMessage> send = client.SendAsync(request);
+            HttpClientTrackerFactory.FinishTracker("SendAsync", send);
+            string body = await (await send).Content.ReadAsStringAsync();
+            CustomMethodTrackerFactory.InvokeTracker(this, "SlowWork", "CUSTOM");
+            Thread.Sleep(int.Parse(context.Request.Query["delay"].FirstOrDefault() ?? "0"));
+            CustomMethodTrackerFactory.FinishTracker("SlowWork");
+            await context.Response.WriteAsync(body);
+        }
+
+        private static string TraceOf(JsonElement trace, string name)
+        {
+            return JsonSerializer.Serialize(trace.GetProperty("body")[2].EnumerateArray()
+                .First(t => t[0].GetProperty("t_name").GetString() == name));
+        }
+
+        [Fact]
+        public void OutgoingCallAndCustomMethodAreComponentsOfOneTracedTransaction()
+        {
+            int before = fixture.RecordsOf("data").Count, traces = fixture.RecordsOf("trace").Count;
+            fixture.StartBehindLicenceCheck();
+            Assert.Equal("200 called", fixture.Get("/outgoing?delay=300"));
+            // A console run: outside any request, with instrument.native.apps=true in apminsight.conf.
+            CustomMethodTrackerFactory.InvokeTracker(this, "ConsoleWork", "CUSTOM");
+            CustomMethodTrackerFactory.FinishTracker("ConsoleWork");
+
+            JsonElement data = fixture.WaitForRecord("data", before, body => body.Contains("transaction/http/outgoing"));
+            JsonElement outgoing = RequestTests.Metric(data, "transaction/http/outgoing");
+            Assert.Equal(1, outgoing[0][3].GetInt32());
+            JsonElement external = outgoing[1].GetProperty("components").EnumerateArray().Single(c => c.GetProperty("isExt").GetInt32() == 1);
+            Assert.Equal("127.0.0.1:" + fixture.Client.BaseAddress.Port, external.GetProperty("ip").GetString() + ":" + external.GetProperty("port").GetInt32());
+            Assert.Equal("WEBREQUEST", external.GetProperty("name").GetString());
+            Assert.Equal(AgentFixture.LicenseKey.Substring(AgentFixture.LicenseKey.Length - 12), seenId);
+            Assert.Equal(1, RequestTests.Metric(data, "transaction/http/called")[0][3].GetInt32());
+            Assert.Equal(1, RequestTests.Metric(data, "transaction/http/consolework")[0][3].GetInt32());
+
+            string trace = TraceOf(fixture.WaitForRecord("trace", traces, body => body.Contains("transaction/http/outgoing")), "transaction/http/outgoing");
+            Assert.Contains("\"[custom] SlowWork()\",\"CUSTOM\"", trace);
+            Assert.Contains("\"SendAsync() [" + fixture.Client.BaseAddress + "called]\",\"WEBREQUEST\"", trace);
+            Assert.Contains("\"t_name\":\"transaction/http/called\"", trace);
+        }
+
+        [Fact]
+        public void FastRequestsAreNotTracedAndHeadersFollowTheDistributedTracingSetting()
+        {
+            int traces = fixture.RecordsOf("trace").Count;
+            fixture.StartBehindLicenceCheck();
+            // Set as a config pushed by the collector is applied.
+            fixture.Agent.ConfigManager.UpdateConfiguration(new Hashtable { { "distributed.tracing.enabled", false } });
+            try
+            {
+                fixture.Get("/outgoing?delay=300");
+                fixture.Get("/fast");
+            }
+            finally
+            {
+                fixture.Agent.ConfigManager.UpdateConfiguration(new Hashtable { { "distributed.tracing.enabled", true } });
+            }
+
+            Assert.Equal("", seenId);
+            JsonElement trace = fixture.WaitForRecord("trace", traces, body => body.Contains("transaction/http/outgoing"));
+            Assert.Contains("SendAsync() [", TraceOf(trace, "transaction/http/outgoing"));
+            Assert.DoesNotContain("dtdata", trace.GetRawText());
+            Assert.DoesNotContain("transaction/http/fast", trace.GetRawText());
+        }
+    }
+}
