@@ -2,15 +2,52 @@
 // no more: it hands its IApplicationBuilder to AspNetCoreHostingTrackerFactory.InvokeTracker, which
 // inserts the agent's middleware, and calls the factories around the work it really does, as the
 // rewritten methods would.
+using System;
+using System.Net.Http;
+using System.Threading;
+using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
+using DotNetAgent.Instrumenter.Factories.Custom;
 using DotNetAgent.Instrumenter.Factories.Web;
+using DotNetAgent.Instrumenter.Factories.Web.External;
+
+// "custom": a console run of the custom method, outside any request (a worker app).
+if (args.Length > 0 && args[0] == "custom")
+{
+    for (int i = 0; i < 3; i++)
+        Console.WriteLine(new Worker().Run(1000));
+    return;
+}
 
 WebApplicationBuilder builder = WebApplication.CreateBuilder(args);
 WebApplication app = builder.Build();
+HttpClient client = new HttpClient();
 
 AspNetCoreHostingTrackerFactory.InvokeTracker(null, null, app, "Configure", null);
 
 app.MapGet("/hello", () => "Hello");
 
+// Calls /hello of this app through HttpClient, then runs the custom method for ?delay= ms.
+app.MapGet("/outgoing", async (HttpContext context, int? delay) =>
+{
+    HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Get, $"{context.Request.Scheme}://{context.Request.Host}/hello");
+    HttpClientTrackerFactory.InvokeTracker(client, request, "SendAsync", "WEBREQUEST");
+    Task<HttpResponseMessage> send = client.SendAsync(request);
+    HttpClientTrackerFactory.FinishTracker("SendAsync", send);
+    string hello = await (await send).Content.ReadAsStringAsync();
+    return hello + ", " + new Worker().Run(delay ?? 0);
+});
+
 app.Run(args.Length > 0 ? args[0] : "http://127.0.0.1:5080");
+
+class Worker
+{
+    public string Run(int delayMs)
+    {
+        CustomMethodTrackerFactory.InvokeTracker(this, "Run", "CUSTOM");
+        Thread.Sleep(delayMs);
+        CustomMethodTrackerFactory.FinishTracker("Run");
+        return "worked " + delayMs + " ms";
+    }
+}
