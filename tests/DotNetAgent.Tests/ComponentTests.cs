@@ -78,7 +78,8 @@ namespace AgentTests
             string trace = TraceOf(fixture.WaitForRecord("trace", traces, body => body.Contains("transaction/http/outgoing")), "transaction/http/outgoing");
             Assert.Contains("\"[custom] SlowWork()\",\"CUSTOM\"", trace);
             Assert.Contains("\"SendAsync() [" + fixture.Client.BaseAddress + "called]\",\"WEBREQUEST\"", trace);
-            Assert.Contains("\"t_name\":\"transaction/http/called\"", trace);
+            // The peer's trace data, read back from its response header.
+            Assert.Contains("\"t_name\":\"transaction/http/called\",\"instance_id\":\"test-instance\"}", trace);
         }
 
         [Fact]
@@ -86,7 +87,7 @@ namespace AgentTests
         {
             int traces = fixture.RecordsOf("trace").Count;
             fixture.StartBehindLicenceCheck();
-            // Set as a config pushed by the collector is applied.
+            // Applied in memory as a config pushed by the collector is.
             fixture.Agent.ConfigManager.UpdateConfiguration(new Hashtable { { "distributed.tracing.enabled", false } });
             try
             {
