@@ -165,10 +165,9 @@ namespace DotNetAgent.ApiImpl
                                 {
 
                                 }
-                                // Invoke and Finish run as a pair so the custom tracker is opened
-                                // and closed around this single error.
+                                // The exception tracker is opened and closed around this single
+                                // error; the caller's open tracker stays open.
                                 global::DotNetAgent.Instrumenter.Factories.Custom.CustomMethodTrackerFactory.InvokeTracker(ApmInsightTraceReceiver.CreateException(responseObj), joinpoint);
-                                global::DotNetAgent.Instrumenter.Factories.Custom.CustomMethodTrackerFactory.FinishTracker();
                                 // handls as error
                             }
                             break;
