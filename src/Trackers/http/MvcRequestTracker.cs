@@ -83,8 +83,9 @@ namespace DotNetAgent.Trackers.http
                 // empty name.
                 var controller = Signature.ThisObject;
                 object _controllerCtx = null;
-                if(controller.GetType().GetField("_controllerContext", BindingFlags.NonPublic | BindingFlags.Instance) != null)
-                    _controllerCtx = controller.GetType().GetField("_controllerContext", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(controller);
+                FieldInfo ctxField = GetControllerContextField(controller.GetType());
+                if(ctxField != null)
+                    _controllerCtx = ctxField.GetValue(controller);
                 if (_controllerCtx != null)
                 {
                     object actionDesc = null;
@@ -110,6 +111,18 @@ namespace DotNetAgent.Trackers.http
                 AgentLogger.Instance.Log.ErrorFormat("Exception in GetMethodName: {0}", e.Message);
             }
             return string.Empty;
+        }
+
+        /// <summary>
+        /// The field is private to the controller base class, which GetField on a derived type does
+        /// not see, so the type and its base types are searched in turn.
+        /// </summary>
+        private static FieldInfo GetControllerContextField(Type type)
+        {
+            FieldInfo field = null;
+            for (; type != null && field == null; type = type.BaseType)
+                field = type.GetField("_controllerContext", BindingFlags.NonPublic | BindingFlags.Instance);
+            return field;
         }
 
         /// <summary>
@@ -149,8 +162,9 @@ namespace DotNetAgent.Trackers.http
                     return;
                 var thisObj = Signature.ThisObject;
                 object _controllerCtx = null;
-                if(thisObj.GetType().GetField("_controllerContext", BindingFlags.NonPublic | BindingFlags.Instance) != null)
-                    _controllerCtx = thisObj.GetType().GetField("_controllerContext", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(thisObj);
+                FieldInfo ctxField = GetControllerContextField(thisObj.GetType());
+                if(ctxField != null)
+                    _controllerCtx = ctxField.GetValue(thisObj);
                 if (_controllerCtx != null)
                 {
                     RouteData routeData = null;
