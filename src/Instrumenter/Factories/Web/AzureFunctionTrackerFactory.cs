@@ -20,6 +20,8 @@ namespace DotNetAgent.Instrumenter.Factories.Web
         public static void InvokeTracker(object thisObj, object param1, object param2
             , object methodName, object context)
         {
+            if (DotNetAgent.Instance.IsAgentEnabled == false)
+                return;
             // Null methodName, context or thisObj throws here, outside any try, and the exception
             // reaches the instrumented call.
             IJointPointSignature jointPointSignature = new JointPointSignature(thisObj, methodName.ToString()
@@ -34,13 +36,10 @@ namespace DotNetAgent.Instrumenter.Factories.Web
         }
         private static void InvokeTrackerPrivate(IHttpTracker tracker, ISequence sequence, IJointPointSignature jointPointSignature)
         {
-            // The sequence is obtained before this check, so it may already exist while the agent
-            // is disabled.
-            if (DotNetAgent.Instance.IsAgentEnabled == false)
-                return;
             try
             {
                 tracker.SetConnectionInfoBuilder(new AzureFunctionConnBuilder(jointPointSignature));
+                tracker.CreateHttpRequest();
                 sequence.StartTracker(tracker, DotNetAgent.Instance.AgentManager.TrackerFactory,
                     DotNetAgent.Instance, false);
             }
