@@ -126,7 +126,7 @@ namespace DotNetAgent.Util.StackTraces
                 }
                 else
                 {
-                    trace = new StackTrace(new System.Exception(), true);
+                    trace = new StackTrace(true);
                 }
                 FillTrace(trace, frameCount);
             }
@@ -151,7 +151,7 @@ namespace DotNetAgent.Util.StackTraces
             {
                 if (trace == null)
                 {
-                    trace = new StackTrace((Exception)null, true);
+                    trace = new StackTrace(true);
                 }
                 FillTrace(trace, frameCount);
             }
