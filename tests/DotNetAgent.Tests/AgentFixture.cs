@@ -89,6 +89,8 @@ namespace AgentTests
             builder.WebHost.UseUrls("http://127.0.0.1:0");
             app = builder.Build();
             AspNetCoreHostingTrackerFactory.InvokeTracker(null, null, app, "Configure", null);
+            // The app's own exception handler, after the agent's middleware as in a real app.
+            app.UseExceptionHandler(error => error.Run(context => context.Response.WriteAsync("error")));
             app.Run(context =>
             {
                 RequestDelegate handler;
