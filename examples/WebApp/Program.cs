@@ -3,6 +3,7 @@
 // inserts the agent's middleware, and calls the factories around the work it really does, as the
 // rewritten methods would.
 using System;
+using System.Diagnostics;
 using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
@@ -27,8 +28,20 @@ WebApplication app = builder.Build();
 HttpClient client = new HttpClient();
 
 AspNetCoreHostingTrackerFactory.InvokeTracker(null, null, app, "Configure", null);
+app.UseExceptionHandler("/error");
+// The default trace listener would end the process on Trace.Fail; the agent adds its own listener.
+Trace.Listeners.Remove("Default");
 
 app.MapGet("/hello", () => "Hello");
+app.MapGet("/error", () => "Something went wrong");
+app.MapGet("/boom", () => { throw new InvalidOperationException("boom"); });
+// The agent's API: renames the transaction and records an error in it.
+app.MapGet("/checkout", () =>
+{
+    Trace.WriteLine("{\"ai\":\"txn\",\"value\":\"Checkout\"}");
+    Trace.Fail("{\"ai\":\"error\",\"ex\":\"PaymentDeclined\",\"msg\":\"card declined\"}");
+    return "Checked out";
+});
 
 // An in-memory SQLite database that lives while `keeper` is open. The agent takes its data source
 // for the database host, so it is named after this machine's own.
