@@ -683,7 +683,7 @@ namespace DotNetAgent.Config
       }
       catch (Exception e)
       {
-        AgentLogger.Instance.Log.ErrorFormat("Exception adding to ConfigurationManager for type {1} : {0} ", e.Message);
+        AgentLogger.Instance.Log.ErrorFormat("Exception adding to ConfigurationManager for folder {1} : {0} ", e.Message, configDir);
       }
     }
 

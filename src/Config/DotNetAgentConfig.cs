@@ -250,6 +250,7 @@ namespace DotNetAgent.Config
             IsApmHostAvailable = agentConfigProp.IsKeyAvailable("apm.host");
             IsApmPortAvailable = agentConfigProp.IsKeyAvailable("apm.port");
             IsProtocolAvailable = agentConfigProp.IsKeyAvailable("apm.protocol.https");
+            HttpsProtocol = agentConfigProp.GetBooleanProperty("apm.protocol.https", true);
             collectorInfo.LicenseKey = agentConfigProp.GetStringProperty("license.key", "");
 
             // The environment variable is used only when the file gives no key.
