@@ -471,8 +471,9 @@ namespace DotNetAgent.Updater
 
                 if (agentConfig.IsLicenseKeyAvailable)
                 {
-                    updateUrl = String.Format("https://{0}/arh/downloadupdate?license.key={1}&instance_id={2}",
-                        agentConfig.CollectorInfo.ApmHost, agentConfig.CollectorInfo.LicenseKey, agentInfo.InstanceId, AgentUtility.ProcessType);
+                    updateUrl = String.Format("{4}://{0}/arh/downloadupdate?license.key={1}&instance_id={2}",
+                        agentConfig.CollectorInfo.ApmHost, agentConfig.CollectorInfo.LicenseKey, agentInfo.InstanceId, AgentUtility.ProcessType,
+                        agentConfig.IsProtocolAvailable ? agentConfig.HttpsProtocol ? "https" : "http" : "https");
                 }
                 else
                 {
