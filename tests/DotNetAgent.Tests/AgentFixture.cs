@@ -19,6 +19,8 @@ using DotNetAgent.BasicTypes;
 using DotNetAgent.BasicTypes.Communication;
 using DotNetAgent.BasicTypes.Config;
 using DotNetAgent.BasicTypes.Protocol;
+using DotNetAgent.Communication.Response;
+using DotNetAgent.Config;
 using DotNetAgent.Instrumenter.Factories.Web;
 using DotNetAgent.Services;
 using DotNetAgent.Util;
@@ -106,10 +108,22 @@ namespace AgentTests
             Thread.Sleep(1000);
             RefusalCode = Agent.CommunicationService.CommunicationStatus.Status.CodeType;
             EnabledAfterRefusal = Agent.IsAgentEnabled;
+            StartedAfterRefusal = Agent.AgentService != null;
+            foreach (object handler in ConfigHandlers())
+                configFiles[handler] = (string)handler.GetType().GetField("configFilePath", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(handler);
         }
 
         public ResponseCodeType RefusalCode { get; private set; }
         public bool EnabledAfterRefusal { get; private set; }
+        public bool StartedAfterRefusal { get; private set; }
+
+        private readonly Dictionary<object, string> configFiles = new Dictionary<object, string>();
+
+        private IEnumerable<object> ConfigHandlers()
+        {
+            return ((Dictionary<Type, object>)typeof(ConfigurationManager).GetField("configHandlerList", BindingFlags.NonPublic | BindingFlags.Instance)
+                .GetValue(Agent.ConfigManager)).Values;
+        }
 
         /// <summary>
         /// A stopped agent has closed its log; this configures it again as Initialize does.
@@ -147,6 +161,10 @@ namespace AgentTests
             Thread sending = (Thread)typeof(DotNetAgent.DotNetAgent).GetField("sendingThread", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Agent);
             Assert.True(sending == null || sending.Join(60000));
             ReopenLog();
+            // A stopped agent has also stopped listening to its config files (their paths cleared);
+            // a process starting its agent has them.
+            foreach (KeyValuePair<object, string> file in configFiles)
+                file.Key.GetType().GetField("configFilePath", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(file.Key, file.Value);
             IAgentInstanceInfo instanceInfo = ((IHttpCommunicationProtocol)Agent.CommunicationService.CommProtocol).AgentInstanceInfo;
             instanceInfo.InstanceId = "test-instance";
             instanceInfo.IsInstanceManaged = true;
@@ -155,6 +173,20 @@ namespace AgentTests
                 .SetValue(Agent.CommunicationService, true);
             Agent.StartAgent();
             Assert.True(Agent.IsAgentEnabled);
+        }
+
+        /// <summary>
+        /// Hands a collector reply to the running agent as its Send does with what HttpSendData
+        /// returns: decoded, read by the response manager, and the status acted on by the
+        /// communication service (its private HandleResponse, by reflection: test only).
+        /// </summary>
+        public IResponseCode Reply(string json)
+        {
+            object reply = JSONAdaptor.JSONFormatter.Instance.ToObject(json);
+            IResponseCode code = Agent.CommunicationService.CommProtocol.ResponseManager.SendResponse(reply);
+            typeof(AgentIPCService).GetMethod("HandleResponse", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(Agent.CommunicationService, new object[] { new CommunicationStatus(code, reply) });
+            return code;
         }
 
         public string Get(string path)

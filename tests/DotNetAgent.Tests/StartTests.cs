@@ -35,7 +35,7 @@ namespace AgentTests
 
             Assert.Equal(ResponseCodeType.LicenseExpired, fixture.RefusalCode);
             Assert.False(fixture.EnabledAfterRefusal);
-            Assert.Null(fixture.Agent.AgentService);
+            Assert.False(fixture.StartedAfterRefusal);
             string log = fixture.LogText();
             Assert.Contains("License expired", log);
             Assert.Contains("Agent shutdown.", log);
