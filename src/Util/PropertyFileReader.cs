@@ -35,13 +35,11 @@ namespace DotNetAgent.Util
                 StringDictionary properties = new StringDictionary();
                 foreach (string line in File.ReadAllLines(filePath))
                 {
-                    string sLine = line.Trim();
-                    int separator = sLine.IndexOf('=');
-                    if (sLine.StartsWith("#") || separator <= 0)
+                    string key, value;
+                    if (TryParseLine(line, out key, out value))
                     {
-                        continue;
+                        properties[key] = value;
                     }
-                    properties[sLine.Substring(0, separator).Trim()] = sLine.Substring(separator + 1).Trim();
                 }
                 return new PropertyFileReader(properties);
             }
@@ -49,6 +47,20 @@ namespace DotNetAgent.Util
             {
                 return null;
             }
+        }
+
+        /// <summary>
+        /// Splits a line at its first '='; a blank line, a # comment or a line without a key gives
+        /// false.
+        /// </summary>
+        internal static bool TryParseLine(string line, out string key, out string value)
+        {
+            string sLine = line.Trim();
+            int separator = sLine.IndexOf('=');
+            bool isProperty = !sLine.StartsWith("#") && separator > 0;
+            key = isProperty ? sLine.Substring(0, separator).Trim() : null;
+            value = isProperty ? sLine.Substring(separator + 1).Trim() : null;
+            return isProperty;
         }
 
         public bool IsKeyAvailable(string key)

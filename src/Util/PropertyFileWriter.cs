@@ -53,14 +53,8 @@ namespace DotNetAgent.Util
             HashSet<string> written = new HashSet<string>();
             for (int i = 0; i < lines.Count; i++)
             {
-                string line = lines[i].Trim();
-                int separator = line.IndexOf('=');
-                if (line.StartsWith("#") || separator <= 0)
-                {
-                    continue;
-                }
-                string key = line.Substring(0, separator).Trim();
-                if (properties.ContainsKey(key))
+                string key, value;
+                if (PropertyFileReader.TryParseLine(lines[i], out key, out value) && properties.ContainsKey(key))
                 {
                     lines[i] = key + "=" + properties[key];
                     written.Add(key);
