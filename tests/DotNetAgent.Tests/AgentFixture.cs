@@ -147,6 +147,23 @@ namespace AgentTests
             appFiles.Add(path);
         }
 
+        /// <summary>
+        /// A config manager over the folder whose apminsight.conf comes from another home: that
+        /// file is read from the agent home while the manager is built.
+        /// </summary>
+        public ConfigurationManager ManagerUnderHome(string home, string configDir)
+        {
+            Environment.SetEnvironmentVariable("CORECLR_EVSAVO_HOME", home);
+            try
+            {
+                return new ConfigurationManager(configDir);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("CORECLR_EVSAVO_HOME", Home);
+            }
+        }
+
         public void Handle(string path, RequestDelegate handler)
         {
             handlers[path] = handler;

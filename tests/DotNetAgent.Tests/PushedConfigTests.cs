@@ -172,18 +172,7 @@ namespace AgentTests
                 File.WriteAllLines(Path.Combine(home, "DotNetAgent", "apminsight.conf"), new[] { "license.key=" + AgentFixture.LicenseKey,
                     "apm.host=127.0.0.1:" + fixture.CollectorPort, "apm.protocol.https=" + (https ? "true" : "false") });
                 int connects = fixture.RecordsOf("connect").Count;
-                // apminsight.conf is read from the home while the manager is built.
-                ConfigurationManager manager;
-                Environment.SetEnvironmentVariable("CORECLR_EVSAVO_HOME", home);
-                try
-                {
-                    manager = new ConfigurationManager(appDir);
-                }
-                finally
-                {
-                    Environment.SetEnvironmentVariable("CORECLR_EVSAVO_HOME", fixture.Home);
-                }
-                ICommunicationStatus status = new AgentInstanceCommunicationProtocol(manager, "protocol", true).Connect(null);
+                ICommunicationStatus status = new AgentInstanceCommunicationProtocol(fixture.ManagerUnderHome(home, appDir), "protocol", true).Connect(null);
 
                 // Over https the stand-in (plain http) cannot answer and records nothing.
                 Assert.Equal(https ? ResponseCodeType.NotConnected : ResponseCodeType.LicenseExpired, status.Status.CodeType);

@@ -3,7 +3,6 @@ using System.IO;
 using System.Text.Json;
 using DotNetAgent.BasicTypes.Communication;
 using DotNetAgent.Communication;
-using DotNetAgent.Config;
 using Xunit;
 
 namespace AgentTests
@@ -51,18 +50,7 @@ namespace AgentTests
             int recorded = Directory.GetFiles(fixture.Records).Length;
             fixture.ReopenLog();
 
-            // apminsight.conf is read from the home while the manager is built.
-            ConfigurationManager manager;
-            Environment.SetEnvironmentVariable("CORECLR_EVSAVO_HOME", home);
-            try
-            {
-                manager = new ConfigurationManager(home);
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable("CORECLR_EVSAVO_HOME", fixture.Home);
-            }
-            var status = new AgentInstanceCommunicationProtocol(manager, "nokey", true).Connect(null);
+            var status = new AgentInstanceCommunicationProtocol(fixture.ManagerUnderHome(home, home), "nokey", true).Connect(null);
 
             Assert.Equal(ResponseCodeType.NotConnected, status.Status.CodeType);
             Assert.Equal(recorded, Directory.GetFiles(fixture.Records).Length);
