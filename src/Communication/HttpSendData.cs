@@ -99,7 +99,7 @@ namespace DotNetAgent.Communication
 
         private static bool ValidateCertificate(object sender, X509Certificate certificate, X509Chain chain, SslPolicyErrors sslPolicyErrors)
         {
-            return AgentUtility.IsLocalCollector || sslPolicyErrors == SslPolicyErrors.None;
+            return sslPolicyErrors == SslPolicyErrors.None;
         }
 
         public static IWebProxy GetWebProxy(string host, int port, string user, string password,string licenseKey)

@@ -34,7 +34,7 @@ namespace JSONAdaptor
             try
             {
                 fileStream = new FileStream(filePath, FileMode.Create, FileAccess.Write, FileShare.Read);
-                using (StreamWriter streamWriter = new StreamWriter(fileStream))
+                using (StreamWriter streamWriter = new StreamWriter(fileStream, leaveOpen: true))
                 {
                     streamWriter.Write(jsonString);
                     streamWriter.Flush();
@@ -70,7 +70,7 @@ namespace JSONAdaptor
             string jsonString = string.Empty;
             try
             {
-                FileStream fileStream = new FileStream(filePath, FileMode.Open);
+                FileStream fileStream = new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
                 using (StreamReader streamReader = new StreamReader(fileStream))
                 {
                     jsonString = streamReader.ReadToEnd();

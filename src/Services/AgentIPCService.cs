@@ -131,13 +131,15 @@ namespace DotNetAgent.Services
                     }
                     else
                     {
-                        // Any code other than NotConnected ends the loop here, including codes not
-                        // listed below.
+                        // Any code other than NotConnected, and NotConnected on the last attempt,
+                        // ends the loop here, including codes not listed below.
                         isTryState = false;
                         // handle unknown codes and when agent shutsdown
                         bool isInstanceIdUnable = true;
-                        // Codes that stopped the agent above are only logged.
-                        if (CommunicationStatus.Status.CodeType == ResponseCodeType.AgentDelete ||
+                        // Codes that stopped the agent above, and NotConnected on the last attempt
+                        // (stopped below), are only logged.
+                        if (CommunicationStatus.Status.CodeType == ResponseCodeType.NotConnected ||
+                            CommunicationStatus.Status.CodeType == ResponseCodeType.AgentDelete ||
                             CommunicationStatus.Status.CodeType == ResponseCodeType.AgentInvalid ||
                             CommunicationStatus.Status.CodeType == ResponseCodeType.AgentShutdown ||
                             CommunicationStatus.Status.CodeType == ResponseCodeType.Exception ||
@@ -173,9 +175,9 @@ namespace DotNetAgent.Services
                 }
             }
 
-            // Reached when the retries ran out, and also when retryCount is 10 and the loop ended
-            // for another reason.
-            if (retryCount >= 10)
+            // Reached when the retries ran out without a connection, and also when retryCount is
+            // 10 and the loop ended for another reason without one.
+            if (retryCount >= 10 && !isConnectionSucessful)
             {
                 AgentLogger.Instance.Log.CriticalError("Agent could not connect with service.");
                 ShutDownService();

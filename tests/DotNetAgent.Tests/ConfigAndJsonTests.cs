@@ -1,7 +1,9 @@
 using System;
+using System.Collections;
 using System.IO;
 using DotNetAgent.BasicTypes.Communication;
 using DotNetAgent.BasicTypes.Config;
+using DotNetAgent.BasicTypes.Protocol;
 using DotNetAgent.Communication;
 using DotNetAgent.Communication.Response;
 using DotNetAgent.Config;
@@ -10,8 +12,8 @@ using Xunit;
 namespace AgentTests
 {
     /// <summary>
-    /// The config job (PropertyFileReader under ConfigurationManager) and the reply decoding
-    /// (SimpleJSON under HttpResponseManager), each through its callers. Nothing here connects:
+    /// The config job (PropertyFileReader under ConfigurationManager), the reply decoding
+    /// (SimpleJSON under the response managers) and the JSON info file, each through its callers. Nothing here connects:
     /// no DotNetAgent.Instance, no HttpSendData.SendData; the reply string is decoded the way
     /// HttpSendData.SendData does it and handed to the response manager as Send does.
     /// </summary>
@@ -90,6 +92,44 @@ namespace AgentTests
             Assert.Equal(ResponseCodeType.NotConnected, code.CodeType);
             Assert.True(protocol.AgentInstanceInfo.IsInstanceManaged);
             Assert.Equal(500f, manager.GetCurrentConfig<IAPMApplicationConfig>().ApdexT, 3);
+        }
+
+        [Fact]
+        public void ConnectReplyWithoutDataOrWithCollectorInfoIsRead()
+        {
+            var protocol = new AgentInstanceCommunicationProtocol(ManagerOver("apdex.threshold=0.5"), "app", true);
+
+            IResponseCode code = protocol.ResponseManager.ConnectionResponse(JSONAdaptor.JSONFormatter.Instance.ToObject("{\"result\":true}"));
+            protocol.ResponseManager.ConnectionResponse(JSONAdaptor.JSONFormatter.Instance.ToObject(
+                "{\"result\":true,\"data\":{\"collector-info\":{\"host\":\"127.0.0.2\",\"port\":8443}}}"));
+
+            Assert.Equal(ResponseCodeType.Normal, code.CodeType);
+            Assert.Equal("127.0.0.2", ((IHttpCommunicationProtocol)protocol).CollectorInfo.ApmHost);
+            Assert.Equal(8443, ((IHttpCommunicationProtocol)protocol).CollectorInfo.ApmPort);
+        }
+
+        [Fact]
+        public void ServiceRepliesLeaveTheSharedCodesAloneAndAnUnknownCodeReadsAsNormal()
+        {
+            var ipc = new IPCResponseManager(null);
+
+            Assert.False(ipc.SendResponse("{\"result\":false,\"response-code\":920}").Result);
+            Assert.True(ipc.GetResponseCode(ResponseCodeType.ConfigUpdated).Result);
+            Assert.Equal(ResponseCodeType.Normal, ipc.SendResponse("{\"result\":true,\"response-code\":123}").CodeType);
+            Assert.Equal(ResponseCodeType.Normal, new MonitoringResponseManager(null).SendResponse(new Hashtable { { "response-code", 123 } }).CodeType);
+        }
+
+        [Fact]
+        public void InstanceIdsAreSavedToTheJsonFileAndReadBack()
+        {
+            string path = Path.Combine(root, "agent.info");
+            var saved = new AgentInfoReader(path);
+            saved.SetInstanceId("app", "id-1");
+            var read = new AgentInfoReader(path);
+
+            Assert.True(saved.SaveAgentInfo());
+            Assert.True(read.Initialize());
+            Assert.Equal("id-1", read.GetInstanceId("app"));
         }
     }
 }

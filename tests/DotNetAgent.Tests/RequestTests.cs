@@ -1,7 +1,16 @@
+using System;
 using System.Linq;
+using System.Reflection;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
 using System.Text.Json;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
 using DotNetAgent.BasicTypes;
+using DotNetAgent.BasicTypes.Exceptions;
+using DotNetAgent.Communication;
+using DotNetAgent.Util;
 using Xunit;
 
 namespace AgentTests
@@ -85,6 +94,32 @@ namespace AgentTests
             Assert.DoesNotContain("health", data.GetRawText());
             Assert.DoesNotContain("site", data.GetRawText());
             Assert.Equal(1, Metric(data, "")[0][3].GetInt32());
+        }
+
+        [Fact]
+        public void HttpsPostToALocalCollectorWithAnUntrustedCertificateFails()
+        {
+            using RSA key = RSA.Create(2048);
+            using X509Certificate2 certificate = new CertificateRequest("CN=127.0.0.1", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1)
+                .CreateSelfSigned(DateTimeOffset.Now.AddDays(-1), DateTimeOffset.Now.AddDays(1));
+            WebApplicationBuilder builder = WebApplication.CreateBuilder();
+            builder.WebHost.UseUrls("https://127.0.0.1:0").ConfigureKestrel(k => k.ConfigureHttpsDefaults(h => h.ServerCertificate = certificate));
+            using WebApplication collector = builder.Build();
+            collector.Run(context => context.Response.WriteAsync("{\"result\":true}"));
+            collector.StartAsync().GetAwaiter().GetResult();
+            // The agent's licence key marks a local collector (the cached value, set for the test).
+            FieldInfo local = typeof(AgentUtility).GetField("isLocalCollector", BindingFlags.NonPublic | BindingFlags.Static);
+            object before = local.GetValue(null);
+            local.SetValue(null, true);
+            try
+            {
+                Assert.Throws<NoConnectionException>(() => HttpSendData.SendData(collector.Urls.First() + "/arh/data", "[]", true, null));
+            }
+            finally
+            {
+                local.SetValue(null, before);
+                collector.StopAsync().GetAwaiter().GetResult();
+            }
         }
     }
 }

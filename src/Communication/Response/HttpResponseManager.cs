@@ -5,6 +5,7 @@ using DotNetAgent.BasicTypes.Communication;
 using DotNetAgent.BasicTypes.Protocol;
 using DotNetAgent.BasicTypes.Config;
 using DotNetAgent.BasicTypes.Exceptions;
+using DotNetAgent.Config;
 
 using WelreRel.DotNetAgent.Logging;
 
@@ -54,7 +55,7 @@ namespace DotNetAgent.Communication.Response
 
                 if (result)
                 {
-                    var data = responseToCheck[HttpResponseConstants.Data] as Hashtable;
+                    var data = responseToCheck[HttpResponseConstants.Data] as Hashtable ?? new Hashtable();
 
                     IResponseCode code = ProcessResponseCode(data);
                     if (code != null)
@@ -105,7 +106,10 @@ namespace DotNetAgent.Communication.Response
                 {
                     var collectorInfo = httpProtocol.ConfigManager.GetCurrentConfig<IAgentConfig>().CollectorInfo;
                     //Creating copy to not change in config
-                    httpProtocol.CollectorInfo = collectorInfo.Clone() as ICollectorInfo;
+                    var receivedInfo = collectorInfo.Clone() as CollectorInfo;
+                    receivedInfo.ApmHost = Convert.ToString(receivedCollectorInfo[HttpResponseConstants.Host]);
+                    receivedInfo.ApmPort = Convert.ToInt32(receivedCollectorInfo[HttpResponseConstants.Port]);
+                    httpProtocol.CollectorInfo = receivedInfo;
                     AgentLogger.Instance.Log.Info("CollectorInfo created.");
                     result = true;
                 }
@@ -150,7 +154,7 @@ namespace DotNetAgent.Communication.Response
                     }
 
                     Hashtable dataObject = dataDict as Hashtable;
-                    if (!dataObject.ContainsKey(HttpResponseConstants.ResponseCode))
+                    if (dataObject == null || !dataObject.ContainsKey(HttpResponseConstants.ResponseCode))
                     {
                         resCode = GetResponseCode(ResponseCodeType.Empty);
                     }
@@ -215,7 +219,7 @@ namespace DotNetAgent.Communication.Response
                             httpProtocol.AgentInstanceInfo.SaveAgentInfo();
                         }
                     }
-                    AgentLogger.Instance.Log.DebugFormat("Response code type {0}, Response code {1}, Response Message {2}", responseCode.CodeType.ToString(), responseCode.Code.ToString(), responseCode.Message);
+                    AgentLogger.Instance.Log.DebugFormat("Response code type {0}, Response code {1}, Response Message {2}", responseCode?.CodeType.ToString(), responseCode?.Code.ToString(), responseCode?.Message);
                 }
 
                 // Parse for "custom_config_info"

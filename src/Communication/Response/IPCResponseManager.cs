@@ -77,10 +77,10 @@ namespace DotNetAgent.Communication.Response
                 bool result = Convert.ToBoolean(resDict[HttpResponseConstants.Result]);
                 
 
-                responseFinal = GetResponseCode(Convert.ToInt32(resDict[HttpResponseConstants.ResponseCode]));
-                if (responseFinal != null)
+                IResponseCode code = GetResponseCode(Convert.ToInt32(resDict[HttpResponseConstants.ResponseCode]));
+                if (code != null)
                 {
-                    responseFinal.Result = result;
+                    responseFinal = new ResponseCode(code.Code, code.Message, code.CodeType, result);
                     AgentLogger.Instance.Log.DebugFormat("resCode: {0}, {1}", responseFinal.Result.ToString(), responseFinal.CodeType.ToString());
                 }
 

@@ -67,8 +67,8 @@ namespace DotNetAgent.Communication.Response
                 if (responseHashTable.ContainsKey("response-code"))
                 {
                     // The numeric code is matched against the shared table by its Code value, so a
-                    // server code of 920 maps to ConfigUpdated.
-                    responseCode = GetResponseCode(Convert.ToInt32(responseHashTable["response-code"]));
+                    // server code of 920 maps to ConfigUpdated; a code not in the table keeps Normal.
+                    responseCode = GetResponseCode(Convert.ToInt32(responseHashTable["response-code"])) ?? responseCode;
                     AgentLogger.Instance.Log.DebugFormat("Response code type {0}, Response code {1}, Response Message {2}", responseCode.CodeType.ToString(), responseCode.Code.ToString(), responseCode.Message);
                 }
             }
