@@ -45,19 +45,23 @@ namespace AutoUpdate
             if (!view.Config.IsValid())
                 return;
 
+            WebClient wc = null;
             try
             {
                 AgentLogger.Instance.Log.DebugFormat(" [UpdateAgent] Downloading latest agent..");
                 AgentLogger.Instance.Log.DebugFormat(" [UpdateAgent] {0}",view.Config.Uri);
-                WebClient wc = new WebClient();
-                wc.DownloadFileAsync(new Uri(view.Config.Uri), view.Config.FileName);
+                wc = new WebClient();
+                // Attached before the start, as a download may end before the call returns.
                 wc.DownloadProgressChanged += new DownloadProgressChangedEventHandler(wc_DownloadProgressChanged);
                 wc.DownloadFileCompleted += new AsyncCompletedEventHandler(wc_DownloadFileCompleted);
+                wc.DownloadFileAsync(new Uri(view.Config.Uri), view.Config.FileName);
             }
             catch (Exception e)
             {
                 // Only errors thrown while starting the download reach this point. Errors during
                 // the transfer come through wc_DownloadFileCompleted as e.Error.
+                if (wc != null)
+                    wc.Dispose();
                 RaiseDownloadFailedEvent(new UpdateApplicationErrorEventArgs(e));
             }
         }
@@ -79,10 +83,11 @@ namespace AutoUpdate
 
         /// <summary>
         /// A non-null e.Error means the transfer did not finish. Either way exactly one of
-        /// DownloadFailed or DownloadSuccess is raised.
+        /// DownloadFailed or DownloadSuccess is raised, after the web client is disposed.
         /// </summary>
         protected virtual void wc_DownloadFileCompleted(object sender, AsyncCompletedEventArgs e)
         {
+            ((WebClient)sender).Dispose();
             if (e.Error != null)
             {
                RaiseDownloadFailedEvent(new UpdateApplicationErrorEventArgs(e.Error));

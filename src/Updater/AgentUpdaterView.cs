@@ -148,8 +148,9 @@ namespace DotNetAgent.Updater
         }
 
         /// <summary>
-        /// Returns ERROR_SUCCESS unless a step throws; the helper steps catch their own errors, so
-        /// their failures do not change the status.
+        /// Returns ERROR_UPDATE_FAILED when a step throws or reports a failure. The helper steps
+        /// catch their own errors; a failed backup of the agent files stops the update before any
+        /// file is replaced.
         /// </summary>
         public static int SetNewAgent(string newAgentVersion, string agentZipPath)
         {
@@ -161,10 +162,14 @@ namespace DotNetAgent.Updater
                 // extract the zip file
                 ExtractZip(agentZipPath, agentHomePath);
                 // copy old agent files and replace new agent files and replace license file
-                Utility.BackUpAgentFiles(Utility.AgentStorePath);
-                BackUpAndCopyProfilerFiles(agentHomePath, agentDownloadPath);
-                CopyAgentFiles();
-                Utility.ReplaceAdditionalDepsDirectory();
+                if (!Utility.BackUpAgentFiles(Utility.AgentStorePath))
+                    return Constants.ERROR_UPDATE_FAILED;
+                if (!BackUpAndCopyProfilerFiles(agentHomePath, agentDownloadPath))
+                    status = Constants.ERROR_UPDATE_FAILED;
+                if (!CopyAgentFiles())
+                    status = Constants.ERROR_UPDATE_FAILED;
+                if (!Utility.ReplaceAdditionalDepsDirectory())
+                    status = Constants.ERROR_UPDATE_FAILED;
                 // replace license file
                 Utility.CopyFile(Utility.GetLicenseFilePath(agentDownloadPath), Utility.GetLicenseFilePath(agentHomePath), true);
             }
@@ -178,9 +183,10 @@ namespace DotNetAgent.Updater
 
         /// <summary>
         /// Renames the existing 64- and 32-bit profiler DLLs before copying, so the old files
-        /// remain as backups.
+        /// remain as backups. A file whose backup fails is not replaced; returns false when a
+        /// backup or a copy fails.
         /// </summary>
-        private static void BackUpAndCopyProfilerFiles(string agentHomePath, string agentDownloadPath)
+        private static bool BackUpAndCopyProfilerFiles(string agentHomePath, string agentDownloadPath)
         {
             try
             {
@@ -191,29 +197,32 @@ namespace DotNetAgent.Updater
                 string existingProfileAgent32Path = Utility.GetProfilerDLLPath(agentHomePath, "ClrProfilerAgent.dll", false);
                 // backup existing profile agent dlls.
                 AgentLogger.Instance.Log.Debug("Backing up profiler files..");
-                Utility.RenameFile(existingProfileAgent64Path);
-                Utility.RenameFile(existingProfileAgent32Path);
+                bool isProfiler64BackedUp = Utility.RenameFile(existingProfileAgent64Path);
+                bool isProfiler32BackedUp = Utility.RenameFile(existingProfileAgent32Path);
                 // copy new profile agent dlls
                 AgentLogger.Instance.Log.Debug("Copying new profiler files..");
-                Utility.CopyFile(newProfileAgent64Path, existingProfileAgent64Path, true);
-                Utility.CopyFile(newProfileAgent32Path, existingProfileAgent32Path, true);
+                bool isProfiler64Copied = isProfiler64BackedUp && Utility.CopyFile(newProfileAgent64Path, existingProfileAgent64Path, true);
+                bool isProfiler32Copied = isProfiler32BackedUp && Utility.CopyFile(newProfileAgent32Path, existingProfileAgent32Path, true);
+                return isProfiler64Copied && isProfiler32Copied;
             }
             catch (Exception e)
             {
                 AgentLogger.Instance.Log.ErrorFormat("Ex: {0}", e.ToString());
+                return false;
             }
         }
 
-        private static void CopyAgentFiles()
+        private static bool CopyAgentFiles()
         {
             try
             {
                 AgentLogger.Instance.Log.Debug("Copying new agent files..");
-                Utility.CopyFiles(Utility.AgentDownloadStorePath, Utility.AgentStorePath);
+                return Utility.CopyFiles(Utility.AgentDownloadStorePath, Utility.AgentStorePath);
             }
             catch (Exception e)
             {
                 AgentLogger.Instance.Log.ErrorFormat("Ex: {0}", e.ToString());
+                return false;
             }
         }
     }

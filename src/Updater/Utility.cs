@@ -256,10 +256,10 @@ namespace DotNetAgent.Updater
             bool isFileCopied = false;
             try
             {
-                isFileCopied = true;
                 if (!File.Exists(sourceFilePath))
-                    return isFileCopied;
+                    return true;
                 File.Copy(sourceFilePath, destinationFilePath, overwrite);
+                isFileCopied = true;
             }
             catch (Exception Ex)
             {
@@ -334,14 +334,16 @@ namespace DotNetAgent.Updater
         {
 
             // The downloaded folder is moved rather than copied, so it no longer exists in the
-            // download path afterwards.
+            // download path afterwards. The installed folder is kept there as additionalDeps_bkp
+            // and moved back when the new one does not take its place.
             string tempAdditionalDepsDirectoryPath = GetAdditionalDepsDirectoryPath(GetAgentDownloadPath());
             string oldAdditionalDepsDirectoryPath = GetAdditionalDepsDirectoryPath(AgentUtility.GetAgentHomePath());
+            string backupAdditionalDepsDirectoryPath = tempAdditionalDepsDirectoryPath + "_bkp";
             bool isAdditionalDepsDirectoryUpdated = false;
             try
             {
                 if (Directory.Exists(oldAdditionalDepsDirectoryPath))
-                    Directory.Delete(oldAdditionalDepsDirectoryPath, true);
+                    Directory.Move(oldAdditionalDepsDirectoryPath, backupAdditionalDepsDirectoryPath);
 
                 Directory.Move(tempAdditionalDepsDirectoryPath, oldAdditionalDepsDirectoryPath);
 
@@ -353,6 +355,8 @@ namespace DotNetAgent.Updater
             catch (Exception Ex)
             {
                 AgentLogger.Instance.Log.ErrorFormat("Ex: {0}", Ex);
+                if (!Directory.Exists(oldAdditionalDepsDirectoryPath) && Directory.Exists(backupAdditionalDepsDirectoryPath))
+                    Directory.Move(backupAdditionalDepsDirectoryPath, oldAdditionalDepsDirectoryPath);
             }
             return isAdditionalDepsDirectoryUpdated;
         }
@@ -370,7 +374,8 @@ namespace DotNetAgent.Updater
                 IEnumerable<string> fileEnumerator = Directory.EnumerateFiles(directoryPath, "*.dll", SearchOption.AllDirectories);
                 foreach (String path in fileEnumerator)
                 {
-                    RenameFile(path);
+                    if (!RenameFile(path))
+                        return isBackupCompleted;
                 }
                 isBackupCompleted = true;
             }
@@ -384,8 +389,9 @@ namespace DotNetAgent.Updater
         /**
          * Contains information about the copy files.
          */
-        public static void CopyFiles(string sourceDirectory, string destinationDirectory)
+        public static bool CopyFiles(string sourceDirectory, string destinationDirectory)
         {
+            bool isFilesCopied = true;
             try
             {
                 IEnumerable<string> fileEnumerator = Directory.EnumerateFiles(sourceDirectory, "*.dll", SearchOption.AllDirectories);
@@ -397,13 +403,15 @@ namespace DotNetAgent.Updater
                     string destinationFilePath = Path.GetDirectoryName(destinationFolderPath);
                     if (!Directory.Exists(destinationFilePath))
                         Directory.CreateDirectory(destinationFilePath);
-                    CopyFile(path, destinationFolderPath, true);
+                    isFilesCopied &= CopyFile(path, destinationFolderPath, true);
                 }
             }
             catch (Exception Ex)
             {
+                isFilesCopied = false;
                 AgentLogger.Instance.Log.ErrorFormat("Ex: {0}", Ex);
             }
+            return isFilesCopied;
         }
 
         /**

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
@@ -6,7 +7,9 @@ using System.Reflection;
 using System.Text.Json;
 using System.Threading;
 using Microsoft.AspNetCore.Http;
+using AutoUpdate;
 using DotNetAgent.Communication.Response;
+using DotNetAgent.Updater;
 using Xunit;
 
 namespace AgentTests
@@ -41,9 +44,9 @@ namespace AgentTests
 
         /// <summary>
         /// The package as the updater unpacks it into the agent home: dotnet_core/Agent holding
-        /// the agent and profiler files, additionalDeps and the licence text.
+        /// the agent and profiler files, additionalDeps (unless left out) and the licence text.
         /// </summary>
-        private static byte[] Package()
+        private static byte[] Package(bool withAdditionalDeps = true)
         {
             MemoryStream zip = new MemoryStream();
             using (ZipArchive archive = new ZipArchive(zip, ZipArchiveMode.Create, true))
@@ -52,7 +55,7 @@ namespace AgentTests
                     ("store/x64/netcoreapp2.0/dotnetagent/1.0.0/lib/netstandard2.0/DotNetAgent.dll", "new agent"),
                     ("x64/ClrProfilerAgent.dll", "new profiler"),
                     ("additionalDeps/DotNetAgent/shared/Microsoft.NETCore.App/10.0.0/DotNetAgent.deps.json", "{}"),
-                    ("License.txt", "new licence") })
+                    ("License.txt", "new licence") }.Where(entry => withAdditionalDeps || !entry.Item1.StartsWith("additionalDeps")))
                 {
                     using (StreamWriter writer = new StreamWriter(archive.CreateEntry("dotnet_core/Agent/" + entry.Item1).Open()))
                         writer.Write(entry.Item2);
@@ -68,10 +71,7 @@ namespace AgentTests
         /// </summary>
         private void StartWithDownloadHost(string host)
         {
-            Directory.CreateDirectory(store);
-            File.WriteAllText(Path.Combine(store, "DotNetAgent.dll"), "old agent");
-            Directory.CreateDirectory(profiler);
-            File.WriteAllText(Path.Combine(profiler, "ClrProfilerAgent.dll"), "old profiler");
+            InstallOldAgent();
             string conf = Path.Combine(fixture.Home, "DotNetAgent", "apminsight.conf");
             File.WriteAllLines(conf, File.ReadAllLines(conf).Where(l => !l.StartsWith("agent.download.host="))
                 .Concat(new[] { "agent.download.host=" + host }));
@@ -84,6 +84,14 @@ namespace AgentTests
                 field.SetValue(manager, Delegate.Combine(((Delegate)field.GetValue(manager)).GetInvocationList()
                     .Where(handler => handler.Target == fixture.Agent.AgentService).ToArray()));
             }
+        }
+
+        private void InstallOldAgent()
+        {
+            Directory.CreateDirectory(store);
+            File.WriteAllText(Path.Combine(store, "DotNetAgent.dll"), "old agent");
+            Directory.CreateDirectory(profiler);
+            File.WriteAllText(Path.Combine(profiler, "ClrProfilerAgent.dll"), "old profiler");
         }
 
         private string[] Info()
@@ -147,6 +155,67 @@ namespace AgentTests
             finally
             {
                 fixture.Reply(Cancel);
+            }
+        }
+
+        /// <summary>
+        /// Runs a posted callback at once, so a download that fails as it starts ends before
+        /// DownloadNewVersion returns.
+        /// </summary>
+        private class InlineContext : SynchronizationContext
+        {
+            public override void Post(SendOrPostCallback callback, object state)
+            {
+                callback(state);
+            }
+        }
+
+        [Fact]
+        public void DownloadThatEndsAtOnceStillRaisesItsOutcome()
+        {
+            AgentUpdaterView view = new AgentUpdaterView(new Dictionary<string, string> {
+                { "uri", "http://127.0.0.1:1/agent.zip" }, { "filename", Path.Combine(fixture.Root, "no-folder", "agent.zip") } });
+            UpdateApplicationController controller = UpdateApplicationController.CreateController(view);
+            UpdateApplicationErrorEventArgs failure = null;
+            controller.DownloadFailed += (sender, e) => failure = e;
+            SynchronizationContext previous = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(new InlineContext());
+            try
+            {
+                controller.DownloadNewVersion();
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(previous);
+            }
+            Assert.NotNull(failure);
+        }
+
+        /// <summary>
+        /// The install step with a package that lacks additionalDeps, over a profiler backup left
+        /// by an earlier update: it fails, and the installed profiler and additionalDeps stay.
+        /// </summary>
+        [Fact]
+        public void InstallThatCannotBackUpOrReplaceFailsAndKeepsTheInstalledFiles()
+        {
+            string zip = Path.Combine(fixture.Root, "no-deps.zip");
+            string deps = Path.Combine(fixture.Home, "additionalDeps", "DotNetAgent");
+            File.WriteAllBytes(zip, Package(false));
+            InstallOldAgent();
+            File.WriteAllText(Path.Combine(profiler, "ClrProfilerAgent_bkp.dll"), "older profiler");
+            Directory.CreateDirectory(deps);
+            File.WriteAllText(Path.Combine(deps, "old.json"), "{}");
+            try
+            {
+                Assert.Equal(Constants.ERROR_UPDATE_FAILED, AgentUpdaterView.SetNewAgent("4.8", zip));
+                Assert.Equal("old profiler", File.ReadAllText(Path.Combine(profiler, "ClrProfilerAgent.dll")));
+                Assert.True(File.Exists(Path.Combine(deps, "old.json")));
+            }
+            finally
+            {
+                Directory.Delete(Path.Combine(fixture.Home, "dotnet_core"), true);
+                foreach (string backup in Directory.GetFiles(fixture.Home, "*_bkp.dll", SearchOption.AllDirectories))
+                    File.Delete(backup);
             }
         }
     }
