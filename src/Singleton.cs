@@ -8,9 +8,9 @@ namespace DotNetAgent
 
         public Singleton(T instance)
         {
-            this.instance = instance;
-            // Replaces the argument. CreateInstance runs before the derived constructor body.
-            this.instance = this.CreateInstance();
+            // The argument is the fallback when CreateInstance yields none. CreateInstance runs
+            // before the derived constructor body.
+            this.instance = this.CreateInstance() ?? instance;
         }
 
         public T Instance

@@ -580,9 +580,8 @@ namespace DotNetAgent.BasicTypes
             if (string.IsNullOrEmpty(dayOfWeek))
                 return DayOfWeek.Sunday;
 
-            // ToLower follows the current culture, so a culture with different casing rules could
-            // turn valid input into no match.
-            switch (dayOfWeek.ToLower())
+            // ToLowerInvariant, so the culture's casing rules cannot turn valid input into no match.
+            switch (dayOfWeek.ToLowerInvariant())
             {
                 case "sunday":
                 case "sun":

@@ -291,8 +291,9 @@ namespace DotNetAgent.Config
                 if (File.Exists(confFile))
                     agentConfigProp = PropertyFileReader.ReadFromFile(confFile);
 
+                // A copied instance has no reader, so no key of the file is reported.
                 if (agentConfigProp == null)
-                    agentConfigProp = new PropertyFileReader(new StringDictionary());
+                    return new Dictionary<string, object>();
 
                 Dictionary<string, object> hiddenMap = new Dictionary<string, object>();
                 if (agentConfigProp.Properties.ContainsKey("agent.polling.interval"))

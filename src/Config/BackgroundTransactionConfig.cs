@@ -64,8 +64,7 @@ namespace DotNetAgent.Config
         }
 
         /// <summary>
-        /// Starts at 1 and is reset to 1 by UpdateMultiplier(null); a value of 0 would make the
-        /// copy path throw on division.
+        /// Starts at 1 and is reset to 1 by UpdateMultiplier(null).
         /// </summary>
         private int samplingFactorMultiplier = 1; 
         public int TrackingRequestInterval
@@ -152,11 +151,11 @@ namespace DotNetAgent.Config
             {
                 this.BackgroundTransaction = bgTransactionConfig.BackgroundTransaction;
                 this.IsTraceEnabled = bgTransactionConfig.IsTraceEnabled;
-                // Undoes the millisecond and multiplier scaling of the source's getters, so the
-                // raw fields match the source's fields. Integer division truncates when the source
-                // multiplier differs from this one.
+                // Undoes the millisecond scaling of the source's getter and takes the raw interval
+                // from its server map (without its multiplier), so the raw fields match the source's
+                // fields.
                 this.traceT = bgTransactionConfig.TraceThreshold / 1000F;
-                this.transactionTrackingRequestInterval = bgTransactionConfig.TrackingRequestInterval / samplingFactorMultiplier;
+                this.transactionTrackingRequestInterval = Convert.ToInt32(bgTransactionConfig.ServerConfigMap["bgtransaction.tracking.request.interval"]);
                 this.EnableWebServices = bgTransactionConfig.EnableWebServices;
             }
         }

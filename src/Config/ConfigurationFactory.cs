@@ -42,8 +42,7 @@ namespace DotNetAgent.Config
         }
 
         /// <summary>
-        /// Builds a copy of an existing config. IUpdaterConfig has no branch here, so it returns
-        /// null for that type.
+        /// Builds a copy of an existing config, for the same interface types as the file overload.
         /// </summary>
         public static T GetConfigInstance(T config)
         {
@@ -67,6 +66,10 @@ namespace DotNetAgent.Config
             else if (typeof(T) == typeof(IBackgroundTransactionConfig))
             {
                 defaultConfig = new BackgroundTransactionConfig(config as IBackgroundTransactionConfig);
+            }
+            else if (typeof(T) == typeof(IUpdaterConfig))
+            {
+                defaultConfig = new DotNetAgentUpdaterConfig(config as IUpdaterConfig);
             }
 
             return (defaultConfig as T);

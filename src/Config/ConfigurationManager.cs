@@ -259,7 +259,7 @@ namespace DotNetAgent.Config
         // The handler is copied into a local before the null check so that a subscriber removed by
         // another thread in between does not clear it mid-check.
         EventHandler<EventArgs> handler = ConfigRefreshed;
-        if (handler != null) { ConfigRefreshed(this, EventArgs.Empty); }
+        if (handler != null) { handler(this, EventArgs.Empty); }
         // The debug timer is checked after the listeners have refreshed and the event has fired,
         // so it reads the flag as it was just loaded from disk.
         CheckDebugModeTimer();

@@ -69,6 +69,7 @@ namespace DotNetAgent.Util
             }
             catch (Exception)
             {
+                return null;
             }
             return new ListFileReader(list);
         }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.IO;
 using DotNetAgent.BasicTypes.Communication;
 using DotNetAgent.BasicTypes.Config;
@@ -18,12 +19,14 @@ namespace AgentTests
     [Collection("agent")]
     public class ConfigAndJsonTests : IDisposable
     {
+        private readonly AgentFixture fixture;
         private readonly string root = Path.Combine(Path.GetTempPath(), "cfgjson-" + Guid.NewGuid().ToString("N"));
         private readonly string appDir;
 
         // The agent folder (apminsight.conf, instance info) is the fixture's temporary home.
         public ConfigAndJsonTests(AgentFixture fixture)
         {
+            this.fixture = fixture;
             appDir = Directory.CreateDirectory(Path.Combine(root, "app")).FullName;
         }
 
@@ -54,6 +57,29 @@ namespace AgentTests
             Assert.Equal(2000f, config.TrackMetricInterval, 3);
             Assert.True(config.TidyUrlPattern);                 // default false
             Assert.Equal(30, config.TransactionStoreBucketSize); // "abc" -> default 30
+        }
+
+        [Fact]
+        public void PreviousConfigsAreTrueCopiesAndAModifiedUpdaterFileIsReloaded()
+        {
+            string home = Path.Combine(root, "home");
+            Directory.CreateDirectory(Path.Combine(home, "DotNetAgent"));
+            ConfigurationManager manager = fixture.ManagerUnderHome(home, appDir);
+            bool refreshed = false;
+            manager.ConfigRefreshed += (s, e) => refreshed = true;
+
+            // The copy into the previous config keeps the raw interval (1), not the scaled one.
+            manager.UpdateMultiplier(new Hashtable { { "bgtransaction.tracking.request.interval", 3 } });
+            manager.UpdateConfigFromServer(new Hashtable());
+            Assert.Equal(3, manager.GetCurrentConfig<IBackgroundTransactionConfig>().TrackingRequestInterval);
+            Assert.Equal(1, manager.GetPrevConfig<IBackgroundTransactionConfig>().TrackingRequestInterval);
+
+            // update.conf in the agent folder, written after the manager was built.
+            string update = Path.Combine(home, "DotNetAgent", "update.conf");
+            File.WriteAllText(update, "autoupgrade.enabled=true");
+            File.SetLastWriteTimeUtc(update, DateTime.UtcNow.AddMinutes(1));
+            manager.RefreshConfiguration();
+            Assert.True(refreshed);
         }
 
         [Fact]

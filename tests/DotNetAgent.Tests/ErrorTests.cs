@@ -8,6 +8,7 @@ using Microsoft.AspNetCore.Mvc.Controllers;
 using Microsoft.AspNetCore.Routing;
 using DotNetAgent.Instrumenter.Factories.Web;
 using DotNetAgent.Sequences;
+using DotNetAgent.Util.StackTraces;
 using Xunit;
 
 namespace AgentTests
@@ -84,6 +85,15 @@ namespace AgentTests
             Assert.Equal("System.ArgumentException", handled.GetProperty("err_clz").GetString());
             Assert.Equal("bad input", handled.GetProperty("str").GetString());
             Assert.Equal(typeof(ErrorTests).FullName + "+<>c", handled.GetProperty("st")[0][0].GetString());
+        }
+
+        [Fact]
+        public void ThreadStackTraceLeavesOutFrameworkFrames()
+        {
+            ThreadStackTraceModel model = new ThreadStackTraceModel(30, new StackTrace(true));
+
+            Assert.Equal(nameof(ThreadStackTraceLeavesOutFrameworkFrames), model.Frames[0].RawMethodName);
+            Assert.DoesNotContain(model.Frames, frame => frame.AssemblyName.StartsWith("System."));
         }
 
         /// <summary>

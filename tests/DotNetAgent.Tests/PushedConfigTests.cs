@@ -1,8 +1,10 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text.Json;
 using System.Text.RegularExpressions;
+using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Http;
 using DotNetAgent;
@@ -15,6 +17,7 @@ using DotNetAgent.Config;
 using DotNetAgent.Config.Rules;
 using DotNetAgent.Util;
 using WelreRel.DotNetAgent.Logging;
+using WelreRel.DotNetAgent.Logging.Log.LogEventHandler;
 using Xunit;
 
 namespace AgentTests
@@ -158,6 +161,52 @@ namespace AgentTests
             {
                 fixture.ReopenLog();
             }
+        }
+
+        [Fact]
+        public void FallbackLoggerIsConfiguredAndUpdatedWithoutForwardingToItself()
+        {
+            FieldInfo cached = typeof(AgentLogger).GetField("agentLogger", BindingFlags.NonPublic | BindingFlags.Static);
+            object logger = cached.GetValue(null);
+            IAPMApplicationConfig config = fixture.Agent.ConfigManager.GetCurrentConfig<IAPMApplicationConfig>();
+            try
+            {
+                // A framework other than the custom logger, chosen before the first Instance.
+                cached.SetValue(null, null);
+                AgentLoggerBootStrapper.InitializeLogger(eLoggerFramework.eNLog);
+                AgentLoggerBootStrapper.ConfigureLogger(AgentLogger.Instance, AgentLoggerConfig.Instance, config);
+                AgentLogger.Instance.UpdateLogLevel(config, config);
+                Assert.IsType<AgentLogger>(AgentLogger.Instance);
+                Assert.True(AgentLogger.Instance.IsLogEnabled);
+            }
+            finally
+            {
+                AgentLoggerBootStrapper.InitializeLogger(eLoggerFramework.eCustomLogger);
+                cached.SetValue(null, logger);
+            }
+        }
+
+        [Fact]
+        public void AFullLogFileGivesWayToTheOldestOnceTheFileCountIsReached()
+        {
+            string dir = Directory.CreateDirectory(Path.Combine(root, "rotate")).FullName;
+            BasicFileLogEventHandler handler = new BasicFileLogEventHandler(Path.Combine(dir, "agent.log"), 1, 3);
+            Func<string> text = () => string.Join("\n", Directory.GetFiles(dir).Select(f =>
+            {
+                using (StreamReader reader = new StreamReader(new FileStream(f, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+                    return reader.ReadToEnd();
+            }));
+            // A file is full after one line; each message is written well after the one before.
+            for (int i = 1; i <= 5; i++)
+            {
+                handler.Log("test", 3, "INFO", "message " + i, 1);
+                AgentFixture.WaitUntil(() => text().Contains("message " + i), 10000);
+                Thread.Sleep(50);
+            }
+            handler.Shutdown();
+
+            Assert.Equal(3, Directory.GetFiles(dir).Length);
+            Assert.Equal(new[] { false, false, true, true, true }, Enumerable.Range(1, 5).Select(i => text().Contains("message " + i)));
         }
 
         [Fact]

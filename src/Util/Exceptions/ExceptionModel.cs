@@ -46,16 +46,16 @@ namespace DotNetAgent.Util.Exceptions
 
         public ExceptionModel(string message, string exceptionType, string exceptionLevel) : this (message, exceptionType)
         {
-            this.exceptionLevel = exceptionLevel;
+            this.exceptionLevel = string.IsNullOrEmpty(exceptionLevel) ? FATAL : exceptionLevel;
         }
 
         /// <summary>
         /// Chains to the exception constructor first, so the level passed here overwrites the
-        /// default set in Initialize.
+        /// default set in Initialize unless it is null or empty.
         /// </summary>
         public ExceptionModel(System.Exception ex, string exceptionLevel, bool bCopyStack = true) : this(ex, bCopyStack)
         {
-            this.exceptionLevel = exceptionLevel;
+            this.exceptionLevel = string.IsNullOrEmpty(exceptionLevel) ? FATAL : exceptionLevel;
         }
 
         private void Initialize(System.Exception ex, bool bCopyStack = true)

@@ -72,7 +72,7 @@ namespace DotNetAgent.Util.StackTraces
                     for (int i = 0; i < frames.Length; i++)
                     {
                         StackFrameModel ft0 = new StackFrameModel(frames[i]);
-                        if (ft0.IsDotNetProfilerFrame)
+                        if (ft0.IsDotNetProfilerFrame || IsIgnoreFrame(ft0))
                         {
                             continue;
                         }

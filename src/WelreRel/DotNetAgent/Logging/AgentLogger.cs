@@ -46,11 +46,13 @@ namespace WelreRel.DotNetAgent.Logging
         }
 
         /// <summary>
-        /// Forwards to the cached instance and mirrors its enabled flag afterwards.
+        /// Forwards to the cached instance and mirrors its enabled flag afterwards. The fallback is
+        /// that instance itself and has nothing to configure.
         /// </summary>
         public void ConfigureLogger(ILoggerConfig loggerConfig, IAgentLogConfig config)
         {
-            agentLogger.ConfigureLogger(loggerConfig, config);
+            if (agentLogger != this)
+                agentLogger.ConfigureLogger(loggerConfig, config);
             IsLogEnabled = agentLogger.IsLogEnabled;
         }
 
@@ -61,7 +63,8 @@ namespace WelreRel.DotNetAgent.Logging
         public void UpdateLogLevel(IAgentLogConfig prevConfig, IAgentLogConfig currentConfig)
         {
             IsLogEnabled = currentConfig.EnableLogs;
-            agentLogger.UpdateLogLevel(prevConfig, currentConfig);
+            if (agentLogger != this)
+                agentLogger.UpdateLogLevel(prevConfig, currentConfig);
         }
     }
 }

@@ -95,11 +95,12 @@ namespace WelreRel.DotNetAgent.Logging.Log.LogEventHandler
                 String indexableName = Path.GetFileNameWithoutExtension(actualFileName);
 
                 String[] dFiles = Directory.GetFiles(dirPath, "*" + indexableName + "*", SearchOption.TopDirectoryOnly);
-                // Once at least maxFileCount files containing the base name exist, the one at
-                // index maxFileCount - 1 is deleted and reused as the new target.
+                // Once at least maxFileCount files containing the base name exist, the one written
+                // longest ago is deleted and reused as the new target.
                 if (dFiles != null && dFiles.Length >= maxFileCount && maxFileCount > 0)
                 {
-                    filename = dFiles[(maxFileCount - 1)];
+                    Array.Sort(dFiles, (a, b) => File.GetLastWriteTimeUtc(a).CompareTo(File.GetLastWriteTimeUtc(b)));
+                    filename = dFiles[0];
                     File.Delete(filename);
                 }
                 else

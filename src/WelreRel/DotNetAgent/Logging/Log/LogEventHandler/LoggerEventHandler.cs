@@ -62,6 +62,8 @@ namespace WelreRel.DotNetAgent.Logging.Log.LogEventHandler
 
         protected void DispatchMessages()
         {
+            // The dispatcher keeps its own reference: Dispose may null the field while it drains.
+            ConcurrentQueue<LoggerMessage> q = this.q;
             while (alive)
             {
                 while (q.Count != 0 && alive)
@@ -75,10 +77,10 @@ namespace WelreRel.DotNetAgent.Logging.Log.LogEventHandler
                 {
                     lock (q)
                     {
-                        // The count is rechecked under the same lock that Log pulses under. A
-                        // message enqueued before the wait is seen here, and one enqueued after it
-                        // triggers a pulse.
-                        if (q.Count == 0) Monitor.Wait(q);
+                        // The count and alive are rechecked under the same lock that Log and
+                        // Shutdown pulse under. A message or shutdown before the wait is seen here,
+                        // and one after it triggers a pulse.
+                        if (q.Count == 0 && alive) Monitor.Wait(q);
                     }
                 }
             }
