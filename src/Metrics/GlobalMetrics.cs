@@ -1,11 +1,12 @@
 using DotNetAgent.BasicTypes.Metrics;
 using DotNetAgent.Metrics.MetricData;
+using System.Threading;
 
 namespace DotNetAgent.Metrics
 {
     /// <summary>
-    /// Lazy singleton holding the shared apdex, background and response-time metrics. The null
-    /// checks have no lock, so two threads can each create an instance.
+    /// Lazy singleton holding the shared apdex, background and response-time metrics. Two threads
+    /// may each create an instance, but only the first one stored is kept and returned.
     /// </summary>
     public class GlobalMetrics
     {
@@ -20,7 +21,7 @@ namespace DotNetAgent.Metrics
             get
             {
                 if (globalMetric == null)
-                    globalMetric = new GlobalMetrics();
+                    Interlocked.CompareExchange(ref globalMetric, new GlobalMetrics(), null);
 
                 return globalMetric;
             }
@@ -40,7 +41,7 @@ namespace DotNetAgent.Metrics
             get
             {
                 if (i_apdexMetric == null)
-                    i_apdexMetric = new Metric(new MetricNameHolder(MetricConstants.I_METRIC_NAMESPACE, MetricConstants.APDEX), new ApdexMetricData(500));
+                    Interlocked.CompareExchange(ref i_apdexMetric, new Metric(new MetricNameHolder(MetricConstants.I_METRIC_NAMESPACE, MetricConstants.APDEX), new ApdexMetricData(500)), null);
                 
                 return i_apdexMetric;
             }
@@ -51,7 +52,7 @@ namespace DotNetAgent.Metrics
             get
             {
                 if (i_bg_apdexMetric == null)
-                    i_bg_apdexMetric = new Metric(new MetricNameHolder(MetricConstants.I_METRIC_NAMESPACE, MetricConstants.BACKGROUND), new BackgroundMetricData());
+                    Interlocked.CompareExchange(ref i_bg_apdexMetric, new Metric(new MetricNameHolder(MetricConstants.I_METRIC_NAMESPACE, MetricConstants.BACKGROUND), new BackgroundMetricData()), null);
 
                 return i_bg_apdexMetric;
             }
@@ -62,7 +63,7 @@ namespace DotNetAgent.Metrics
             get
             {
                 if (i_response_time == null)
-                    i_response_time = new Metric(new MetricNameHolder(MetricConstants.I_METRIC_NAMESPACE, MetricConstants.RESPONSETIME), new ResponseTimeMetricData());
+                    Interlocked.CompareExchange(ref i_response_time, new Metric(new MetricNameHolder(MetricConstants.I_METRIC_NAMESPACE, MetricConstants.RESPONSETIME), new ResponseTimeMetricData()), null);
                 
                 return i_response_time;
             }
@@ -81,7 +82,7 @@ namespace DotNetAgent.Metrics
                 {
                     IMetric apdexMetric = Instance.I_APDEX;
                     IApdexMetricData actualApdexData = apdexMetric.MetricData as IApdexMetricData;
-                    i_compositeMetric = new Metric(new MetricNameHolder(MetricConstants.I_METRIC_NAMESPACE, MetricConstants.APDEX), new CompositeMetricData(actualApdexData));
+                    Interlocked.CompareExchange(ref i_compositeMetric, new Metric(new MetricNameHolder(MetricConstants.I_METRIC_NAMESPACE, MetricConstants.APDEX), new CompositeMetricData(actualApdexData)), null);
                 }
                 return i_compositeMetric;
             }
@@ -98,7 +99,7 @@ namespace DotNetAgent.Metrics
                 {
                     IMetric bgApdexMetric = Instance.I_BG_APDEX;
                     IApdexMetricData actualApdexData = bgApdexMetric.MetricData as IApdexMetricData;
-                    i_bg_compositeMetric = new Metric(new MetricNameHolder(MetricConstants.I_METRIC_NAMESPACE, MetricConstants.BACKGROUND), new CompositeMetricData(actualApdexData));
+                    Interlocked.CompareExchange(ref i_bg_compositeMetric, new Metric(new MetricNameHolder(MetricConstants.I_METRIC_NAMESPACE, MetricConstants.BACKGROUND), new CompositeMetricData(actualApdexData)), null);
                 }
                 return i_bg_compositeMetric;
             }

@@ -5,6 +5,7 @@ using DotNetAgent.BasicTypes.Metrics;
 using DotNetAgent.BasicTypes.Protocol;
 using WelreRel.DotNetAgent.Logging;
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 
 namespace DotNetAgent.Metrics
@@ -25,9 +26,9 @@ namespace DotNetAgent.Metrics
         private volatile bool isMetricStoreLimitReached = false;
         private volatile bool isApdexMetricStoreLimitReached = false;
 
-        // metric dictionary
-        private volatile Dictionary<string, IMetric> metricDictionary = new Dictionary<string, IMetric>(100);
-        private volatile Dictionary<string, IMetric> metricDictionaryForApdex = new Dictionary<string, IMetric>(100);
+        // metric dictionary; request threads add to it while the sender thread reads and clears it
+        private volatile ConcurrentDictionary<string, IMetric> metricDictionary = new ConcurrentDictionary<string, IMetric>(Environment.ProcessorCount, 100);
+        private volatile ConcurrentDictionary<string, IMetric> metricDictionaryForApdex = new ConcurrentDictionary<string, IMetric>(Environment.ProcessorCount, 100);
 
         #endregion Properties
 
@@ -209,8 +210,8 @@ namespace DotNetAgent.Metrics
             if (metricDictionaryForApdex.Count > GetApdexOverFlowBucketSize(config.MetricStoreBucketSize))
                 return null;
             IMetric metric = new Metric(metricName, metricData);
-            metricDictionaryForApdex[metricName.NameSpace] = metric;
-            return metric;
+            // An entry another thread stored first is kept, and that one is returned.
+            return metricDictionaryForApdex.GetOrAdd(metricName.NameSpace, metric);
         }
         private IMetric CreateMetric(IMetricNameHolder metricName, IMetricData metricData, bool update, IAPMApplicationConfig config)
         {
@@ -224,8 +225,7 @@ namespace DotNetAgent.Metrics
             if (metricDictionary.Count > config.MetricStoreBucketSize)
                 return null;
             IMetric metric = new Metric(metricName, metricData);
-            metricDictionary[metricName.ToString()] = metric;
-            return metric;
+            return metricDictionary.GetOrAdd(metricName.ToString(), metric);
         }
 
         private bool IsMetricStoreSizeFull(bool update, IAPMApplicationConfig config)

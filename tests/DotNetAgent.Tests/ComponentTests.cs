@@ -6,6 +6,7 @@ using System.Text.Json;
 using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Http;
+using DotNetAgent.Metrics.MetricData;
 using DotNetAgent.Instrumenter.Factories.Custom;
 using DotNetAgent.Instrumenter.Factories.Web.External;
 using Xunit;
@@ -104,6 +105,27 @@ namespace AgentTests
             Assert.Contains("SendAsync() [", TraceOf(trace, "transaction/http/outgoing"));
             Assert.DoesNotContain("dtdata", trace.GetRawText());
             Assert.DoesNotContain("transaction/http/fast", trace.GetRawText());
+        }
+
+        private static Hashtable Server(string ip, long rt, long ct, int error)
+        {
+            return new Hashtable { { "name", "WEBREQUEST" }, { "rt", rt }, { "ct", ct }, { "isExt", true },
+                { "host", "peer" }, { "ip", ip }, { "port", 80 }, { "error", error } };
+        }
+
+        [Fact]
+        public void MergedComponentsKeepEveryServerWithItsCallsAndErrors()
+        {
+            CompositeMetricData merged = new CompositeMetricData(new ApdexMetricData(500));
+            CompositeMetricData given = new CompositeMetricData(new ApdexMetricData(500));
+            merged.UpdateMetricData(new ApdexMetricData(500), new Hashtable { { "components", new ArrayList { Server("10.0.0.1", 10, 1, 0) } } });
+            given.UpdateMetricData(new ApdexMetricData(500), new Hashtable { { "components",
+                new ArrayList { Server("10.0.0.1", 30, 3, 1), Server("10.0.0.2", 20, 2, 0) } } });
+            merged.UpdateMetricData(given);
+
+            JsonElement servers = RequestTests.Written(merged)[1].GetProperty("components");
+            Assert.Equal("10.0.0.1 40 4 1, 10.0.0.2 20 2 0", string.Join(", ", servers.EnumerateArray().Select(c =>
+                c.GetProperty("ip") + " " + c.GetProperty("rt") + " " + c.GetProperty("ct") + " " + c.GetProperty("error"))));
         }
     }
 }

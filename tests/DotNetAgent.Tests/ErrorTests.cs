@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Diagnostics;
 using System.Linq;
 using System.Text.Json;
@@ -7,6 +8,7 @@ using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.Controllers;
 using Microsoft.AspNetCore.Routing;
 using DotNetAgent.Instrumenter.Factories.Web;
+using DotNetAgent.Metrics.MetricData;
 using DotNetAgent.Sequences;
 using Xunit;
 
@@ -114,6 +116,14 @@ namespace AgentTests
             Assert.Equal("MyError", error.GetProperty("err_clz").GetString());
             Assert.Equal("text", error.GetProperty("str").GetString());
             Assert.DoesNotContain("Wrong", metrics.GetRawText() + trace.GetRawText());
+        }
+
+        [Fact]
+        public void ExceptionCountsWithoutALogLevelAreWritten()
+        {
+            CompositeMetricData transaction = new CompositeMetricData(new ApdexMetricData(500));
+            transaction.UpdateMetricData(new ApdexMetricData(500), new Hashtable { { "logmetric", new Hashtable { { "TimeoutException", 2 } } } });
+            Assert.Equal(2, RequestTests.Written(transaction)[1].GetProperty("logmetric").GetProperty("TimeoutException").GetInt64());
         }
     }
 }

@@ -1,7 +1,14 @@
+using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json;
+using System.Threading;
 using Microsoft.AspNetCore.Http;
 using DotNetAgent.BasicTypes;
+using DotNetAgent.BasicTypes.Config;
+using DotNetAgent.BasicTypes.Metrics;
+using DotNetAgent.Metrics;
+using DotNetAgent.Metrics.MetricData;
+using DotNetAgent.Trackers;
 using Xunit;
 
 namespace AgentTests
@@ -85,6 +92,94 @@ namespace AgentTests
             Assert.DoesNotContain("health", data.GetRawText());
             Assert.DoesNotContain("site", data.GetRawText());
             Assert.Equal(1, Metric(data, "")[0][3].GetInt32());
+        }
+
+        /// <summary>
+        /// What a transaction metric writes into a data post: [[values], {stores}, [[params]]].
+        /// </summary>
+        public static JsonElement Written(IMetricData metricData)
+        {
+            List<object> json = new List<object>();
+            metricData.AddJSONObject(json);
+            return JsonDocument.Parse(JSONAdaptor.JSONFormatter.Instance.ToJSON(json)).RootElement[0];
+        }
+
+        private static AppParamData Param(string type, string key, params double[] values)
+        {
+            AppParamData param = new AppParamData(type, key);
+            foreach (double value in values)
+                param.AddValue(value);
+            return param;
+        }
+
+        [Fact]
+        public void MergedTransactionMetricsAddTheGivenPerformanceDataAndAppParameters()
+        {
+            CompositeMetricData merged = new CompositeMetricData(new ApdexMetricData(500));
+            CompositeMetricData given = new CompositeMetricData(new ApdexMetricData(500));
+            merged.RecordPerformanceData(PerformanceTypeEnum.cputime, 3);
+            given.RecordPerformanceData(PerformanceTypeEnum.cputime, 5);
+            given.RecordAppParameter(Param("avg", "load", 2, 4));
+            given.RecordAppParameter(Param("sum", "orders", 2));
+            given.RecordAppParameter(Param("count", "orders", 3));
+            merged.UpdateMetricData(given);
+
+            Assert.Equal(5, Written(given)[1].GetProperty("cputime").GetInt64());
+            JsonElement written = Written(merged);
+            Assert.Equal(8, written[1].GetProperty("cputime").GetInt64());
+            Assert.Equal("[[{\"load\":[6,2,4,2,0]},{\"orders\":5}]]", written[2].GetRawText());
+        }
+
+        [Fact]
+        public void ResetClearsErrorsEndpointsAndAppParametersOfTheInterval()
+        {
+            ComponentMetricData component = new ComponentMetricData("WEBREQUEST", true);
+            component.RecordResponseTime(20, "peer", "10.0.0.1", 80, 1);
+            BackgroundMetricData background = new BackgroundMetricData();
+            background.RecordError();
+            CompositeMetricData transaction = new CompositeMetricData(new ApdexMetricData(500));
+            transaction.RecordAppParameter(Param("avg", "load", 2));
+            component.ResetData();
+            background.ResetData();
+            transaction.ResetData();
+            transaction.RecordData(300);
+            transaction.RecordAppParameter(Param("avg", "load", 4));
+
+            Assert.Equal(0, component.ErrCount);
+            Assert.Empty(component.ExternalServerDataMap);
+            Assert.Equal(0, background.ErrorCount);
+            Assert.Equal("[[{\"load\":[4,4,4,1,0]}]]", Written(transaction)[1].GetRawText());
+        }
+
+        [Fact]
+        public void ThreadsRecordingAtOnceShareOneStoredMetricPerName()
+        {
+            IAPMApplicationConfig config = fixture.Agent.ConfigManager.GetCurrentConfig<IAPMApplicationConfig>();
+            MetricsManager[] managers = Enumerable.Range(0, 50).Select(r => new MetricsManager()).ToArray();
+            IMetric[,,] got = new IMetric[50, 4, 150];
+            Barrier start = new Barrier(4);
+            Thread[] threads = Enumerable.Range(0, 4).Select(t => new Thread(() =>
+            {
+                for (int r = 0; r < 50; r++)
+                {
+                    start.SignalAndWait();
+                    for (int i = 0; i < 150; i++)
+                        got[r, t, i] = managers[r].GetMetric("db/" + i, "time", new ResponseTimeMetricData(), config);
+                }
+            })).ToArray();
+            foreach (Thread thread in threads)
+                thread.Start();
+            foreach (Thread thread in threads)
+                thread.Join();
+
+            for (int r = 0; r < 50; r++)
+            {
+                Assert.Equal(150, managers[r].MetricsCount);
+                IList<IMetric> stored = managers[r].Metrics;
+                for (int i = 0; i < 150; i++)
+                    for (int t = 0; t < 4; t++)
+                        Assert.Same(stored.First(m => m.MetricName.NameSpace == "db/" + i), got[r, t, i]);
+            }
         }
     }
 }

@@ -15,6 +15,11 @@ namespace DotNetAgent.BasicTypes.Metrics
 
         void ResetData();
 
+        /// <summary>
+        /// Adds the given store's parameters into this one.
+        /// </summary>
+        void UpdateStore(IAppParameterStore appParameterStore);
+
         IAppParameterMetricData GetAppParamMetricData(IAppParamData appParamData);
 
         void AddJSONObject(IList<object> jsonList);

@@ -44,6 +44,20 @@ namespace DotNetAgent.Metrics.MetricData
             TotalValue += appParamData.TotalValue;
         }
 
+        /// <summary>
+        /// Merges the totals of another entry for the same key and type.
+        /// </summary>
+        public void UpdateData(IAppParameterMetricData appParamMetricData)
+        {
+            if (ParamType == "avg")
+            {
+                MinValue = (Count > 0) ? Math.Min(MinValue, appParamMetricData.MinValue) : appParamMetricData.MinValue;
+                MaxValue = Math.Max(MaxValue, appParamMetricData.MaxValue);
+            }
+            Count += appParamMetricData.Count;
+            TotalValue += appParamMetricData.TotalValue;
+        }
+
         public void AddJSONObject(IList<object> jsonList)
         {
             //add all metric items to jsonList

@@ -47,6 +47,23 @@ namespace DotNetAgent.Metrics.MetricData
             return appParamMetricData;
         }
 
+        public void UpdateStore(IAppParameterStore appParameterStore)
+        {
+            // Values flow from the given store into this one, adding to the entry of the same
+            // key and type.
+            AppParameterStore store = appParameterStore as AppParameterStore;
+            if (store != null)
+            {
+                foreach (KeyValuePair<string, IAppParameterMetricData> pair in store.currAppParamMetricDataDict)
+                {
+                    IAppParameterMetricData appParamMetricData = null;
+                    if (!currAppParamMetricDataDict.TryGetValue(pair.Key, out appParamMetricData))
+                        currAppParamMetricDataDict[pair.Key] = appParamMetricData = new AppParameterMetricData(pair.Value.ParamType, pair.Value.Key);
+                    (appParamMetricData as AppParameterMetricData).UpdateData(pair.Value);
+                }
+            }
+        }
+
         public void AddJSONObject(IList<object> jsonList)
         {
             Hashtable customParam = new Hashtable();
@@ -60,29 +77,30 @@ namespace DotNetAgent.Metrics.MetricData
                     {
                         List<object> avgList = new List<object>();
                         appParamValue.AddJSONObject(avgList);
-                        // Hashtable.Add throws on a duplicate key. The same Key under two
-                        // non-"avg" types collides here, and the exception is not caught.
+                        // One "avg" entry per Key, so this Add finds no duplicate.
                         avgParam.Add(appParamValue.Key, avgList);
                     }
                     else
                     {
-                        customParam.Add(appParamValue.Key, appParamValue.TotalValue);
+                        // The same Key under two non-"avg" types is written once, with both
+                        // totals added.
+                        customParam[appParamValue.Key] = appParamValue.TotalValue + Convert.ToDouble(customParam[appParamValue.Key]);
                     }                    
                 }
 
                 List<object> appParamList = new List<object>();
-                // Only one group is emitted: when any "avg" parameter exists, the other custom
-                // parameters are left out of the output.
+                // Each group that has parameters is emitted: the "avg" ones first, then the others.
                 if (avgParam.Count > 0)
                 {
                     appParamList.Add(avgParam);
                 }
-                else if (customParam.Count > 0)
+                if (customParam.Count > 0)
                 {
                     appParamList.Add(customParam);
                 }
 
-                // The output shape is [[ {params} ]]. Nothing is added when the store is empty.
+                // The output shape is [[ {avg params}, {other params} ]], each map only when it
+                // has entries. Nothing is added when the store is empty.
                 List<object> list = new List<object>();
                 list.Add(appParamList);
                 jsonList.Add(list);

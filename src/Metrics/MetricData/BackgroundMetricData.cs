@@ -35,6 +35,7 @@ namespace DotNetAgent.Metrics.MetricData
         public override void ResetData()
         {
             base.ResetData();
+            ErrorCount = 0;
         }
 
         public void UpdateMetricData(int s, int t, int f, float a, long responseTime, long min, long max, long count, long errorCount)

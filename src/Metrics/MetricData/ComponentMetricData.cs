@@ -47,9 +47,10 @@ namespace DotNetAgent.Metrics.MetricData
         public override void ResetData()
         {
             base.ResetData();
-            // ErrCount and ExternalServerDataMap are not reset, so they carry over across a reset.
             ResponseTime = 0;
             ComponentCount = 0;
+            ErrCount = 0;
+            ExternalServerDataMap.Clear();
         }
 
         public void RecordResponseTime(long responseTime, IConnectionInfo connectionInfo, bool isFailed)
@@ -100,7 +101,10 @@ namespace DotNetAgent.Metrics.MetricData
             {
                 var extCompData = GetExternalComponentData(host, ip, port);
                 if (extCompData != null)
+                {
                     extCompData.UpdateData(responseTime, count);
+                    extCompData.RecordErrData(errCount);
+                }
             }
             RecordErrorData(errCount);
         }

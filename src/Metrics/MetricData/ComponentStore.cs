@@ -79,14 +79,13 @@ namespace DotNetAgent.Metrics.MetricData
 					if (componentHashtable["error"] != null)
 						errorCount = Convert.ToInt32(componentHashtable["error"]);
 					// A new entry is added only when the name is absent; the data is then updated
-					// on whatever instance this method holds.
+					// on the stored instance.
 					currCompMetricDataDict.TryGetValue(name, out compMetricData);
 					if (compMetricData == null)
 					{
 						compMetricData = new ComponentMetricData(name,isExternal);
-						// If another thread adds the same name first, GetOrAdd keeps that entry
-						// and the update below goes to an instance that is not stored.
-						currCompMetricDataDict.GetOrAdd(name, compMetricData);
+						// If another thread adds the same name first, GetOrAdd returns that entry.
+						compMetricData = currCompMetricDataDict.GetOrAdd(name, compMetricData);
 					}
 					compMetricData.UpdateComponentData(responseTime, callCount, host, ip, port, errorCount);
 				}
@@ -103,40 +102,34 @@ namespace DotNetAgent.Metrics.MetricData
 			try
 			{
 				
-				IComponentMetricData compMetricData = null;
 				if (currCompMetricDataDict != null)
 				{
 					foreach (KeyValuePair<string, IComponentMetricData> var in currCompMetricDataDict)
 					{
-						// Only names missing from the destination are copied; names it already has
-						// are left unchanged and not merged.
-						compMetricDict.TryGetValue(var.Key, out compMetricData);
-						if (compMetricData == null)
+						// Names the destination already has are merged into its entry.
+						string host = string.Empty;
+						string ip = string.Empty;
+						int port = -1;
+						long errorCount = var.Value.ErrCount;
+						// One record is made per external server, each with that server's host,
+						// address, port, time, call count and error count, all under the same name.
+						if (var.Value.ExternalServerDataMap.Count > 0)
 						{
-							string host = string.Empty;
-							string ip = string.Empty;
-							int port = -1;
-							long errorCount = var.Value.ErrCount;
-							// One record is made per external server, each with that server's
-							// host, address, port and error count, all under the same name.
-							if (var.Value.ExternalServerDataMap.Count > 0)
+							foreach (string key in var.Value.ExternalServerDataMap.Keys)
 							{
-								foreach (string key in var.Value.ExternalServerDataMap.Keys)
-								{
-									IExternalCompMetaData comp = var.Value.ExternalServerDataMap[key];
-									host = comp.Host;
-									ip = comp.IpAddress;
-									port = comp.Port;
-									errorCount = comp.ErrCount;
-									RecordComponentMetric((long)Convert.ToDouble(var.Value.ResponseTime), var.Key,host,ip,port, var.Value.IsExternal, compMetricDict,errorCount);
-								}
+								IExternalCompMetaData comp = var.Value.ExternalServerDataMap[key];
+								host = comp.Host;
+								ip = comp.IpAddress;
+								port = comp.Port;
+								errorCount = comp.ErrCount;
+								RecordComponentMetric(comp.ResponseTime, comp.Count, var.Key,host,ip,port, var.Value.IsExternal, compMetricDict,errorCount);
 							}
-							else
-							{
-								// With no external servers the port stays -1 and the error count
-								// is the component's own.
-								RecordComponentMetric((long)Convert.ToDouble(var.Value.ResponseTime), var.Key,host,ip,port, var.Value.IsExternal, compMetricDict,errorCount);
-							}
+						}
+						else
+						{
+							// With no external servers the port stays -1 and the time, call count
+							// and error count are the component's own.
+							RecordComponentMetric((long)Convert.ToDouble(var.Value.ResponseTime), var.Value.ComponentCount, var.Key,host,ip,port, var.Value.IsExternal, compMetricDict,errorCount);
 						}
 					}
 				}
@@ -148,14 +141,13 @@ namespace DotNetAgent.Metrics.MetricData
 			}
 		}
 
-		private void RecordComponentMetric(long respTime, string compName, string host, string ip, int port, bool isExternal, ConcurrentDictionary<string, IComponentMetricData> compMetricDict, long errCount)
+		private void RecordComponentMetric(long respTime, long count, string compName, string host, string ip, int port, bool isExternal, ConcurrentDictionary<string, IComponentMetricData> compMetricDict, long errCount)
 		{
 			
-			ComponentMetricData compData = new ComponentMetricData(compName,isExternal);
-			// The return of GetOrAdd is ignored, so if the name already exists the time is
-			// recorded on an instance that is not stored.
-			compMetricDict.GetOrAdd(compName, compData);
-			compData.RecordResponseTime((long)Convert.ToDouble(respTime), host, ip, port, errCount);
+			IComponentMetricData compData = new ComponentMetricData(compName,isExternal);
+			// The stored instance is updated, whether it was just added or already there.
+			compData = compMetricDict.GetOrAdd(compName, compData);
+			compData.UpdateComponentData((long)Convert.ToDouble(respTime), count, host, ip, port, errCount);
 		}
 
 		public IComponentMetricData GetComponentData(IComponentInfo componentInfo)
@@ -170,7 +162,7 @@ namespace DotNetAgent.Metrics.MetricData
 					if (compData == null)
 					{
 						compData = new ComponentMetricData(componentInfo);
-						currCompMetricDataDict.GetOrAdd(componentInfo.ComponentName, compData);
+						compData = currCompMetricDataDict.GetOrAdd(componentInfo.ComponentName, compData);
 					}
 				}
 			}

@@ -19,7 +19,7 @@ namespace DotNetAgent.Metrics.MetricData
 	/// Combines apdex data with per-interval component, exception, performance, HTTP response and
 	/// application parameter stores under one metric.
 	/// </summary>
-	public class CompositeMetricData : ICompositeMetricData
+	public class CompositeMetricData : ICompositeMetricData, IAppParameterCompositeMetricData
 	{
 		private IApdexMetricData apdexMetricData = null;
 
@@ -64,6 +64,11 @@ namespace DotNetAgent.Metrics.MetricData
 			get { return responseMetricStore; }
 		}
 
+		public IAppParameterStore AppParameterStore
+		{
+			get { return appParameterStore; }
+		}
+
 		#region IMetricData Members
 
 		public string DisplayName { get; set; }
@@ -79,10 +84,6 @@ namespace DotNetAgent.Metrics.MetricData
 			if (apdexMetricData != null) apdexMetricData.RecordData(value);
 		}
 
-		/// <summary>
-		/// The application parameter store is not reset here, so its data carries over between
-		/// intervals.
-		/// </summary>
 		public void ResetData()
 		{
 			try
@@ -97,6 +98,8 @@ namespace DotNetAgent.Metrics.MetricData
 					performanceStore.ResetData();
 				if (responseMetricStore != null)
 					responseMetricStore.ResetData();
+				if (appParameterStore != null)
+					appParameterStore.ResetData();
 			}
 			catch (Exception ex)
 			{
@@ -128,9 +131,12 @@ namespace DotNetAgent.Metrics.MetricData
 				if (responseMetricStore != null)	
 					responseMetricStore.AddJSONObject(compositeMetricJson);
 				// The store map is added only when some store wrote a key, so the JSON becomes
-				// either [apdex...] or [apdex..., {stores}].
+				// either [apdex...] or [apdex..., {stores}], followed by the application
+				// parameters when there are any.
 				if(compositeMetricJson.Count > 0)
 					 jsonValues.Add(compositeMetricJson);
+				if (appParameterStore != null && appParameterStore.HasData)
+					appParameterStore.AddJSONObject(jsonValues);
 
 				jsonList.Add(jsonValues);
 			}
@@ -161,6 +167,8 @@ namespace DotNetAgent.Metrics.MetricData
 			exceptionStore.UpdateStore(compositeMetricData.ExceptionStore);
 			performanceStore.UpdateStore(compositeMetricData.PerformanceStore);
 			responseMetricStore.UpdateStore(compositeMetricData.ResponseStore);
+			if (compositeMetricData is IAppParameterCompositeMetricData)
+				appParameterStore.UpdateStore((compositeMetricData as IAppParameterCompositeMetricData).AppParameterStore);
 		}
 
 		/// <summary>

@@ -172,9 +172,8 @@ namespace DotNetAgent.Metrics.MetricData
 		public void AddJSONObject(IDictionary<string,object> map)
 		{
 			IDictionary<string,object> exceptions = new Dictionary<string,object>();
-			// Output depends on the log map: if no log level was recorded, exception counts are
-			// not written either.
-			if (currLogMetricMap.Count > 0)
+			// Written when a log level or an exception type was recorded.
+			if (currLogMetricMap.Count > 0 || currExceptionMetricMap.Count > 0)
 			{
 				foreach (IErrorMetricData err in currLogMetricMap.Values)
 				{

@@ -31,8 +31,8 @@ namespace DotNetAgent.Metrics.MetricData
         }
 
         /// <summary>
-        /// The copy runs from the given store into this one: the other store walks this dictionary
-        /// and adds into its own entries. A null store leaves both untouched.
+        /// The copy runs from the given store into this one: the other store walks its own
+        /// dictionary and adds into this one's entries. A null store leaves both untouched.
         /// </summary>
         public  void UpdateStore(IPerformanceMetricStore performanceStore)
         {
@@ -45,11 +45,13 @@ namespace DotNetAgent.Metrics.MetricData
         {
             if (perfMetricDest == null)
                 return;
-            // Entries missing from this store are created first, so merging never drops a name.
-            // Values add up: 5 merged into 3 gives 8.
-            foreach (KeyValuePair<string, IPerformanceMetricData> pair in perfMetricDest)
+            // Entries missing from the destination are created first, so merging never drops a
+            // name. Values add up: 5 merged into 3 gives 8.
+            foreach (KeyValuePair<string, IPerformanceMetricData> pair in perfDataDict)
             {
-                IPerformanceMetricData perfData = GetPerformanceData(pair.Key);
+                IPerformanceMetricData perfData = null;
+                if (!perfMetricDest.TryGetValue(pair.Key, out perfData))
+                    perfMetricDest[pair.Key] = perfData = new PerformanceMetricData(pair.Key);
                 perfData.RecordData(pair.Value.Value); 
             }
         }

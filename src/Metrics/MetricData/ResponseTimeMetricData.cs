@@ -139,7 +139,9 @@ namespace DotNetAgent.Metrics.MetricData
 
         public void UpdateMetricData(IResponseTimeMetricData metricData)
         {
-            MinResponseTime = Count > 0 ? Math.Min(metricData.MinResponseTime, MinResponseTime) : metricData.MinResponseTime;
+            // A source with no samples keeps this minimum, since its 0 is only a placeholder.
+            if (metricData.Count > 0)
+                MinResponseTime = Count > 0 ? Math.Min(metricData.MinResponseTime, MinResponseTime) : metricData.MinResponseTime;
             MaxResponseTime = Math.Max(metricData.MaxResponseTime, MaxResponseTime);
             IncrementCount(metricData.Count);
             RecordResponseTime(metricData.ResponseTime);

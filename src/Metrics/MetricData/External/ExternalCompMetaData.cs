@@ -44,25 +44,22 @@ namespace DotNetAgent.Metrics.MetricData.External
             ResponseTime += responseTime;
         }
         /// <summary>
-        /// Adds the batch count and then one more through RecordData. A batch of 3 therefore makes
-        /// Count go up by 4 in total.
+        /// Adds a pre-aggregated batch: a batch of 3 calls makes Count go up by 3.
         /// </summary>
         public void UpdateData(long responseTime, long count)
         {
             Count += count;
-            RecordData(responseTime);
+            ResponseTime += responseTime;
         }
 
         public long ErrCount { get; protected set; }
 
         /// <summary>
-        /// Errors count toward the call total too, so ErrCount is never greater than Count when
-        /// only these methods are used.
+        /// The failed calls are already counted in Count by RecordData or UpdateData.
         /// </summary>
         public void RecordErrData(long errCount)
         {
             ErrCount += errCount;
-            Count += errCount;
         }
     }
 }
