@@ -161,13 +161,8 @@ namespace DotNetAgent.Sequences
 
             if (headerTraceItem == null)
                 return;
+            // Writes the root item and its subtree as well.
             headerTraceItem.Write(writer);
-            // headerTraceItem.Write already writes its children recursively, so the root item is
-            // written a second time here.
-            foreach (SequenceTrackItem item in headerTraceItem.Children)
-            {
-                item.Write(writer);
-            }
         }
         #endregion
 

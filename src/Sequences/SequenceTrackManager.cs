@@ -130,13 +130,13 @@ namespace DotNetAgent.Sequences
         #region ISTrackMgrInternal Members
 
         /// <summary>
-        /// Returns false whenever trace dropping is turned off in the config, so every trace is
-        /// kept.
+        /// Returns false whenever trace dropping is turned off in the config or no config is
+        /// loaded, so every trace is kept.
         /// </summary>
         public bool CanDropTrace(IRootTracker rootTracker, IConfigurationManager configManager)
         {
-            
-            if (configManager.GetCurrentConfig<IAPMApplicationConfig>().EnableTraceDropping)
+            IAPMApplicationConfig config = configManager.GetCurrentConfig<IAPMApplicationConfig>();
+            if (config != null && config.EnableTraceDropping)
                 return traceDropper.CanDropTrace(rootTracker, configManager);
             
             return false;

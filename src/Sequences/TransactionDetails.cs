@@ -209,7 +209,7 @@ namespace DotNetAgent.Sequences
                     transactionJsonMap["ext_components"] = ConvertMapForJson(externalComponentMap);
 
                 //Adding to Json the Request Methods being executed
-                if (traceDataMap != null && !(traceDataMap.Count > 2))
+                if (traceDataMap != null && traceDataMap.Count > 0)
                 {
                     foreach (string requestName in traceDataMap.Keys)
                     {
@@ -468,11 +468,11 @@ namespace DotNetAgent.Sequences
 
         private void SetMIMetrics(IRootTracker rootTracker, IConfigurationManager configManager)
         {
-            // Config is read without a null check; SetTransactionDetails runs this even when
-            // configManager is null, and the catch there ends processing.
-            IAPMApplicationConfig config = configManager.GetCurrentConfig<IAPMApplicationConfig>();
+            // SetTransactionDetails runs this even when configManager is null; CPU time is then
+            // left out.
+            IAPMApplicationConfig config = configManager != null ? configManager.GetCurrentConfig<IAPMApplicationConfig>() : null;
 
-            if (config.CPUTimeCaptureEnabled)
+            if (config != null && config.CPUTimeCaptureEnabled)
                 CPUTime = (long)rootTracker.CPUTime.TotalMilliseconds;
 
             ThreadID = rootTracker.ThreadID;

@@ -44,6 +44,7 @@ namespace DotNetAgent.Sequences
 
         public static bool ReInitialize(string filters)
         {
+            extns.Clear();
             return Initialize(filters);
         }
 

@@ -32,6 +32,19 @@ namespace AgentTests
             });
             fixture.Handle("/outgoing", Outgoing);
             fixture.Handle("/fast", Outgoing);
+            // A send that fails: nothing listens on port 1.
+            fixture.Handle("/unreachable", async context =>
+            {
+                HttpClient client = new HttpClient();
+                HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Get, "http://127.0.0.1:1/none");
+                HttpClientTrackerFactory.InvokeTracker(client, request, "SendAsync", "WEBREQUEST");
+                Task<HttpResponseMessage> send = client.SendAsync(request);
+                HttpClientTrackerFactory.FinishTracker("SendAsync", send);
+                await Assert.ThrowsAsync<HttpRequestException>(() => send);
+                // The agent finishes the call when the send ends; a request that ends first drops it.
+                await Task.Delay(300);
+                await context.Response.WriteAsync("unreachable");
+            });
         }
 
         // Sends to /called through HttpClient, then runs a custom method of ?delay= ms.
@@ -61,6 +74,7 @@ namespace AgentTests
             int before = fixture.RecordsOf("data").Count, traces = fixture.RecordsOf("trace").Count;
             fixture.StartBehindLicenceCheck();
             Assert.Equal("200 called", fixture.Get("/outgoing?delay=300"));
+            Assert.Equal("200 unreachable", fixture.Get("/unreachable"));
             // A console run: outside any request, with instrument.native.apps=true in apminsight.conf.
             CustomMethodTrackerFactory.InvokeTracker(this, "ConsoleWork", "CUSTOM");
             CustomMethodTrackerFactory.FinishTracker("ConsoleWork");
@@ -74,6 +88,9 @@ namespace AgentTests
             Assert.Equal(AgentFixture.LicenseKey.Substring(AgentFixture.LicenseKey.Length - 12), seenId);
             Assert.Equal(1, RequestTests.Metric(data, "transaction/http/called")[0][3].GetInt32());
             Assert.Equal(1, RequestTests.Metric(data, "transaction/http/consolework")[0][3].GetInt32());
+            // The failed call is recorded too.
+            JsonElement failed = RequestTests.Metric(fixture.WaitForRecord("data", before, body => body.Contains("transaction/http/unreachable")), "transaction/http/unreachable");
+            Assert.Equal(1, failed[1].GetProperty("components").EnumerateArray().Single(c => c.GetProperty("isExt").GetInt32() == 1).GetProperty("port").GetInt32());
 
             string trace = TraceOf(fixture.WaitForRecord("trace", traces, body => body.Contains("transaction/http/outgoing")), "transaction/http/outgoing");
             Assert.Contains("\"[custom] SlowWork()\",\"CUSTOM\"", trace);

@@ -37,6 +37,14 @@ namespace AgentTests
             fixture.Handle("/db/orders", Orders);
             fixture.Handle("/db/raw", Orders);
             fixture.Handle("/db/off", Orders);
+            // An adapter with only a delete command leaves its tracker without a command.
+            fixture.Handle("/db/adapter", context =>
+            {
+                var adapter = new SqlDataAdapter { DeleteCommand = new SqlCommand("DELETE FROM orders") };
+                DbDataAdapterFactory.InvokeTracker(adapter, "Fill", "MSSQL");
+                DbDataAdapterFactory.FinishTracker("Fill");
+                return Orders(context);
+            });
             fixture.Handle("/db/error", context => Failing(context, 16));
             fixture.Handle("/db/info", context => Failing(context, 10));
         }
@@ -153,6 +161,7 @@ namespace AgentTests
                 // Every call goes into the trace, however short.
                 Configure(new Hashtable { { "minimum.tracker.duration", 0 } });
                 Assert.Equal("200 book", fixture.Get("/db/orders"));
+                Assert.Equal("200 book", fixture.Get("/db/adapter"));
                 Configure(new Hashtable { { "transaction.trace.sql.parametrize", false } });
                 Assert.Equal("200 book", fixture.Get("/db/raw"));
                 Configure(new Hashtable { { "sql.capture.enabled", false } });
@@ -170,6 +179,7 @@ namespace AgentTests
                 .EnumerateArray().Single(c => c.GetProperty("name").GetString() == "SQLITE");
             Assert.Equal("localhost", sqlite.GetProperty("host").GetString());
             Assert.Equal(1433, sqlite.GetProperty("port").GetInt32());
+            RequestTests.Metric(fixture.WaitForRecord("data", data, body => body.Contains("transaction/http/db/adapter")), "transaction/http/db/adapter", "db/select/orders/dummy-db");
 
             JsonElement trace = fixture.WaitForRecord("trace", traces, body => body.Contains("db/orders") && body.Contains("db/raw"));
             JsonElement orders = TraceOf(trace, "transaction/http/db/orders");
@@ -211,6 +221,7 @@ namespace AgentTests
             {
                 new[] { "SELECT item FROM orders WHERE id = @id", "SELECT", "orders" },
                 new[] { "select distinct item from orders", "select", "orders" },
+                new[] { "SELECT item FROM orders WHERE id IN (SELECT order_id FROM lines)", "SELECT", "orders" },
                 new[] { "INSERT INTO orders (id, item) VALUES (7, 'book')", "INSERT", "orders" },
                 new[] { "INSERT INTO archive SELECT * FROM orders", "INSERT", "archive" },
                 new[] { "UPDATE orders SET item = 'pen'", "UPDATE", "orders" },
@@ -240,7 +251,7 @@ namespace AgentTests
                 new[] { "Server=LOCALHOST;Port=3306;Database=shop", "localhost", "3306" },
                 new[] { "Data Source=localhost\\SQLEXPRESS;Initial Catalog=shop;Integrated Security=true", "localhost", "0" },
                 new[] { "Contact Points=127.0.0.1;Port=9042;Default Keyspace=shop", "localhost", "9042" },
-                new[] { "Server=localhost;Port=3306", "UnknownHost", "0" },
+                new[] { "Server=localhost;Port=3306", "localhost", "3306" },
             };
             foreach (string[] c in cases)
             {

@@ -1,7 +1,11 @@
 using System;
+using System.Collections;
 using System.Diagnostics;
 using System.Linq;
+using System.Net.Http;
+using System.Reflection;
 using System.Text.Json;
+using System.Threading;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.Controllers;
@@ -14,7 +18,7 @@ namespace AgentTests
 {
     public class ShopController : Controller
     {
-        public string Buy() { return "bought"; }
+        public string Buy() { Thread.Sleep(300); return "bought"; }
     }
 
     /// <summary>
@@ -25,6 +29,7 @@ namespace AgentTests
     public class ErrorTests
     {
         private readonly AgentFixture fixture;
+        private MethodBase thrower;
 
         public ErrorTests(AgentFixture fixture)
         {
@@ -37,6 +42,21 @@ namespace AgentTests
                 try { throw new ArgumentException("bad input"); }
                 catch (ArgumentException e) { Trace.Write(e); }
                 return context.Response.WriteAsync("caught");
+            });
+            // Thrown inside Uri, below the catching method: frames of the test assembly (its name
+            // holds "DotNetAgent") are skipped by the agent.
+            fixture.Handle("/parse", context =>
+            {
+                try { new Uri("no uri"); }
+                catch (UriFormatException e) { thrower = new StackTrace(e).GetFrame(0).GetMethod(); Trace.Write(e); }
+                return context.Response.WriteAsync("parsed");
+            });
+            // Fails once the response has started: the app's exception handler rethrows it.
+            fixture.Handle("/late", async context =>
+            {
+                await context.Response.WriteAsync("partial");
+                await context.Response.Body.FlushAsync();
+                throw new InvalidOperationException("late");
             });
             fixture.Handle("/api", context =>
             {
@@ -51,7 +71,7 @@ namespace AgentTests
             fixture.Handle("/mvc", context =>
             {
                 ShopController controller = new ShopController { ControllerContext = new ControllerContext(new ActionContext(context,
-                    new RouteData(new RouteValueDictionary { ["controller"] = "Shop", ["action"] = "Buy" }), new ControllerActionDescriptor())) };
+                    new RouteData(new RouteValueDictionary { ["controller"] = "Shop", ["action"] = "Buy" }), new ControllerActionDescriptor { MethodInfo = typeof(ShopController).GetMethod("Buy") })) };
                 MvcExecuteTrackerFactory.InvokeTracker(controller, "Buy", "MVC");
                 string result = controller.Buy();
                 MvcExecuteTrackerFactory.FinishTracker("Buy");
@@ -69,8 +89,21 @@ namespace AgentTests
         {
             int data = fixture.RecordsOf("data").Count, traces = fixture.RecordsOf("trace").Count;
             fixture.StartBehindLicenceCheck();
-            Assert.Equal("500 error", fixture.Get("/boom"));
-            Assert.Equal("200 caught", fixture.Get("/caught"));
+            int duration = fixture.Agent.ConfigManager.GetCurrentConfig<DotNetAgent.BasicTypes.Config.IAPMApplicationConfig>().MinimumTrackerDuration;
+            // Every tracker, however short, gets its own item in the trace.
+            fixture.Agent.ConfigManager.UpdateConfiguration(new Hashtable { { "minimum.tracker.duration", 0 } });
+            try
+            {
+                Assert.Equal("500 error", fixture.Get("/boom"));
+                Assert.Equal("200 caught", fixture.Get("/caught"));
+                Assert.Equal("200 parsed", fixture.Get("/parse"));
+                Assert.ThrowsAny<HttpRequestException>(() => fixture.Get("/late"));
+                Assert.Equal("200 done", fixture.Get("/api"));
+            }
+            finally
+            {
+                fixture.Agent.ConfigManager.UpdateConfiguration(new Hashtable { { "minimum.tracker.duration", duration } });
+            }
 
             JsonElement boom = RequestTests.Metric(fixture.WaitForRecord("data", data, body => body.Contains("transaction/http/boom")), "transaction/http/boom")[1];
             Assert.Equal(1, boom.GetProperty("httpcode").GetProperty("500").GetInt32());
@@ -84,6 +117,14 @@ namespace AgentTests
             Assert.Equal("System.ArgumentException", handled.GetProperty("err_clz").GetString());
             Assert.Equal("bad input", handled.GetProperty("str").GetString());
             Assert.Equal(typeof(ErrorTests).FullName + "+<>c", handled.GetProperty("st")[0][0].GetString());
+            // The origin is the method that threw, not the one below the catch.
+            Assert.Contains("\"" + thrower.DeclaringType.Name + "." + thrower.Name + "() Error: System.UriFormatException\"",
+                fixture.WaitForRecord("trace", traces, body => body.Contains("transaction/http/parse")).GetRawText());
+            // The API error has no stack; its transaction is traced all the same.
+            fixture.WaitForRecord("trace", traces, body => body.Contains("transaction/http/Checkout"));
+            JsonElement late = RequestTests.Metric(fixture.WaitForRecord("data", data, body => body.Contains("transaction/http/late")), "transaction/http/late")[1];
+            Assert.Equal(1, late.GetProperty("httpcode").GetProperty("500").GetInt32());
+            Assert.Equal(1, late.GetProperty("logmetric").GetProperty("System.InvalidOperationException").GetInt32());
         }
 
         /// <summary>
@@ -114,6 +155,7 @@ namespace AgentTests
             Assert.Equal("MyError", error.GetProperty("err_clz").GetString());
             Assert.Equal("text", error.GetProperty("str").GetString());
             Assert.DoesNotContain("Wrong", metrics.GetRawText() + trace.GetRawText());
+            Assert.Contains("\"AgentTests.ShopController.Buy()\"", fixture.WaitForRecord("trace", traces, body => body.Contains("transaction/http/shop/buy")).GetRawText());
         }
     }
 }

@@ -2,6 +2,7 @@ using System.Linq;
 using System.Text.Json;
 using Microsoft.AspNetCore.Http;
 using DotNetAgent.BasicTypes;
+using DotNetAgent.Sequences;
 using Xunit;
 
 namespace AgentTests
@@ -85,6 +86,21 @@ namespace AgentTests
             Assert.DoesNotContain("health", data.GetRawText());
             Assert.DoesNotContain("site", data.GetRawText());
             Assert.Equal(1, Metric(data, "")[0][3].GetInt32());
+        }
+
+        [Fact]
+        public void ReinitialisedSkipFiltersReplaceTheOldOnes()
+        {
+            try
+            {
+                UrlFilter.ReInitialize("*.js");
+                Assert.True(UrlFilter.SkipUrl("/app.js"));
+                Assert.False(UrlFilter.SkipUrl("/site.css"));
+            }
+            finally
+            {
+                UrlFilter.ReInitialize("*.css");
+            }
         }
     }
 }

@@ -77,7 +77,8 @@ namespace DotNetAgent.Trackers.ConnectionBuilders
                 {
                     hostName = this.Signature.ThisObject.ToString();
                 }
-                hostName = hostName.ToLower().StartsWith("www.") ? hostName : "www." + hostName + ".com";
+                // The placeholder is kept as it is, so no lookup is made for it.
+                hostName = hostName.ToLower().StartsWith("www.") || hostName == "UnknownHost" ? hostName : "www." + hostName + ".com";
             }
             catch (Exception ex)
             {

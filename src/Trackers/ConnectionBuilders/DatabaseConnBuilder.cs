@@ -54,9 +54,7 @@ namespace DotNetAgent.Trackers.ConnectionBuilders
                     // The whole string is lowercased before parsing, so every key lookup below
                     // uses lowercase names and the host is recorded in lowercase.
                     StringDictionary kvp = ParseConnectionString(this.connectionString.ToLower());
-                    // Strings with fewer than three key=value pairs are not read at all, and the
-                    // host stays "UnknownHost" with port 0.
-                    if (kvp != null && kvp.Count >= 3)
+                    if (kvp != null && kvp.Count > 0)
                     {
                         string database = string.Empty;
                         if (kvp.ContainsKey("database"))
@@ -117,17 +115,15 @@ namespace DotNetAgent.Trackers.ConnectionBuilders
                 // This split starts again from the raw host, not from the instance-stripped value,
                 // so a colon form also keeps any backslash part.
                 string[] srvDetailsArr = hostName.Split(':');
-                // The comma port form is read only when a colon prefix is present; "myhost,1433"
-                // is returned whole with port 0.
                 if (srvDetailsArr.Length > 1)
-                {
                     resolvedHostName = srvDetailsArr[1];
-                    string[] ipPortArr = resolvedHostName.Split(',');
-                    resolvedHostName = ipPortArr[0];
-                    if (ipPortArr.Length > 1)
-                    {
-                        Int32.TryParse(ipPortArr[1], out port);
-                    }
+                // The comma port form is read with or without a colon prefix: "myhost,1433" gives
+                // "myhost" and 1433.
+                string[] ipPortArr = resolvedHostName.Split(',');
+                resolvedHostName = ipPortArr[0];
+                if (ipPortArr.Length > 1)
+                {
+                    Int32.TryParse(ipPortArr[1], out port);
                 }
             }
             catch { }

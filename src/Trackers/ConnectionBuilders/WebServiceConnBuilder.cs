@@ -66,12 +66,12 @@ namespace DotNetAgent.Trackers.ConnectionBuilders
                 ConstructUri();
                 if (uri != null)
                 {
-                    // StartsWith also matches extensions with trailing text, such as ".svc/op".
-                    // AbsoluteUri keeps any query string, so ".asmx?wsdl" is still labelled ASMX.
-                    string ext = Path.GetExtension(uri.AbsoluteUri).ToLower();
-                    if (ext.StartsWith(".svc"))
+                    // The path alone is searched, so a segment after the service file (".svc/op")
+                    // still counts and the query string does not.
+                    string path = uri.AbsolutePath.ToLower() + "/";
+                    if (path.Contains(".svc/"))
                         componentName = "WCF";
-                    else if (ext.StartsWith(".asmx"))
+                    else if (path.Contains(".asmx/"))
                         componentName = "ASMX";
                 }
                 this.ComponentName = componentName;

@@ -25,10 +25,7 @@ namespace DotNetAgent.Trackers.CountStore
 
         public void RecordExternalComponent(string componentName)
         {
-            // The check and the increment are separate steps, so two threads adding the same name
-            // can lose an increment.
-            if (!externalCompCountMap.Keys.Contains(componentName)) externalCompCountMap.TryAdd(componentName, 0);
-            externalCompCountMap[componentName]++;
+            externalCompCountMap.AddOrUpdate(componentName, 1, (name, count) => count + 1);
         }
 
         public string GetHeaderSummary()

@@ -103,13 +103,14 @@ namespace DotNetAgent.Trackers.Exceptions
         }
 
         /// <summary>
-        /// Unlike other trackers this always returns a map, and it expects a non-null stack trace
-        /// model.
+        /// Unlike other trackers this always returns a map; an error with no stack trace model,
+        /// such as one sent through the API, leaves it empty.
         /// </summary>
         public override object CallerInfo()
         {
             Dictionary<string, object> jsonStoreObject = new Dictionary<string, object>();
-            jsonStoreObject.Add("exception_st", Exception.StackTraceModel.GetJsonMap());
+            if (Exception.StackTraceModel != null)
+                jsonStoreObject.Add("exception_st", Exception.StackTraceModel.GetJsonMap());
             return jsonStoreObject;
         }
 

@@ -71,10 +71,9 @@ namespace DotNetAgent.Trackers.db
 		{
 			get
 			{
-				if (queryInfo == null)
+				// Stays null when no command was captured in the constructor.
+				if (queryInfo == null && dbCommand != null)
 				{
-					// Throws if no command was captured in the constructor, because dbCommand is
-					// then null.
 					if (dbCommand.IsAlive)
 					{
 						var originalDbCommand = dbCommand.Target as IDbCommand;

@@ -281,10 +281,10 @@ namespace DotNetAgent.Trackers.db
             /// is declared here but not in queryMatchers.
             /// </summary>
             public const string SelectMatcher = @"(?=^/\*.*\*/*\s\bset\b.*;\s*\bselect\b|^/\*.*\*/*\s\bselect\b|^\bset\b.*;\s*\bselect\b|^\bselect\b).*?from\s+([^\s,(;]*)";
-            public const string SelectParser = @"(select\s+)(distinct|into\s+)?(.*)(from?\s+)([^\s\n,;]*)\s*(.*)";
+            public const string SelectParser = @"(select\s+)(distinct|into\s+)?(.*?)(\bfrom?\s+)([^\s\n,;]*)\s*(.*)";
             public const string FromMatcher = @"\s+from\s+";
             public const string InsertMatcher = @"(insert\s+)(into\s+)?([^\s(,;]*)(.*)";
-            public const string UpdateMatcher = @"(update\s+)([^\s,;]*)(.*)";
+            public const string UpdateMatcher = @"(?<!\bfor\s+)(update\s+)([^\s,;]*)(.*)";
             public const string DeleteMatcher = @"(delete\s+)(\*\s+)?(from\s+)?([^\s]*)(.*)";
             public const string CreateMatcher = @"(create\s+)((table|procedure|database)\s+)?([^\s]*)(.*)";
             public const string DropMatcher = @"(drop\s+)((table|procedure|database)\s+)?([^\s]*)(.*)";

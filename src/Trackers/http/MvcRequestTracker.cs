@@ -89,8 +89,10 @@ namespace DotNetAgent.Trackers.http
                 if (_controllerCtx != null)
                 {
                     object actionDesc = null;
-                    if(_controllerCtx.GetType().GetProperty("ActionDescriptor", BindingFlags.NonPublic | BindingFlags.Instance) != null)
-                        actionDesc = _controllerCtx.GetType().GetProperty("ActionDescriptor", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(_controllerCtx);
+                    // The context hides the base ActionDescriptor with its own; asking for the
+                    // declared one alone avoids an ambiguous match.
+                    if(_controllerCtx.GetType().GetProperty("ActionDescriptor", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly) != null)
+                        actionDesc = _controllerCtx.GetType().GetProperty("ActionDescriptor", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly).GetValue(_controllerCtx);
                     if (actionDesc != null)
                     {
                         object mtdInfo = null;

@@ -31,9 +31,17 @@ namespace DotNetAgent.Instrumenter.Factories.Web
             // The callback has to be registered before the rest of the pipeline runs, because
             // headers can no longer be changed once the response has started.
             SubscribeDTDatainResponse(context);
-            // EndTransaction is skipped if a later component throws, since no try/finally wraps
-            // this await.
-            await _next.Invoke(context);
+            try
+            {
+                await _next.Invoke(context);
+            }
+            catch (Exception ex)
+            {
+                // An error that no later component handled goes on to the server, which answers it
+                // with 500 (or aborts a response that has already started).
+                UnHandledExceptionTrackerFactory.CaptureError(ex, 500);
+                throw;
+            }
             EndTransaction(context);
         }
 

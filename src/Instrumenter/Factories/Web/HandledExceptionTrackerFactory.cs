@@ -54,7 +54,7 @@ namespace DotNetAgent.Instrumenter.Factories.Web
         }
 
         /// <summary>
-        /// Walks from the last frame, the throw point, toward the catch site and stops at the first
+        /// Walks from the first frame, the throw point, toward the catch site and stops at the first
         /// frame not in an agent or helper assembly. If every frame is filtered, the last one
         /// examined is returned anyway.
         /// </summary>
@@ -66,13 +66,13 @@ namespace DotNetAgent.Instrumenter.Factories.Web
             else
                 return null;
             StackFrame stackFrame = null;
-            // A trace with no frames gives -1, so the loop is skipped and null comes back.
-            int lastIndx = stackTrace.GetFrames().Length - 1;
-            while (lastIndx >= 0)
+            // A trace with no frames skips the loop, so null comes back.
+            int lastIndx = 0;
+            while (lastIndx < stackTrace.GetFrames().Length)
             {
                 stackFrame = stackTrace.GetFrames()[lastIndx];
                 MethodBase method = stackFrame.GetMethod();
-                lastIndx--;
+                lastIndx++;
                 
                 // Matching is by substring of the assembly full name, so any application assembly
                 // whose name contains one of these words is skipped as well.

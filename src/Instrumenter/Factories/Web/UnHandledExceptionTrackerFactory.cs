@@ -55,7 +55,7 @@ namespace DotNetAgent.Instrumenter.Factories.Web
                 }
 
                 ExceptionModel model = new ExceptionModel(exception, true);
-                ExceptionTracker exceptionTracker = new ExceptionTracker(sequence, new JointPointSignature(declaringType, methodName, declaringType), null, model);
+                ExceptionTracker exceptionTracker = new ExceptionTracker(sequence, new JointPointSignature(declaringType, methodName, declaringType, string.Empty), null, model);
                 sequence.StartTracker(exceptionTracker, DotNetAgent.Instance.AgentManager.TrackerFactory, DotNetAgent.Instance, false);
 
                 // Prefers the exception model the current tracker holds after starting, and
@@ -95,12 +95,12 @@ namespace DotNetAgent.Instrumenter.Factories.Web
             else
                 return null;
             StackFrame stackFrame = null;
-            int lastIndx = stackTrace.GetFrames().Length - 1;
-            while (lastIndx >= 0)
+            int lastIndx = 0;
+            while (lastIndx < stackTrace.GetFrames().Length)
             {
                 stackFrame = stackTrace.GetFrames()[lastIndx];
                 MethodBase method = stackFrame.GetMethod();
-                lastIndx--;
+                lastIndx++;
 
                 if (method.Module.Assembly.FullName.Contains("DotNetAgent"))
                     continue;

@@ -12,6 +12,7 @@ using DotNetAgent.Trackers.DistributedTracing;
 using DotNetAgent.BasicTypes.Trackers;
 using DotNetAgent.BasicTypes.Config;
 using DotNetAgent.Sequences;
+using DotNetAgent.Util.Exceptions;
 
 namespace DotNetAgent.Instrumenter.Factories.Web.External
 {
@@ -83,32 +84,30 @@ namespace DotNetAgent.Instrumenter.Factories.Web.External
                     
                     try
                     {
-                        // Faulted or cancelled sends are never finished, so those calls are not
-                        // recorded.
-                        if (res.Status == TaskStatus.RanToCompletion)
+                        // Faulted or cancelled sends are finished too; only a completed one has a
+                        // response to read, and a faulted one keeps its error.
+                        HttpResponseMessage resp = res.Status == TaskStatus.RanToCompletion ? res.Result : null;
+                        if (res.IsFaulted)
+                            tracker.Exception = new ExceptionModel(res.Exception.InnerException, true);
+                        // The sequence is looked up again on the continuation's thread and can
+                        // differ from the one captured above.
+                        ISequence seq = Sequence.CurrentSequence;
+                        if (seq != null)
                         {
-                            
-                            HttpResponseMessage resp = res.Result;
-                            // The sequence is looked up again on the continuation's thread and can
-                            // differ from the one captured above.
-                            ISequence seq = Sequence.CurrentSequence;
-                            if (seq != null)
+                            // A sequence that has already finished means the request ended
+                            // first, so the tracker is dropped instead of attached.
+                            if (seq.Finished)  // getting orphaned sequence 
                             {
-                                // A sequence that has already finished means the request ended
-                                // first, so the tracker is dropped instead of attached.
-                                if (seq.Finished)  // getting orphaned sequence 
-                                {
-                                    tracker = null; 
-                                    AgentLogger.Instance.Log.DebugFormat("Orphaned Async Tracker released.");
-                                    return;
-                                }
-                                IAdditionalData additionalData = null;
-                                if (DotNetAgent.Instance.ConfigManager.GetCurrentConfig<IAPMApplicationConfig>().DistributedTracingEnabled)
-                                    additionalData = DTHeaderHandler.GetAdditionaldata(resp);                                   
-                                tracker.AddAdditionalData(additionalData);
-                                seq.FinishAndAddToParent(tracker, DotNetAgent.Instance);
-                            }                            
-                        }
+                                tracker = null; 
+                                AgentLogger.Instance.Log.DebugFormat("Orphaned Async Tracker released.");
+                                return;
+                            }
+                            IAdditionalData additionalData = null;
+                            if (DotNetAgent.Instance.ConfigManager.GetCurrentConfig<IAPMApplicationConfig>().DistributedTracingEnabled)
+                                additionalData = DTHeaderHandler.GetAdditionaldata(resp);                                   
+                            tracker.AddAdditionalData(additionalData);
+                            seq.FinishAndAddToParent(tracker, DotNetAgent.Instance);
+                        }                            
                     }
                     catch(Exception e)
                     {
