@@ -17,6 +17,7 @@ using DotNetAgent.BasicTypes.Config;
 using DotNetAgent.BasicTypes.Metrics;
 using DotNetAgent.Metrics;
 using DotNetAgent.Metrics.MetricData;
+using DotNetAgent.Sequences;
 using DotNetAgent.Trackers;
 using Xunit;
 
@@ -126,6 +127,21 @@ namespace AgentTests
             {
                 local.SetValue(null, before);
                 collector.StopAsync().GetAwaiter().GetResult();
+            }
+        }
+
+        [Fact]
+        public void ReinitialisedSkipFiltersReplaceTheOldOnes()
+        {
+            try
+            {
+                UrlFilter.ReInitialize("*.js");
+                Assert.True(UrlFilter.SkipUrl("/app.js"));
+                Assert.False(UrlFilter.SkipUrl("/site.css"));
+            }
+            finally
+            {
+                UrlFilter.ReInitialize("*.css");
             }
         }
 
