@@ -21,7 +21,7 @@ namespace DotNetAgent.BasicTypes.Metrics
         /// </summary>
         void UpdatePerformanceData(Hashtable perfData);
 
-        IPerformanceMetricData GetPerformanceData(PerformanceTypeEnum perfData);
+        IPerformanceMetricData GetPerformanceData(PerformanceTypeEnum perfType);
 
         void AddJSONObject(IDictionary<String, Object> map);
     }

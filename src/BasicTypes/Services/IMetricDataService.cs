@@ -7,6 +7,6 @@ namespace DotNetAgent.BasicTypes.Services
     /// </summary>
     public interface IMetricDataService : IService
     {
-        void FinishSequence(IRootTracker processor);
+        void FinishSequence(IRootTracker rootTracker);
     }
 }

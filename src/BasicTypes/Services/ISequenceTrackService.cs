@@ -9,6 +9,6 @@ namespace DotNetAgent.BasicTypes.Services
     public interface ISequenceTrackService : IService
     {
         ISequenceTrackManager SequenceTrackManager { get; }
-        void FinishSequence(IRootTracker processor);
+        void FinishSequence(IRootTracker rootTracker);
     }
 }
