@@ -624,8 +624,7 @@ namespace DotNetAgent.BasicTypes
         /// </summary>
         public static DayOfWeek ToDayOfWeek(object dayOfWeek)
         {
-            string dayOfWeekStr = Convert.ToString(dayOfWeek);
-            return ToDayOfWeek(dayOfWeekStr);
+            return ToDayOfWeek(Convert.ToString(dayOfWeek));
         }
     }
 }
