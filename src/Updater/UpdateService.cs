@@ -204,7 +204,7 @@ namespace DotNetAgent.Updater
 
                 AgentLogger.Instance.Log.DebugFormat(" [{1}] {0}", "Cleaning old agent data, if exists.", serviceDisplayName);
 
-                SaveStatus(0, string.Empty);
+                SaveStatus(Constants.ERROR_SUCCESS, string.Empty);
                 updateInfo.Save();
             }
             catch (Exception e)
@@ -292,7 +292,7 @@ namespace DotNetAgent.Updater
 
                 AgentLogger.Instance.Log.DebugFormat(" [{1}] {0}", string.Format("Updater last known error : ({0})\t {1}", lastKnownError, statusMsg), serviceDisplayName);
 
-                if (lastKnownError != 0)
+                if (lastKnownError != Constants.ERROR_SUCCESS)
                 {
                     UpdateErrorStatus(updateUri, lastKnownError, statusMsg);
                     return;
@@ -300,7 +300,7 @@ namespace DotNetAgent.Updater
 
                 if (!IsValidAgentDownload())
                 {
-                    lastKnownError = 2;
+                    lastKnownError = Constants.ERROR_DOWNLOAD_FAILED;
                     statusMsg = string.Format("Invalid agent file : {0}", view.Config.FileName);
                     UpdateErrorStatus(updateUri, lastKnownError, statusMsg);
                     return;
@@ -334,7 +334,7 @@ namespace DotNetAgent.Updater
                 updateStatusData["type"] = AgentUtility.ProcessType;
                 switch (lastKnownError)
                 {
-                    case 0:
+                    case Constants.ERROR_SUCCESS:
                         statusCode = "DOWNLOAD_SUCCESS";
                         break;
                     case ERROR_INVALID_SCHEUDLE:
@@ -432,7 +432,7 @@ namespace DotNetAgent.Updater
                 string statusMessage = string.Empty;
                 int statusCode = ERROR_UPDATE_SCHEDULED;
 
-                if (error != 0)
+                if (error != Constants.ERROR_SUCCESS)
                 {
                     statusCode = ERROR_SCHEDULE_FAILED;
                     statusMessage = string.Format("Update failed with the following error code : {0}.", error);
