@@ -54,7 +54,7 @@ namespace DotNetAgent.Updater
             // Status text is "download.status=N" with N from Constants, for example
             // "download.status=2" after a failed download.
             if (DownloadCompleted != null)
-                DownloadCompleted(this, new InfoEventArgs(string.Format("download.status={0}", (int)lastKnownError)));
+                DownloadCompleted(this, new InfoEventArgs(string.Format("download.status={0}", lastKnownError)));
         }
 
         /// <summary>
@@ -72,7 +72,7 @@ namespace DotNetAgent.Updater
         {
             if (UpdateCompleted != null)
             {
-                UpdateCompleted(this, new InfoEventArgs(string.Format("update.status={0}", (int)lastKnownError)));
+                UpdateCompleted(this, new InfoEventArgs(string.Format("update.status={0}", lastKnownError)));
             }
         }
 
