@@ -143,8 +143,7 @@ namespace DotNetAgent.Updater
 
         private void StartThread(ThreadStart target)
         {
-            Thread configUpdaterThread = new Thread(target);
-            configUpdaterThread.Start();
+            new Thread(target).Start();
         }
 
         /// <summary>

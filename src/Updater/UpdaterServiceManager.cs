@@ -25,8 +25,7 @@ namespace DotNetAgent.Updater
 
         public UpdaterServiceManager()
         {
-            IUpdaterService updateService = new UpdateService();
-            this.updaterHandlersList.Add(updateService);
+            this.updaterHandlersList.Add(new UpdateService());
         }
 
         public void InitializeService(string configDir)

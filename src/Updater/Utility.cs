@@ -288,8 +288,7 @@ namespace DotNetAgent.Updater
 
                     if (!string.IsNullOrEmpty(updateUrlHost))
                     {
-                        string downloadUrl = string.Format("{0}{1}", updateUrlHost, "/apminsight/agents/apminsight-dotnetcoreagent.zip");
-                        return downloadUrl;
+                        return string.Format("{0}{1}", updateUrlHost, "/apminsight/agents/apminsight-dotnetcoreagent.zip");
                     }
                 }
 
@@ -323,8 +322,7 @@ namespace DotNetAgent.Updater
 
         public static string GenerateUpdateUrl(string updateHost)
         {
-            string downloadPath = string.Format("https://{0}/apminsight/agents/apminsight-dotnetcoreagent.zip", updateHost);
-            return downloadPath;
+            return string.Format("https://{0}/apminsight/agents/apminsight-dotnetcoreagent.zip", updateHost);
         }
 
         /**
