@@ -194,13 +194,13 @@ namespace DotNetAgent.Updater
                 string homePath = global::DotNetAgent.Util.AgentUtility.GetAgentHomePath();
                 Utility.RemoveBackUpFiles(Utility.AgentStorePath);
                 
-                string x86BkpFile = Utility.GetProfilerDLLPath(homePath, "ClrProfilerAgent_bkp.dll", true);
-                if (File.Exists(x86BkpFile))
-                    File.Delete(x86BkpFile);
-
-                string x64BkpFile = Utility.GetProfilerDLLPath(homePath, "ClrProfilerAgent_bkp.dll", false);
+                string x64BkpFile = Utility.GetProfilerDLLPath(homePath, "ClrProfilerAgent_bkp.dll", true);
                 if (File.Exists(x64BkpFile))
                     File.Delete(x64BkpFile);
+
+                string x86BkpFile = Utility.GetProfilerDLLPath(homePath, "ClrProfilerAgent_bkp.dll", false);
+                if (File.Exists(x86BkpFile))
+                    File.Delete(x86BkpFile);
 
                 AgentLogger.Instance.Log.DebugFormat(" [{1}] {0}", "Cleaning old agent data, if exists.", serviceDisplayName);
 

@@ -20,9 +20,9 @@ namespace DotNetAgent.Updater
             string agentDownloadPath = string.Empty;
             try
             {
-                string agentConfigPath = AgentUtility.GetAgentHomePath();
+                string agentHomePath = AgentUtility.GetAgentHomePath();
 
-                agentDownloadPath = Path.Combine(agentConfigPath, "dotnet_core", "Agent");
+                agentDownloadPath = Path.Combine(agentHomePath, "dotnet_core", "Agent");
 
             }
             catch
@@ -397,11 +397,11 @@ namespace DotNetAgent.Updater
                 {
                     // Replace swaps every occurrence of the source text in the path, not only the
                     // leading prefix.
-                    string destinationFolderPath = path.Replace(sourceDirectory, destinationDirectory);
-                    string destinationFilePath = Path.GetDirectoryName(destinationFolderPath);
-                    if (!Directory.Exists(destinationFilePath))
-                        Directory.CreateDirectory(destinationFilePath);
-                    isFilesCopied &= CopyFile(path, destinationFolderPath, true);
+                    string destinationFilePath = path.Replace(sourceDirectory, destinationDirectory);
+                    string destinationFolderPath = Path.GetDirectoryName(destinationFilePath);
+                    if (!Directory.Exists(destinationFolderPath))
+                        Directory.CreateDirectory(destinationFolderPath);
+                    isFilesCopied &= CopyFile(path, destinationFilePath, true);
                 }
             }
             catch (Exception Ex)
