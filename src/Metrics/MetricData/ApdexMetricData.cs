@@ -132,7 +132,7 @@ namespace DotNetAgent.Metrics.MetricData
         /// </summary>
         public virtual void UpdateMetricData(IApdexMetricData metricData)
         {
-            base.UpdateMetricData(metricData as IResponseTimeMetricData);
+            base.UpdateMetricData(metricData);
             Satisfied += metricData.Satisfied;
             Toleration += metricData.Toleration;
             Frustrated += metricData.Frustrated;

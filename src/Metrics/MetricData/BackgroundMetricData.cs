@@ -47,7 +47,7 @@ namespace DotNetAgent.Metrics.MetricData
 
         public void UpdateMetricData(IApdexMetricData metricData)
         {
-            base.UpdateMetricData(metricData as IResponseTimeMetricData);
+            base.UpdateMetricData(metricData);
             // The incoming satisfaction counts are not merged, which keeps them at 0.
             ErrorCount += metricData.ErrorCount;
         }

@@ -129,7 +129,7 @@ namespace DotNetAgent.Metrics.MetricData
 						{
 							// With no external servers the port stays -1 and the time, call count
 							// and error count are the component's own.
-							RecordComponentMetric((long)Convert.ToDouble(var.Value.ResponseTime), var.Value.ComponentCount, var.Key,host,ip,port, var.Value.IsExternal, compMetricDict,errorCount);
+							RecordComponentMetric(var.Value.ResponseTime, var.Value.ComponentCount, var.Key,host,ip,port, var.Value.IsExternal, compMetricDict,errorCount);
 						}
 					}
 				}
@@ -147,7 +147,7 @@ namespace DotNetAgent.Metrics.MetricData
 			IComponentMetricData compData = new ComponentMetricData(compName,isExternal);
 			// The stored instance is updated, whether it was just added or already there.
 			compData = compMetricDict.GetOrAdd(compName, compData);
-			compData.UpdateComponentData((long)Convert.ToDouble(respTime), count, host, ip, port, errCount);
+			compData.UpdateComponentData(respTime, count, host, ip, port, errCount);
 		}
 
 		public IComponentMetricData GetComponentData(IComponentInfo componentInfo)
