@@ -54,7 +54,6 @@ namespace DotNetAgent.Metrics
         {
             try
             {
-                List<object> metricList = new List<object>();
                 StringWriter nameWriter = new StringWriter();
                 MetricName.Write(nameWriter);
                 StringWriter metricDataWriter = new StringWriter();

@@ -274,8 +274,7 @@ namespace DotNetAgent.Metrics
         {
             string name = "db/0verf10w//";
             string nameSpace = "0verf10w";
-            IMetric metric = new Metric(new MetricNameHolder(nameSpace, name), metricData);
-            return metric;
+            return new Metric(new MetricNameHolder(nameSpace, name), metricData);
         }
 
         #endregion Metric Helper methods
