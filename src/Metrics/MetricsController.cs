@@ -16,7 +16,7 @@ namespace DotNetAgent.Metrics
         /// <returns>Returns the old Active Metric Manager Instance.</returns>
         public static IMetricManager ChangeMetricManager()
         {
-            IMetricManager _temp = activemetricManager;
+            IMetricManager oldMetricManager = activemetricManager;
 
             // Any manager that is not Alpha switches to Alpha, so the switch always alternates
             // between the two.
@@ -29,7 +29,7 @@ namespace DotNetAgent.Metrics
                 activemetricManager = AlphaMetricManager.Instance;
             }
 
-            return _temp;
+            return oldMetricManager;
         }
 
         public static IMetricManager ActiveMetricManager

@@ -31,12 +31,12 @@ namespace DotNetAgent.Metrics.MetricData
                 // A null or empty key returns null, and no entry is created for it.
                 if (!string.IsNullOrEmpty(appParamData.Key))
                 {
-                    string seqName = string.Format("{0}-{1}", appParamData.Key, appParamData.ParamType);
-                    currAppParamMetricDataDict.TryGetValue(seqName, out appParamMetricData);
+                    string keyAndType = string.Format("{0}-{1}", appParamData.Key, appParamData.ParamType);
+                    currAppParamMetricDataDict.TryGetValue(keyAndType, out appParamMetricData);
                     if (appParamMetricData == null)
                     {
                         appParamMetricData = new AppParameterMetricData(appParamData.ParamType, appParamData.Key);
-                        currAppParamMetricDataDict.Add(seqName, appParamMetricData);
+                        currAppParamMetricDataDict.Add(keyAndType, appParamMetricData);
                     }
                 }
             }

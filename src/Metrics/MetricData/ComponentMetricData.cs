@@ -56,7 +56,7 @@ namespace DotNetAgent.Metrics.MetricData
         public void RecordResponseTime(long responseTime, IConnectionInfo connectionInfo, bool isFailed)
         {
             string host = string.Empty, ip = string.Empty;
-            int port = -1; long Count = 0;
+            int port = -1; long errCount = 0;
             if (connectionInfo != null)
             {
                 // Endpoint details are kept only for external components with a known host.
@@ -70,8 +70,8 @@ namespace DotNetAgent.Metrics.MetricData
             }
             // Each failed call adds exactly one error.
             if(isFailed)
-                Count = 1;
-            RecordResponseTime(responseTime, host, ip, port, Count);
+                errCount = 1;
+            RecordResponseTime(responseTime, host, ip, port, errCount);
         }
 
         public void RecordResponseTime(long responseTime, string host, string ip, int port, long errCount)

@@ -104,32 +104,32 @@ namespace DotNetAgent.Metrics.MetricData
 				
 				if (currCompMetricDataDict != null)
 				{
-					foreach (KeyValuePair<string, IComponentMetricData> var in currCompMetricDataDict)
+					foreach (KeyValuePair<string, IComponentMetricData> pair in currCompMetricDataDict)
 					{
 						// Names the destination already has are merged into its entry.
 						string host = string.Empty;
 						string ip = string.Empty;
 						int port = -1;
-						long errorCount = var.Value.ErrCount;
+						long errorCount = pair.Value.ErrCount;
 						// One record is made per external server, each with that server's host,
 						// address, port, time, call count and error count, all under the same name.
-						if (var.Value.ExternalServerDataMap.Count > 0)
+						if (pair.Value.ExternalServerDataMap.Count > 0)
 						{
-							foreach (string key in var.Value.ExternalServerDataMap.Keys)
+							foreach (string key in pair.Value.ExternalServerDataMap.Keys)
 							{
-								IExternalCompMetaData comp = var.Value.ExternalServerDataMap[key];
+								IExternalCompMetaData comp = pair.Value.ExternalServerDataMap[key];
 								host = comp.Host;
 								ip = comp.IpAddress;
 								port = comp.Port;
 								errorCount = comp.ErrCount;
-								RecordComponentMetric(comp.ResponseTime, comp.Count, var.Key,host,ip,port, var.Value.IsExternal, compMetricDict,errorCount);
+								RecordComponentMetric(comp.ResponseTime, comp.Count, pair.Key,host,ip,port, pair.Value.IsExternal, compMetricDict,errorCount);
 							}
 						}
 						else
 						{
 							// With no external servers the port stays -1 and the time, call count
 							// and error count are the component's own.
-							RecordComponentMetric(var.Value.ResponseTime, var.Value.ComponentCount, var.Key,host,ip,port, var.Value.IsExternal, compMetricDict,errorCount);
+							RecordComponentMetric(pair.Value.ResponseTime, pair.Value.ComponentCount, pair.Key,host,ip,port, pair.Value.IsExternal, compMetricDict,errorCount);
 						}
 					}
 				}

@@ -89,15 +89,15 @@ namespace DotNetAgent.Metrics.MetricData
 				IErrorMetricData errMetricData = null;
 				if (currExceptionMetricMap != null)
 				{
-					foreach (KeyValuePair<string, IErrorMetricData> var in currExceptionMetricMap)
+					foreach (KeyValuePair<string, IErrorMetricData> pair in currExceptionMetricMap)
 					{
-						errorMetricDest.TryGetValue(var.Key, out errMetricData);
+						errorMetricDest.TryGetValue(pair.Key, out errMetricData);
 						if (errMetricData == null)
 						{
-							errMetricData = new ErrorMetricData(var.Key);
-							errorMetricDest.Add(var.Key, errMetricData);
+							errMetricData = new ErrorMetricData(pair.Key);
+							errorMetricDest.Add(pair.Key, errMetricData);
 						}
-						errMetricData.UpdateErrorMetricData(var.Value.ErrorCount);
+						errMetricData.UpdateErrorMetricData(pair.Value.ErrorCount);
 					}
 				}
 			}
@@ -116,15 +116,15 @@ namespace DotNetAgent.Metrics.MetricData
 				IErrorMetricData errMetricData = null;
 				if (currLogMetricMap != null)
 				{
-					foreach (KeyValuePair<string, IErrorMetricData> var in currLogMetricMap)
+					foreach (KeyValuePair<string, IErrorMetricData> pair in currLogMetricMap)
 					{
-						logMetricDest.TryGetValue(var.Key, out errMetricData);
+						logMetricDest.TryGetValue(pair.Key, out errMetricData);
 						if (errMetricData == null)
 						{
-							errMetricData = new ErrorMetricData(var.Key);
-							logMetricDest.Add(var.Key, errMetricData);
+							errMetricData = new ErrorMetricData(pair.Key);
+							logMetricDest.Add(pair.Key, errMetricData);
 						}
-						errMetricData.UpdateErrorMetricData(var.Value.ErrorCount);
+						errMetricData.UpdateErrorMetricData(pair.Value.ErrorCount);
 					}
 				}
 			}
