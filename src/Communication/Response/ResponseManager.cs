@@ -59,34 +59,34 @@ namespace DotNetAgent.Communication.Response
                 responseCodes.Add(ResponseCodeType.LicenseExpired, new ResponseCode(701, "License expired. Kindly update license!", ResponseCodeType.LicenseExpired, false));
 
             if (!responseCodes.ContainsKey(ResponseCodeType.AgentDelete))
-                responseCodes.Add(ResponseCodeType.AgentDelete, new ResponseCode(900, "Delete the agent.", ResponseCodeType.AgentDelete, false));
+                responseCodes.Add(ResponseCodeType.AgentDelete, new ResponseCode(ResponseCodeConstants.DELETE_AGENT, "Delete the agent.", ResponseCodeType.AgentDelete, false));
 
             if (!responseCodes.ContainsKey(ResponseCodeType.AgentInvalid))
-                responseCodes.Add(ResponseCodeType.AgentInvalid, new ResponseCode(901, "Invalid Response code. Delete the agent", ResponseCodeType.AgentInvalid, false));
+                responseCodes.Add(ResponseCodeType.AgentInvalid, new ResponseCode(ResponseCodeConstants.INVALID_AGENT, "Invalid Response code. Delete the agent", ResponseCodeType.AgentInvalid, false));
 
             if (!responseCodes.ContainsKey(ResponseCodeType.UnManageAgent))
-                responseCodes.Add(ResponseCodeType.UnManageAgent, new ResponseCode(910, "Agent unmanaged.", ResponseCodeType.UnManageAgent, false));
+                responseCodes.Add(ResponseCodeType.UnManageAgent, new ResponseCode(ResponseCodeConstants.UNMANAGE_AGENT, "Agent unmanaged.", ResponseCodeType.UnManageAgent, false));
 
             if (!responseCodes.ContainsKey(ResponseCodeType.ManageAgent))
-                responseCodes.Add(ResponseCodeType.ManageAgent, new ResponseCode(911, "Manage the agent.", ResponseCodeType.ManageAgent, true));
+                responseCodes.Add(ResponseCodeType.ManageAgent, new ResponseCode(ResponseCodeConstants.MANAGE_AGENT, "Manage the agent.", ResponseCodeType.ManageAgent, true));
 
             if (!responseCodes.ContainsKey(ResponseCodeType.ConfigUpdated))
-                responseCodes.Add(ResponseCodeType.ConfigUpdated, new ResponseCode(920, "Agent configuration updated.", ResponseCodeType.ConfigUpdated, true));
+                responseCodes.Add(ResponseCodeType.ConfigUpdated, new ResponseCode(ResponseCodeConstants.AGENT_CONFIG_UPDATED, "Agent configuration updated.", ResponseCodeType.ConfigUpdated, true));
 
             if (!responseCodes.ContainsKey(ResponseCodeType.NotConnected))
-                responseCodes.Add(ResponseCodeType.NotConnected, new ResponseCode(-1, "Not connected", ResponseCodeType.NotConnected, false));
+                responseCodes.Add(ResponseCodeType.NotConnected, new ResponseCode(ResponseCodeConstants.NOT_CONNECTED, "Not connected", ResponseCodeType.NotConnected, false));
 
             if (!responseCodes.ContainsKey(ResponseCodeType.Normal))
-                responseCodes.Add(ResponseCodeType.Normal, new ResponseCode(1, "", ResponseCodeType.Normal, true));
+                responseCodes.Add(ResponseCodeType.Normal, new ResponseCode(ResponseCodeConstants.NORMAL, "", ResponseCodeType.Normal, true));
 
             if (!responseCodes.ContainsKey(ResponseCodeType.Empty))
-                responseCodes.Add(ResponseCodeType.Empty, new ResponseCode(0, "", ResponseCodeType.Empty, true));
+                responseCodes.Add(ResponseCodeType.Empty, new ResponseCode(ResponseCodeConstants.EMPTY, "", ResponseCodeType.Empty, true));
 
             if (!responseCodes.ContainsKey(ResponseCodeType.Exception))
-                responseCodes.Add(ResponseCodeType.Exception, new ResponseCode(4, "Exception occured in the host.", ResponseCodeType.Exception, false));
+                responseCodes.Add(ResponseCodeType.Exception, new ResponseCode(ResponseCodeConstants.EXCEPTION, "Exception occured in the host.", ResponseCodeType.Exception, false));
 
             if (!responseCodes.ContainsKey(ResponseCodeType.AgentShutdown))
-                responseCodes.Add(ResponseCodeType.AgentShutdown, new ResponseCode(999999, "Agent is shutdown.", ResponseCodeType.AgentShutdown, false));
+                responseCodes.Add(ResponseCodeType.AgentShutdown, new ResponseCode(ResponseCodeConstants.AGENT_SHUTDOWN, "Agent is shutdown.", ResponseCodeType.AgentShutdown, false));
 
             if (!responseCodes.ContainsKey(ResponseCodeType.LicenseInstancesExceeded))
                 responseCodes.Add(ResponseCodeType.LicenseInstancesExceeded, new ResponseCode(702, "No. of licenses exceeded.", ResponseCodeType.LicenseInstancesExceeded, false));
