@@ -208,7 +208,7 @@ namespace DotNetAgent.Communication
                 { "agent_info", GetAgentInfo(applicationName, applicationType) },
                 { "environment", GetEnvironmentInfo() }
             };
-            bool hasWebPageBreakDown = false;
+            bool sendConfig = false;
             try
             {
                 string updateInfoPath = AgentUtility.GetUpdateInfoPath();
@@ -217,14 +217,14 @@ namespace DotNetAgent.Communication
                 {
                     // When send.config is true the full config map is sent, otherwise the hidden
                     // map; if the file is missing or unreadable it stays false.
-                    hasWebPageBreakDown = propertyReader.GetBooleanProperty("send.config", false);
+                    sendConfig = propertyReader.GetBooleanProperty("send.config", false);
                 }
             }catch(Exception ex)
             {
                 AgentLogger.Instance.Log.ErrorFormat("Exception in getting send.config key. {0}",ex.Message);
             }
 
-            Hashtable agentInfo = hasWebPageBreakDown ? GetConfigMapToSend() : GetHiddenConfigMap();
+            Hashtable agentInfo = sendConfig ? GetConfigMapToSend() : GetHiddenConfigMap();
             if (agentInfo.Count > 0)
                 allInfo["agent_specific_info"] = agentInfo;
 

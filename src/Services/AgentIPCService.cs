@@ -135,7 +135,7 @@ namespace DotNetAgent.Services
                         // ends the loop here, including codes not listed below.
                         isTryState = false;
                         // handle unknown codes and when agent shutsdown
-                        bool isInstanceIdUnable = true;
+                        bool isGoodConnection = true;
                         // Codes that stopped the agent above, and NotConnected on the last attempt
                         // (stopped below), are only logged.
                         if (CommunicationStatus.Status.CodeType == ResponseCodeType.NotConnected ||
@@ -148,10 +148,10 @@ namespace DotNetAgent.Services
                             CommunicationStatus.Status.CodeType == ResponseCodeType.InsufficientCredits)
                         {
                             AgentLogger.Instance.Log.InfoFormat("Communication msg: {0}",CommunicationStatus.Status.Message);
-                            isInstanceIdUnable = false;
+                            isGoodConnection = false;
                         }
 
-                        if (isInstanceIdUnable)
+                        if (isGoodConnection)
                         {
                             //good connection, hence, break away
                             isConnectionSucessful = true;
