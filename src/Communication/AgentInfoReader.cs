@@ -23,7 +23,7 @@ namespace DotNetAgent.Communication
         /// </summary>
         public bool Initialize()
         {
-            bool isTrue = false;
+            bool isSuccess = false;
             try
             {
                 Hashtable infoDict = (Hashtable) JSONAdaptor.JSONFormatter.Instance.ReadObjectFromFile(infoFilePath);
@@ -35,13 +35,13 @@ namespace DotNetAgent.Communication
                         agentInfoDict[Convert.ToString(enumerator.Key)] = Convert.ToString(enumerator.Value);
                     }
                 }
-                isTrue = true;
+                isSuccess = true;
             }
             catch(Exception)
             {
 
             }
-            return isTrue;
+            return isSuccess;
         }
         /// <summary>
         /// Returns null when the application has no entry.

@@ -66,7 +66,7 @@ namespace DotNetAgent.Communication
         /// </summary>
         public bool UpdateAgentInstanceInfo()
         {
-            bool isTrue = false;
+            bool isSuccess = false;
             if(IsAgentInfoAvailable)
             {
                 PropertyFileReader instancePropertyFileReader = PropertyFileReader.ReadFromFile(fileName);
@@ -86,9 +86,9 @@ namespace DotNetAgent.Communication
                     LastModifiedTime = System.DateTime.Now;
                 }
 
-                isTrue = true;
+                isSuccess = true;
             }
-            return isTrue;
+            return isSuccess;
         }
         /// <summary>
         /// Clears the in-memory id even when there is no file.
