@@ -86,13 +86,12 @@ namespace DotNetAgent.Communication
             {
                 lastReportedTime = CurrMilliSeconds;
             }
-            string data2 = JSONAdaptor.JSONFormatter.Instance.ToJSON(new List<object>
+            return JSONAdaptor.JSONFormatter.Instance.ToJSON(new List<object>
                 {
                     lastReportedTime,
                     CurrMilliSeconds,
                     jsonObjects
                 });
-            return data2;
         }
 
         public abstract void Stop(object param);
