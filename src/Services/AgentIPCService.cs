@@ -332,7 +332,7 @@ namespace DotNetAgent.Services
                     (agent.AgentService as IThreadAliveReporter)?.IsAlive = false;
                     (agent.ThreadProfilingService as IThreadAliveReporter)?.IsAlive = false;
 
-					(agent as IAgent).StopAgent();
+					agent.StopAgent();
                 }
             }
             catch (Exception) { }
