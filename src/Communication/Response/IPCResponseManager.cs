@@ -21,15 +21,12 @@ namespace DotNetAgent.Communication.Response
 
         public override IResponseCode ConnectionResponse(Object response)
         {
-            IResponseCode code = ParseResponseCode(response);
-            return code;
+            return ParseResponseCode(response);
         }
 
         public override IResponseCode SendResponse(Object response)
         {
-            IResponseCode code = ParseResponseCode(response);     
-            
-            return code;
+            return ParseResponseCode(response);
         }
 
         public override Hashtable UpdateConfiguration(string response)

@@ -23,16 +23,12 @@ namespace DotNetAgent.Communication.Response
 
         public override IResponseCode ConnectionResponse(object responseObj)
         {
-            var responseCode = ProcessResponse(responseObj);
-
-            return responseCode;
+            return ProcessResponse(responseObj);
         }
 
         public override IResponseCode SendResponse(object responseObj)
         {
-            var responseCode = ProcessResponse(responseObj);
-
-            return responseCode;
+            return ProcessResponse(responseObj);
         }
 
         public override Hashtable? UpdateConfiguration(string response)
