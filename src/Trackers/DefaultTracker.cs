@@ -302,7 +302,7 @@ namespace DotNetAgent.Trackers
             {
                 // Without an exception, the current call stack is captured, limited by the
                 // argument of 30.
-                IStackTrace stackTraceModel = new StackTraceModel(30);
+                IStackTrace stackTraceModel = new StackTraceModel(BasicTypesConstants.MAX_STACK_FRAME_COUNT);
                 stackTrace = stackTraceModel;
             }
             else
@@ -322,7 +322,7 @@ namespace DotNetAgent.Trackers
 
             if (stTraces.TryGetValue(key, out list) )
             {
-                int range = 30;
+                int range = BasicTypesConstants.MAX_STACK_FRAME_COUNT;
                 // At most 30 entries are returned; for example, a list of 45 gives entries 0
                 // through 29, and a list of 12 gives all 12.
                 range = Math.Min(stTraces[key].Count, range);
@@ -402,7 +402,7 @@ namespace DotNetAgent.Trackers
         {
             // The check happens before adding, so the dictionary can hold 51 entries. Empty keys
             // or values and duplicate keys are ignored, and the first value is kept.
-            if (CustomParams.Count > 50) return;
+            if (CustomParams.Count > BasicTypesConstants.API_CUSTOM_PARAMETERS_LIMIT) return;
             
             if (!string.IsNullOrEmpty(parameterKey) && !string.IsNullOrEmpty(parameterValue))
                 if (!CustomParams.ContainsKey(parameterKey)) CustomParams.Add(parameterKey, parameterValue);
@@ -419,7 +419,7 @@ namespace DotNetAgent.Trackers
 			try {
                 // The same limit applies as for custom params. Values for an existing key-type
                 // pair are added to one AppParamData.
-                if (AppParams.Count > 50) return;
+                if (AppParams.Count > BasicTypesConstants.API_APP_PARAMETERS_LIMIT_PER_SEQUENCE) return;
 
                 String id = string.Format("{0}-{1}", key, paramType);
 				if (!string.IsNullOrEmpty(id)) {

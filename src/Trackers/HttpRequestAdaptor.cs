@@ -1,3 +1,4 @@
+using DotNetAgent.BasicTypes;
 using DotNetAgent.BasicTypes.Http;
 using System;
 using System.Collections.Generic;
@@ -160,7 +161,7 @@ namespace DotNetAgent.Trackers
             // The response code defaults to 200 until it is set.
             QueryString = queryString.TrimStart(new char[] { '?' });
             MethodType = methodType;
-            HttpResponseCode = 200;
+            HttpResponseCode = BasicTypesConstants.HTTP_RESPONSE_CODE_DV;
         }
 
         public void PrependMethodType()

@@ -33,7 +33,7 @@ namespace DotNetAgent.Trackers.ConnectionBuilders
             #region Try
             try
             {
-                int port = 0;
+                int port = TrackerConstants.DEFAULT_PORT;
                 string hostName = this.GetHost();
                 this.SetConnectionInfo(hostName, port);
             }

@@ -48,7 +48,7 @@ namespace DotNetAgent.Trackers.ConnectionBuilders
             try
             {
                 string hostName = "UnknownHost";
-                int port = 0;
+                int port = TrackerConstants.DEFAULT_PORT;
                 if (!string.IsNullOrEmpty(this.connectionString))
                 {
                     // The whole string is lowercased before parsing, so every key lookup below

@@ -21,7 +21,7 @@ namespace DotNetAgent.Trackers.ConnectionBuilders
             try
             {
                 string host = "UnknownHost";
-                int port = 0;
+                int port = TrackerConstants.DEFAULT_PORT;
                 // A URL already stored by BuildUri is preferred; only when none is set is the
                 // request argument read again.
                 Uri uri = string.IsNullOrEmpty(this.ConnectionInfo.ExternalUrl) ? this.GetExternalUri() : new Uri(this.ConnectionInfo.ExternalUrl);

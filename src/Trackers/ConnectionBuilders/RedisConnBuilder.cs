@@ -23,7 +23,7 @@ namespace DotNetAgent.Trackers.ConnectionBuilders
                 object host = null;
                 object port = null;
                 string hostName = "UnknownHost";
-                int portNo = 0;
+                int portNo = TrackerConstants.DEFAULT_PORT;
                 object thisObj = this.Signature.ThisObject;
                 // A null ThisObject throws here, and the catch then skips SetConnectionInfo.
                 if (thisObj.GetType().FullName.ToLower().Contains("servicestack.redis.redisclient"))

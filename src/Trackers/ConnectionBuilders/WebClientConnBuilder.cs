@@ -21,7 +21,7 @@ namespace DotNetAgent.Trackers.ConnectionBuilders
             try
             {
                 string host = "UnknownHost";
-                int port = 0;
+                int port = TrackerConstants.DEFAULT_PORT;
                 ConstructUri();
                 if (this.uri != null)
                 {

@@ -20,7 +20,7 @@ namespace DotNetAgent.Trackers.ConnectionBuilders
             try
             {
                 string host = "UnknownHost";
-                int port = 0;
+                int port = TrackerConstants.DEFAULT_PORT;
                 // When the tracked object is not a Uri, the call is still recorded, with
                 // "UnknownHost" and port 0.
                 if (this.Signature.ThisObject is Uri)

@@ -26,7 +26,7 @@ namespace DotNetAgent.Trackers.ConnectionBuilders
             {
                 string scheme = string.Empty;
                 string host = "UnknownHost";
-                int port = 0;
+                int port = TrackerConstants.DEFAULT_PORT;
                 ConstructUri();
                 if (uri != null)
                 {

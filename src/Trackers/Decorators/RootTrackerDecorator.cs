@@ -57,7 +57,7 @@ namespace DotNetAgent.Trackers.Decorators
                 // 255 characters.
                 if (!string.IsNullOrEmpty(transactionName) && string.IsNullOrEmpty(customSequenceName))
                 {
-                    customSequenceName = transactionName.Substring(0, Math.Min(transactionName.Length, 255));
+                    customSequenceName = transactionName.Substring(0, Math.Min(transactionName.Length, BasicTypesConstants.CUSTOM_TRANSACTION_NAME_MAX_LIMIT));
                     AgentLogger.Instance.Log.DebugFormat("Setting custom transaction name: {0}", new object[] { transactionName });
                 }
             }

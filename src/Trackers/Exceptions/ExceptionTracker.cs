@@ -136,7 +136,7 @@ namespace DotNetAgent.Trackers.Exceptions
                 {
                     // The check runs before the add, so the list can grow to 22 entries at most:
                     // an add is still allowed at 20.
-                    if (lerrorsList.Count > 20)
+                    if (lerrorsList.Count > BasicTypesConstants.MAX_LOG_INFO_COUNT)
                         return;
                     // Exceptions with no message leave no log entry.
                     if (string.IsNullOrEmpty(Exception.Message))

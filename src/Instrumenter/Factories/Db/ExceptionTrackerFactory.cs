@@ -54,7 +54,7 @@ namespace DotNetAgent.Instrumenter.Factories.Db
                     StackTrace stackTrace = new StackTrace(true);
 
                     if (sqlExm.StackTraceModel != null)
-                        sqlExm.StackTraceModel.FillTrace(stackTrace, 30);
+                        sqlExm.StackTraceModel.FillTrace(stackTrace, BasicTypesConstants.MAX_STACK_FRAME_COUNT);
                 }
 
                 if (sequence == null)
