@@ -80,7 +80,6 @@ namespace DotNetAgent.Sequences
         {
             List<IProtocolWriter> tracesToSend = new List<IProtocolWriter>();
 
-            int stc = sequenceTracks.Count;
             foreach (ISequenceTrack seqTrack in sequenceTracks.Values)
             {
                 tracesToSend.Add(seqTrack);

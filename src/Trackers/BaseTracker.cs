@@ -109,8 +109,6 @@ namespace DotNetAgent.Trackers
             // Midnight's TimeOfDay is zero, so this subtraction changes nothing. The average is
             // exclusive time divided by the count: for example, 300 ms over 3 recursions shows
             // "Avg 100 ms".
-            var baseTime = new DateTime(1970, 1, 1, 0, 0, 0);
-
             long avgDuration = (long)(GetExclusiveDuration() - baseTime.TimeOfDay).TotalMilliseconds;
             if (RecursiveCount > 1)
                 formattedMethodName.AppendFormat(" [{0} Recursions - Avg {1} ms]", RecursiveCount, avgDuration / RecursiveCount);

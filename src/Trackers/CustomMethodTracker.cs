@@ -19,8 +19,7 @@ namespace DotNetAgent.Trackers
         /// </summary>
         public override string GetFormattedMethodName()
         {
-            string methodName = base.GetFormattedMethodName();
-            return String.Format("[custom] {0}", methodName);
+            return String.Format("[custom] {0}", base.GetFormattedMethodName());
         }
     }
 }

@@ -302,8 +302,7 @@ namespace DotNetAgent.Trackers
             {
                 // Without an exception, the current call stack is captured, limited by the
                 // argument of 30.
-                IStackTrace stackTraceModel = new StackTraceModel(BasicTypesConstants.MAX_STACK_FRAME_COUNT);
-                stackTrace = stackTraceModel;
+                stackTrace = new StackTraceModel(BasicTypesConstants.MAX_STACK_FRAME_COUNT);
             }
             else
                 stackTrace = Exception.StackTraceModel;

@@ -24,7 +24,6 @@ namespace DotNetAgent.Trackers.ConnectionBuilders
         {
             try
             {
-                string scheme = string.Empty;
                 string host = "UnknownHost";
                 int port = TrackerConstants.DEFAULT_PORT;
                 ConstructUri();
@@ -98,8 +97,7 @@ namespace DotNetAgent.Trackers.ConnectionBuilders
                 MethodInfo miGetServicePath = this.Signature.ThisObject.GetType().GetMethod("GetServiceChannel", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
                 if (miGetServicePath != null)
                 {
-                    object rtObj = null;
-                    rtObj = miGetServicePath.Invoke(this.Signature.ThisObject, null);
+                    object rtObj = miGetServicePath.Invoke(this.Signature.ThisObject, null);
                     if (rtObj != null)
                     {
                         if (rtObj.GetType().GetProperty("Via", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public) != null)

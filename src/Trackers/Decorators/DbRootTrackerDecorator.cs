@@ -115,9 +115,7 @@ namespace DotNetAgent.Trackers.Decorators
 			try
 			{
 				IMetricManager activeMetricManager = MetricsController.ActiveMetricManager;
-				IMetric metric = activeMetricManager.GetMetric(GlobalMetrics.Instance.I_BG_COMPOSITE, config);
-				IMetricData metricDatum = metric.MetricData;
-				ICompositeMetricData compositeMetricDatum = metricDatum as ICompositeMetricData;
+				ICompositeMetricData compositeMetricDatum = activeMetricManager.GetMetric(GlobalMetrics.Instance.I_BG_COMPOSITE, config).MetricData as ICompositeMetricData;
 				bool cPUTimeCaptureEnabled = DotNetAgent.Instance.ConfigManager.GetCurrentConfig<IAPMApplicationConfig>().CPUTimeCaptureEnabled;
 				if (compositeMetricDatum != null)
 				{

@@ -225,9 +225,7 @@ namespace DotNetAgent.Trackers.Decorators
 
         public override string GetFormattedMethodName()
         {
-            string formattedMethodName = base.GetFormattedMethodName();
-
-            return formattedMethodName;
+            return base.GetFormattedMethodName();
         }
 
         public override void Exit(IException e, ITraceThresholdData traceThresholdData)

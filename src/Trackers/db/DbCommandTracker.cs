@@ -134,8 +134,6 @@ namespace DotNetAgent.Trackers.db
 				sqlStatement.Add("query", QueryInfo.Sql);
 				if ((float)(Duration - baseTime.TimeOfDay).TotalMilliseconds > sqlTraceT)
 				{
-					int i = 30;
-					int traceCount = Math.Min(stTraces.Count, i);
 					sqlStatement.Add("stacktrace", GetTrace("stacktrace"));
 				}
 				// -1 means the row count is unknown, so the key is left out.
@@ -298,10 +296,9 @@ namespace DotNetAgent.Trackers.db
 			else
 				formattedMethod.AppendFormat("{0}()", methodName);
 
-			DateTime dummyTime = new DateTime(1970, 1, 1, 0, 0, 0);
 			TimeSpan elapsedTime = GetExclusiveDuration();
 			// Integer division, so averages truncate: 25 ms over 4 loops shows 6 ms.
-			long time = (long)(elapsedTime - dummyTime.TimeOfDay).TotalMilliseconds;
+			long time = (long)(elapsedTime - baseTime.TimeOfDay).TotalMilliseconds;
 			if (RecursiveCount > 1)
 				formattedMethod.AppendFormat(" [{0} Recursions - Avg {1} ms]", RecursiveCount, (time / RecursiveCount));
 			if (LoopCount > 1)

@@ -72,7 +72,6 @@ namespace DotNetAgent.Trackers.db
         /// </summary>
         public static QueryInfo CreateQueryInfo(string commandText, SqlCommandType commandType, bool parameterised, IDictionary<string, object> parameters)
         {
-            QueryInfo queryInfo = null;
             string sql = commandText;
             string tableName = string.Empty;
             string operation = string.Empty;
@@ -109,9 +108,7 @@ namespace DotNetAgent.Trackers.db
             if (parameterised)
                 sql = GetMaskedSql(sql);
 
-            queryInfo = new QueryInfo(sql, operation, tableName);
-
-            return queryInfo;
+            return new QueryInfo(sql, operation, tableName);
         }
 
         /// <summary>

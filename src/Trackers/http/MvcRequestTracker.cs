@@ -140,8 +140,7 @@ namespace DotNetAgent.Trackers.http
                 // Virtual path is joined directly to the controller, so it is expected to end with
                 // a slash; for "/app/", "Home" and "Index" this gives "/app/Home/Index". With no
                 // route data it degrades to "/app//".
-                string reqUrl = string.Format("{0}{1}/{2}", virtualPath, controller, action);
-                return reqUrl;
+                return string.Format("{0}{1}/{2}", virtualPath, controller, action);
             }
             catch(Exception e)
             {
