@@ -152,7 +152,7 @@ namespace DotNetAgent.Trackers.http
                 if (context != null && context.Request != null)
                 {
                     // PathBase is passed as the virtual path; the adaptor adds a trailing "/".
-                    HttpRequest = new HttpRequestAdaptor((string)context.Request.Path, context.Request.Method, context.Request.QueryString.Value, (string)context.Request.PathBase);
+                    HttpRequest = new HttpRequestAdaptor(context.Request.Path, context.Request.Method, context.Request.QueryString.Value, context.Request.PathBase);
                 }
             }
             catch(Exception e)
