@@ -105,12 +105,12 @@ namespace DotNetAgent.ApiImpl
                                         return;
                                     if (DotNetAgent.Instance.AgentManager == null)
                                         return;
-                                    var ttName = (string)responseObj["value"];
+                                    var transactionName = (string)responseObj["value"];
                                     ISequence currSequence = Sequence.CurrentSequence;
                                     if (currSequence == null)
                                         return;
                                     IRootTracker rootTracker = currSequence.RootTracker;
-                                    rootTracker.SetCustomSequenceName(ttName);
+                                    rootTracker.SetCustomSequenceName(transactionName);
                                 }
                                 catch
                                 {
@@ -155,11 +155,11 @@ namespace DotNetAgent.ApiImpl
                                 IJointPointSignature joinpoint = null;
                                 try
                                 {
-                                    string tTName = (string)responseObj["ex"];
+                                    string exceptionType = (string)responseObj["ex"];
                                     // The exception type string fills the first three signature
                                     // fields; if reading it fails, the joinpoint stays null and
                                     // the tracker is still invoked.
-                                    joinpoint = new JointPointSignature(tTName, tTName, tTName, "HANDLED_EXCEPTIONS");
+                                    joinpoint = new JointPointSignature(exceptionType, exceptionType, exceptionType, "HANDLED_EXCEPTIONS");
                                 }
                                 catch
                                 {

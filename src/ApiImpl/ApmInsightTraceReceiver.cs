@@ -14,23 +14,23 @@ namespace DotNetAgent.ApiImpl
     {
         public static IJointPointSignature CreateJoinPointSignature(Hashtable responseObj)
         {
-            IJointPointSignature ios = null;
+            IJointPointSignature signature = null;
             try
             {
                 // A non-string value makes the cast throw and the method return null; "cpn" alone
                 // is optional and defaults to empty.
-                string sqno = (string)responseObj["this"];
+                string thisObjectType = (string)responseObj["this"];
                 string className = (string)responseObj["cn"];
                 string methodName = (string)responseObj["mn"];
                 string componentName = string.Empty;
                 if (responseObj.ContainsKey("cpn"))
                     componentName = (string)responseObj["cpn"];
-                ios = new JointPointSignature(sqno, methodName, className, componentName);
+                signature = new JointPointSignature(thisObjectType, methodName, className, componentName);
             }
             catch (Exception)
             {
             }
-            return ios;
+            return signature;
         }
 
         public static IException CreateException(Hashtable responseObj)
@@ -38,11 +38,11 @@ namespace DotNetAgent.ApiImpl
             IException ex = null;
             try
             {
-                string svrEl = (string)responseObj["ex"];
+                string exceptionType = (string)responseObj["ex"];
                 string emsg = (string)responseObj["msg"];
                 // Missing keys give null message or type; a non-string value makes this return
                 // null.
-                ex = new ExceptionModel(emsg, svrEl);
+                ex = new ExceptionModel(emsg, exceptionType);
             }
             catch
             {
@@ -71,25 +71,25 @@ namespace DotNetAgent.ApiImpl
         /// </summary>
         internal static APIOption GetAPIOption(Hashtable responseObj)
         {
-            APIOption th = APIOption.Default;
+            APIOption option = APIOption.Default;
             try
             {
                 string ai = (string)responseObj["ai"];
                 switch (ai)
                 {
-                    case "start": th = APIOption.Start; break;
-                    case "stop": th = APIOption.Stop; break;
-                    case "error": th = APIOption.Error; break;
-                    case "param": th = APIOption.Param; break;
-                    case "sum": th = APIOption.Sum; break;
-                    case "avg": th = APIOption.Avg; break;
-                    case "txn": th = APIOption.TxnName; break;
+                    case "start": option = APIOption.Start; break;
+                    case "stop": option = APIOption.Stop; break;
+                    case "error": option = APIOption.Error; break;
+                    case "param": option = APIOption.Param; break;
+                    case "sum": option = APIOption.Sum; break;
+                    case "avg": option = APIOption.Avg; break;
+                    case "txn": option = APIOption.TxnName; break;
                 }
             }
             catch
             {
             }
-            return th;
+            return option;
         }
     }
 }

@@ -32,7 +32,7 @@ namespace DotNetAgent.Instrumenter.Factories.Web
         {
             try
             {
-                ExceptionModel local = null;
+                ExceptionModel exceptionModel = null;
                 string origin = string.Empty;
                 if (exception != null)
                 {
@@ -43,8 +43,8 @@ namespace DotNetAgent.Instrumenter.Factories.Web
                         // exception is caught below.
                         origin = string.Format("{0}.{1}", frame.GetMethod().DeclaringType.Name, frame.GetMethod().Name);
                     }
-                    local = new ExceptionModel(exception, FATAL, true);
-                    StartSequence(exception,origin, local);
+                    exceptionModel = new ExceptionModel(exception, FATAL, true);
+                    StartSequence(exception,origin, exceptionModel);
                 }
             }
             catch (Exception e)
