@@ -65,19 +65,19 @@ namespace DotNetAgent.Trackers.Decorators
 				// gives "/non-http/", both on gives "/bckgrnd/", and a non-background tracker
 				// stays "/http/".
 				bool backgroundTransaction = configManager.GetCurrentConfig<IBackgroundTransactionConfig>().BackgroundTransaction;
-				string str = "/http/";
+				string seqNS = "/http/";
 				if (!backgroundTransaction && this.isBackgroundTransaction)
 				{
-					str = "/non-http/";
+					seqNS = "/non-http/";
 				}
 				if (backgroundTransaction && this.isBackgroundTransaction)
 				{
-					str = "/bckgrnd/";
+					seqNS = "/bckgrnd/";
 					// Only the "/bckgrnd/" case enables reporting, so "/http/" and "/non-http/"
 					// database roots never reach TrackBackgroundMetric.
 					this.hasMetricToReport = true;
 				}
-				base.sequenceNameSpace = "transaction" + str;
+				base.sequenceNameSpace = "transaction" + seqNS;
 				base.sequenceName = base.rootTracker.Signature.MethodName;
 				// The method name becomes the name, e.g. "/Orders/Load" gives "orders/load" under
 				// "transaction/bckgrnd/".
@@ -115,39 +115,39 @@ namespace DotNetAgent.Trackers.Decorators
 			try
 			{
 				IMetricManager activeMetricManager = MetricsController.ActiveMetricManager;
-				ICompositeMetricData compositeMetricDatum = activeMetricManager.GetMetric(GlobalMetrics.Instance.I_BG_COMPOSITE, config).MetricData as ICompositeMetricData;
+				ICompositeMetricData compositeMetricData = activeMetricManager.GetMetric(GlobalMetrics.Instance.I_BG_COMPOSITE, config).MetricData as ICompositeMetricData;
 				bool cPUTimeCaptureEnabled = DotNetAgent.Instance.ConfigManager.GetCurrentConfig<IAPMApplicationConfig>().CPUTimeCaptureEnabled;
-				if (compositeMetricDatum != null)
+				if (compositeMetricData != null)
 				{
 					// Duration is truncated to whole milliseconds, e.g. 12.9 ms is recorded as 12.
-					compositeMetricDatum.RecordData((long)base.Duration.TotalMilliseconds);
+					compositeMetricData.RecordData((long)base.Duration.TotalMilliseconds);
 					if (AgentLogger.Instance.Log.IsDebugEnabled)
 					{
-						AgentLogger.Instance.Log.DebugFormat("Global bgMetricData recorded... {0}", new object[] { compositeMetricDatum.ToString() });
+						AgentLogger.Instance.Log.DebugFormat("Global bgMetricData recorded... {0}", new object[] { compositeMetricData.ToString() });
 					}
-					if (this.ParentTracker == null & cPUTimeCaptureEnabled && compositeMetricDatum != null)
+					if (this.ParentTracker == null & cPUTimeCaptureEnabled && compositeMetricData != null)
 					{
-						compositeMetricDatum.RecordPerformanceData(BasicTypes.PerformanceTypeEnum.cputime, (long)base.CPUTime.TotalMilliseconds);
+						compositeMetricData.RecordPerformanceData(BasicTypes.PerformanceTypeEnum.cputime, (long)base.CPUTime.TotalMilliseconds);
 					}
 				}
 				// The background data is wrapped in composite data as the template for the
 				// per-sequence metric passed to GetMetric.
 				IMetricData metricData = activeMetricManager.MetricDataFactory.CreateBackgroundMetricData("bckgrnd");
 				metricData = activeMetricManager.MetricDataFactory.CreateCompositeMetricData("bckgrnd", metricData as IApdexMetricData);
-				IMetric metric1 = activeMetricManager.GetMetric(rootTracker.SequenceName, "bckgrnd", metricData, config);
-				if (metric1 != null)
+				IMetric transactionMetric = activeMetricManager.GetMetric(rootTracker.SequenceName, "bckgrnd", metricData, config);
+				if (transactionMetric != null)
 				{
-					IMetricData metricDatum1 = metric1.MetricData;
-					metricDatum1.RecordData((long)base.Duration.TotalMilliseconds);
+					IMetricData transactionMetricData = transactionMetric.MetricData;
+					transactionMetricData.RecordData((long)base.Duration.TotalMilliseconds);
 					if (AgentLogger.Instance.Log.IsDebugEnabled)
 					{
-						AgentLogger.Instance.Log.DebugFormat("MetricData recorded... {0}", new object[] { metricDatum1.ToString() });
+						AgentLogger.Instance.Log.DebugFormat("MetricData recorded... {0}", new object[] { transactionMetricData.ToString() });
 					}
-					if (this.ParentTracker == null & cPUTimeCaptureEnabled && metricDatum1 != null)
+					if (this.ParentTracker == null & cPUTimeCaptureEnabled && transactionMetricData != null)
 					{
-						(metricDatum1 as ICompositeMetricData).RecordPerformanceData(BasicTypes.PerformanceTypeEnum.cputime, (long)base.CPUTime.TotalMilliseconds);
+						(transactionMetricData as ICompositeMetricData).RecordPerformanceData(BasicTypes.PerformanceTypeEnum.cputime, (long)base.CPUTime.TotalMilliseconds);
 					}
-					activeMetricManager.GetMetric(metric1.MetricName, metric1.MetricData, config);
+					activeMetricManager.GetMetric(transactionMetric.MetricName, transactionMetric.MetricData, config);
 				}
 				if (AgentLogger.Instance.Log.IsDebugEnabled)
 				{

@@ -32,22 +32,22 @@ namespace DotNetAgent.Trackers.Decorators
             {
                 // Name precedence: a custom name replaces the URL name, then the HTTP method may
                 // be prefixed, e.g. "GET - orders/list"; the custom name keeps its case.
-                string lowerInvariant = sequenceName.ToLower();
+                string name = sequenceName.ToLower();
 
                 if (!string.IsNullOrEmpty(customSequenceName))
                 {
-                    lowerInvariant = customSequenceName;
+                    name = customSequenceName;
                 }
 
                 if (HttpRequest != null)
                 {
                     if (HttpRequest.CanPrependMethodType)
                     {
-                        lowerInvariant = string.Format("{0} - {1}", HttpRequest.MethodType.ToUpper(), lowerInvariant);
+                        name = string.Format("{0} - {1}", HttpRequest.MethodType.ToUpper(), name);
                     }
                 }
 
-                return sequenceNameSpace.ToLower() + lowerInvariant;
+                return sequenceNameSpace.ToLower() + name;
             }
         }
 
@@ -74,19 +74,19 @@ namespace DotNetAgent.Trackers.Decorators
         public override void SetSequenceName(IConfigurationManager configManager)
         {
             bool backgroundTransaction = configManager.GetCurrentConfig<IBackgroundTransactionConfig>().BackgroundTransaction;
-            string str = "/http/";
+            string seqNS = "/http/";
             
             if (!backgroundTransaction && isBackgroundTransaction)
             {
-                str = "/non-http/";
+                seqNS = "/non-http/";
             }
             
             if (backgroundTransaction && isBackgroundTransaction)
             {
-                str = "/bckgrnd/";
+                seqNS = "/bckgrnd/";
             }
             
-            sequenceNameSpace = "transaction" + str;
+            sequenceNameSpace = "transaction" + seqNS;
             try
             {
                 IHttpTracker httpTracker = rootTracker as IHttpTracker;
@@ -173,32 +173,32 @@ namespace DotNetAgent.Trackers.Decorators
                     return;
                 }
                 IMetricManager activeMetricManager = MetricsController.ActiveMetricManager;
-                IMetricData metricDatum = null;
+                IMetricData compositeMetricData = null;
 
                 if (rootTracker.IsBackgroundTransaction)
                 {
-                    metricDatum = activeMetricManager.GetMetric(GlobalMetrics.Instance.I_BG_COMPOSITE, config).MetricData;
+                    compositeMetricData = activeMetricManager.GetMetric(GlobalMetrics.Instance.I_BG_COMPOSITE, config).MetricData;
                 }
                 else
                 {
-                    metricDatum = activeMetricManager.GetMetric(GlobalMetrics.Instance.I_COMPOSITE, config).MetricData;
+                    compositeMetricData = activeMetricManager.GetMetric(GlobalMetrics.Instance.I_COMPOSITE, config).MetricData;
                 }
                 IMetricData metricData = null;
                 // The metric kind selects both the data template and the metric key: "bckgrnd" for
                 // background, "apdex" using ApdexT otherwise.
-                string str = "apdex";
+                string metricLastSegment = "apdex";
                 if (rootTracker.IsBackgroundTransaction)
                 {
-                    str = "bckgrnd";
-                    metricData = activeMetricManager.MetricDataFactory.CreateBackgroundMetricData(str);
+                    metricLastSegment = "bckgrnd";
+                    metricData = activeMetricManager.MetricDataFactory.CreateBackgroundMetricData(metricLastSegment);
                 }
                 else
                 {
-                    metricData = activeMetricManager.MetricDataFactory.CreateApdexMetricData(str, config.ApdexT);
+                    metricData = activeMetricManager.MetricDataFactory.CreateApdexMetricData(metricLastSegment, config.ApdexT);
                 }
-                metricData = activeMetricManager.MetricDataFactory.CreateCompositeMetricData(str, metricData as IApdexMetricData);
-                IMetric metric = activeMetricManager.GetMetric(rootTracker.SequenceName, str, metricData, config);
-                IMetricData metricDatum1 = (metric != null ? metric.MetricData : null);
+                metricData = activeMetricManager.MetricDataFactory.CreateCompositeMetricData(metricLastSegment, metricData as IApdexMetricData);
+                IMetric metric = activeMetricManager.GetMetric(rootTracker.SequenceName, metricLastSegment, metricData, config);
+                IMetricData transactionMetricData = (metric != null ? metric.MetricData : null);
 
                 // Only a tracker with no parent records the code, so nested roots do not count one
                 // response twice.
@@ -208,11 +208,11 @@ namespace DotNetAgent.Trackers.Decorators
                     {
                         AgentLogger.Instance.Log.InfoFormat("Http response code : {0}", new object[] { responseCode });
                     }
-                    (metricDatum as ICompositeMetricData).RecordHttpResponseData(responseCode);
+                    (compositeMetricData as ICompositeMetricData).RecordHttpResponseData(responseCode);
 
-                    if (metricDatum1 != null)
+                    if (transactionMetricData != null)
                     {
-                        (metricDatum1 as ICompositeMetricData).RecordHttpResponseData(responseCode);
+                        (transactionMetricData as ICompositeMetricData).RecordHttpResponseData(responseCode);
                     }
                 }
             }

@@ -70,19 +70,19 @@ namespace DotNetAgent.Trackers.Decorators
         public virtual void SetSequenceName(IConfigurationManager configManager)
         {
             bool backgroundTransaction = configManager.GetCurrentConfig<IBackgroundTransactionConfig>().BackgroundTransaction;
-            string str = "/http/";
+            string seqNS = "/http/";
 
             if (!backgroundTransaction && isBackgroundTransaction)
             {
-                str = "/non-http/";
+                seqNS = "/non-http/";
             }
 
             if (backgroundTransaction && isBackgroundTransaction)
             {
-                str = "/bckgrnd/";
+                seqNS = "/bckgrnd/";
             }
 
-            sequenceNameSpace = "transaction" + str;
+            sequenceNameSpace = "transaction" + seqNS;
 
             try
             {

@@ -61,19 +61,19 @@ namespace DotNetAgent.Trackers.Exceptions
                 // Transaction Error Rate
                 IMetricData compositeApdexMetric = null;
                 IMetricData apdexMetricData = null;
-                string seqName = "apdex";
+                string metricLastSegment = "apdex";
                 // Background transactions get a background metric without ApdexT; foreground ones
                 // are built with the configured ApdexT.
                 if (rootTracker.IsBackgroundTransaction)
                 {
-                    seqName = "bckgrnd";
-                    apdexMetricData = metricManager.MetricDataFactory.CreateBackgroundMetricData(seqName);
+                    metricLastSegment = "bckgrnd";
+                    apdexMetricData = metricManager.MetricDataFactory.CreateBackgroundMetricData(metricLastSegment);
                 }
                 else
-                    apdexMetricData = metricManager.MetricDataFactory.CreateApdexMetricData(seqName, config.ApdexT);
-                compositeApdexMetric = metricManager.MetricDataFactory.CreateCompositeMetricData(seqName, apdexMetricData as BasicTypes.Metrics.IApdexMetricData);
+                    apdexMetricData = metricManager.MetricDataFactory.CreateApdexMetricData(metricLastSegment, config.ApdexT);
+                compositeApdexMetric = metricManager.MetricDataFactory.CreateCompositeMetricData(metricLastSegment, apdexMetricData as BasicTypes.Metrics.IApdexMetricData);
 
-                var apdexMetric = metricManager.GetMetric(rootTracker.SequenceName, seqName, compositeApdexMetric, config);
+                var apdexMetric = metricManager.GetMetric(rootTracker.SequenceName, metricLastSegment, compositeApdexMetric, config);
                 var compositeMetricDataApdex = apdexMetric.MetricData as BasicTypes.Metrics.ICompositeMetricData;
                 if (compositeMetricDataApdex != null)
                 {
