@@ -139,11 +139,11 @@ namespace DotNetAgent.Trackers.ConnectionBuilders
             StringDictionary kvp = null;
             if (!string.IsNullOrEmpty(connectionString))
             {
-                string[] delimiter = connectionString.Split(';');
-                if (delimiter != null && delimiter.Length > 0)
+                string[] segments = connectionString.Split(';');
+                if (segments != null && segments.Length > 0)
                 {
                     kvp = new StringDictionary();
-                    foreach (string arg in delimiter)
+                    foreach (string arg in segments)
                     {
                         string[] keyVal = arg.Split(new char[] { '=' }, 2);
                         if (keyVal.Length > 1)

@@ -94,10 +94,10 @@ namespace DotNetAgent.Trackers.ConnectionBuilders
                 
                 // The method is invoked with no arguments, so an overload that needs parameters
                 // makes Invoke throw, and that is logged.
-                MethodInfo miGetServicePath = this.Signature.ThisObject.GetType().GetMethod("GetServiceChannel", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
-                if (miGetServicePath != null)
+                MethodInfo miGetServiceChannel = this.Signature.ThisObject.GetType().GetMethod("GetServiceChannel", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
+                if (miGetServiceChannel != null)
                 {
-                    object rtObj = miGetServicePath.Invoke(this.Signature.ThisObject, null);
+                    object rtObj = miGetServiceChannel.Invoke(this.Signature.ThisObject, null);
                     if (rtObj != null)
                     {
                         if (rtObj.GetType().GetProperty("Via", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public) != null)
