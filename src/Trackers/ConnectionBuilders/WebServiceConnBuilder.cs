@@ -24,9 +24,8 @@ namespace DotNetAgent.Trackers.ConnectionBuilders
         {
             try
             {
-                string scheme = string.Empty;
                 string host = "UnknownHost";
-                int port = 0;
+                int port = TrackerConstants.DEFAULT_PORT;
                 ConstructUri();
                 if (uri != null)
                 {
@@ -95,11 +94,10 @@ namespace DotNetAgent.Trackers.ConnectionBuilders
                 
                 // The method is invoked with no arguments, so an overload that needs parameters
                 // makes Invoke throw, and that is logged.
-                MethodInfo miGetServicePath = this.Signature.ThisObject.GetType().GetMethod("GetServiceChannel", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
-                if (miGetServicePath != null)
+                MethodInfo miGetServiceChannel = this.Signature.ThisObject.GetType().GetMethod("GetServiceChannel", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
+                if (miGetServiceChannel != null)
                 {
-                    object rtObj = null;
-                    rtObj = miGetServicePath.Invoke(this.Signature.ThisObject, null);
+                    object rtObj = miGetServiceChannel.Invoke(this.Signature.ThisObject, null);
                     if (rtObj != null)
                     {
                         if (rtObj.GetType().GetProperty("Via", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public) != null)

@@ -57,7 +57,7 @@ namespace DotNetAgent.Trackers.Decorators
                 // 255 characters.
                 if (!string.IsNullOrEmpty(transactionName) && string.IsNullOrEmpty(customSequenceName))
                 {
-                    customSequenceName = transactionName.Substring(0, Math.Min(transactionName.Length, 255));
+                    customSequenceName = transactionName.Substring(0, Math.Min(transactionName.Length, BasicTypesConstants.CUSTOM_TRANSACTION_NAME_MAX_LIMIT));
                     AgentLogger.Instance.Log.DebugFormat("Setting custom transaction name: {0}", new object[] { transactionName });
                 }
             }
@@ -70,19 +70,19 @@ namespace DotNetAgent.Trackers.Decorators
         public virtual void SetSequenceName(IConfigurationManager configManager)
         {
             bool backgroundTransaction = configManager.GetCurrentConfig<IBackgroundTransactionConfig>().BackgroundTransaction;
-            string str = "/http/";
+            string seqNS = "/http/";
 
             if (!backgroundTransaction && isBackgroundTransaction)
             {
-                str = "/non-http/";
+                seqNS = "/non-http/";
             }
 
             if (backgroundTransaction && isBackgroundTransaction)
             {
-                str = "/bckgrnd/";
+                seqNS = "/bckgrnd/";
             }
 
-            sequenceNameSpace = "transaction" + str;
+            sequenceNameSpace = "transaction" + seqNS;
 
             try
             {
