@@ -549,9 +549,9 @@ namespace DotNetAgent.Config
         public void UpdateConfiguration(IConfig agentConfig)
         {
             IAPMApplicationConfig apmAppConfig = agentConfig as IAPMApplicationConfig;
-            int multiplib = 1;
+            int multiplier = 1;
             var agentConfigMultiplier = agentConfig as IAPMApplicationConfigMultiplier;
-            if (agentConfigMultiplier != null) multiplib = agentConfigMultiplier.SamplingFactorMultiplier;
+            if (agentConfigMultiplier != null) multiplier = agentConfigMultiplier.SamplingFactorMultiplier;
             
             if (apmAppConfig != null)
             {
@@ -576,7 +576,7 @@ namespace DotNetAgent.Config
                 // Integer division removes the source's multiplier, so the raw interval is stored.
                 // For example, 15 divided by 3 gives 5. A remainder is lost, so 16 divided by 3
                 // also gives 5.
-                transactionTrackingRequestInterval = apmAppConfig.TransactionTrackingRequestInterval / multiplib;
+                transactionTrackingRequestInterval = apmAppConfig.TransactionTrackingRequestInterval / multiplier;
                 MetricCollectionThreshold = apmAppConfig.MetricCollectionThreshold;
                 MetricCollectionRestInterval = apmAppConfig.MetricCollectionRestInterval;
                 TraceCollectionThreshold = apmAppConfig.TraceCollectionThreshold;

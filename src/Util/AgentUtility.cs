@@ -195,10 +195,10 @@ namespace DotNetAgent.Util
         /// </summary>
         public static string GetConfigFilePath(string configFile, string appName)
         {
-            String iisPath = GetDotNetAgentPath();
+            String folderPath = GetDotNetAgentPath();
             if (!string.IsNullOrEmpty(appName))
-                iisPath = iisPath + PATHSEPERATOR + appName;
-            return Path.Combine(iisPath, configFile); ;
+                folderPath = folderPath + PATHSEPERATOR + appName;
+            return Path.Combine(folderPath, configFile); ;
         }
 
         public static string ProcessType
@@ -265,9 +265,9 @@ namespace DotNetAgent.Util
             var windir = Environment.GetEnvironmentVariable("windir");
             string unInstallLog = @"""" + Path.Combine(@"C:\ProgramData", "apminsight_unsinstall.log") + @"""";
 
-            string arg = ProcessUtility.Is64BitProcess ? Path.Combine(windir, @"System32\msiexec.exe") : Path.Combine(windir, @"Syswow64\msiexec.exe");
+            string msiexecPath = ProcessUtility.Is64BitProcess ? Path.Combine(windir, @"System32\msiexec.exe") : Path.Combine(windir, @"Syswow64\msiexec.exe");
 
-            Process unInstaller = Process.Start(arg, @" -x " + AGENT_PRODUCT_CODE + @" /quiet /log " + unInstallLog);
+            Process unInstaller = Process.Start(msiexecPath, @" -x " + AGENT_PRODUCT_CODE + @" /quiet /log " + unInstallLog);
         }
 
         private static bool? isLocalCollector = null;
@@ -364,22 +364,22 @@ namespace DotNetAgent.Util
         /// </summary>
         public static int GetConnectionRetryInterval(long retryAttempts)
         {
-            long timeInMinutes = retryAttempts / (10);
+            long step = retryAttempts / (10);
 
             int min = 60000;
-            int mim;
+            int minutes;
 
-            switch (timeInMinutes)
+            switch (step)
             {
-                case 0: mim = 1; break;
-                case 1: mim = 2; break;
-                case 2: mim = 5; break;
-                case 3: mim = 15; break;
+                case 0: minutes = 1; break;
+                case 1: minutes = 2; break;
+                case 2: minutes = 5; break;
+                case 3: minutes = 15; break;
                 default:
-                    mim = 15; break;
+                    minutes = 15; break;
             }
 
-            int retryIntervalInMs = mim * min;
+            int retryIntervalInMs = minutes * min;
             return retryIntervalInMs;
         }
 

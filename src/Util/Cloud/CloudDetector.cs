@@ -31,9 +31,9 @@ namespace DotNetAgent.Util.Cloud
 
         public string GetHostName()
         {
-            var defaultEnv = Dns.GetHostName();
+            var defaultHostName = Dns.GetHostName();
             // Uses the cloud instance id when known, otherwise the machine's DNS host name.
-            return currentEnvironment == null ? defaultEnv : (currentEnvironment.InstanceName ?? defaultEnv);
+            return currentEnvironment == null ? defaultHostName : (currentEnvironment.InstanceName ?? defaultHostName);
         }
 
         public void Dispose()

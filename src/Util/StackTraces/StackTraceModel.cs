@@ -68,16 +68,16 @@ namespace DotNetAgent.Util.StackTraces
 
                     StackFrame firstFrame = null;
                     StackFrame lastFrame = null;
-                    int itertrace = 0;
+                    int addedFrames = 0;
                     for (int i = 0; i < frames.Length; i++)
                     {
-                        StackFrameModel ft0 = new StackFrameModel(frames[i]);
-                        if (ft0.IsDotNetProfilerFrame || IsIgnoreFrame(ft0))
+                        StackFrameModel frameModel = new StackFrameModel(frames[i]);
+                        if (frameModel.IsDotNetProfilerFrame || IsIgnoreFrame(frameModel))
                         {
                             continue;
                         }
 
-                        if (ft0.MethodName.ToString().ToLower() == "system.environment.get_stacktrace()")
+                        if (frameModel.MethodName.ToString().ToLower() == "system.environment.get_stacktrace()")
                         {
                             continue;
                         }
@@ -85,10 +85,10 @@ namespace DotNetAgent.Util.StackTraces
                         if (i == 0) firstFrame = frames[i];
                         if (i == frames.Length-1) lastFrame = frames[i];
 
-                        Frames.Add(ft0);
-                        itertrace++;
+                        Frames.Add(frameModel);
+                        addedFrames++;
 
-                        if (!(frameCount > itertrace))
+                        if (!(frameCount > addedFrames))
                         {
                             break;
                         }
