@@ -210,7 +210,6 @@ namespace DotNetAgent
         {
             try
             {
-                DateTime t1 = DateTime.Now;
                 ConfigManager = configManager;
                 AgentLoggerBootStrapper.ConfigureLogger(AgentLogger.Instance, AgentLoggerConfig.Instance, ConfigManager.GetCurrentConfig<IAPMApplicationConfig>());
                 // With StartUpDebugEnabled, debug-level logging covers start-up.
@@ -252,7 +251,6 @@ namespace DotNetAgent
                     return;
 				}
                 Connect();
-                DateTime t2 = DateTime.Now;
             }
             catch (Exception ex)
             {

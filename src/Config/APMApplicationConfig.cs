@@ -223,7 +223,7 @@ namespace DotNetAgent.Config
         {
             get
             {
-                Dictionary<string, object> configMap = new Dictionary<string, object>()
+                return new Dictionary<string, object>()
                 {
                     {"webtransaction.trace.input.params.record", RecordHttpParams},
                     {"webtransaction.trace.input.params.ignore", IgnoreKeys},
@@ -232,7 +232,6 @@ namespace DotNetAgent.Config
                     {"cputime.capture.enabled", CPUTimeCaptureEnabled},
                     {"component.trace.threshold", ComponentTraceThreshold}
                 };
-                return configMap;
             }
         }
 
@@ -244,7 +243,7 @@ namespace DotNetAgent.Config
         {
             get
             {
-                Dictionary<string, object> agentMap = new Dictionary<string, object>()
+                return new Dictionary<string, object>()
                 {
                     {"apdex.threshold", apdexT},
                     {"sql.capture.enabled", CanCaptureSql},
@@ -274,7 +273,6 @@ namespace DotNetAgent.Config
                     { "minimum.tracker.duration", MinimumTrackerDuration },
                     { "startup.debug.enabled", StartUpDebugEnabled }
                 };
-                return agentMap;
             }
         }
 

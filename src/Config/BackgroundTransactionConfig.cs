@@ -173,10 +173,8 @@ namespace DotNetAgent.Config
         }
         public string PrintConfig()
         {
-            string startup = string.Format("TrackingEnabled: {0}, TraceEnabled: {1}, TraceThreshold: {2}, TrackingRequestInterval: {3}, EnableWebServices : {4}",
+            return string.Format("TrackingEnabled: {0}, TraceEnabled: {1}, TraceThreshold: {2}, TrackingRequestInterval: {3}, EnableWebServices : {4}",
                 this.BackgroundTransaction, this.IsTraceEnabled, this.traceT, this.TrackingRequestInterval, this.EnableWebServices);
-
-            return startup;
         }
 
         /// <summary>

@@ -83,8 +83,7 @@ namespace DotNetAgent.Config
     {
       // This is the later of the two timestamps. A missing handler contributes long.MinValue, so
       // it never wins the comparison.
-      long maxModifiedTime = Math.Max(GetLastModifiedTime<IAPMApplicationConfig>(), GetLastModifiedTime<IAgentConfig>());
-      return maxModifiedTime;
+      return Math.Max(GetLastModifiedTime<IAPMApplicationConfig>(), GetLastModifiedTime<IAgentConfig>());
     }
 
     private long GetLastModifiedTime<T>() where T : class, IConfig

@@ -162,20 +162,17 @@ namespace DotNetAgent.Util
 
         public static string GetAPMInsightConfigPath()
         {
-            string apmInsightConfigPath = GetDotNetAgentPath() + PATHSEPERATOR + APMINSIGHT_CONFIGFILE;
-            return apmInsightConfigPath;
+            return GetDotNetAgentPath() + PATHSEPERATOR + APMINSIGHT_CONFIGFILE;
         }
 
         public static string GetHostInfoPath()
         {
-            string hostInfoPath = GetDotNetAgentPath() + PATHSEPERATOR + HOST_INFO;
-            return hostInfoPath;
+            return GetDotNetAgentPath() + PATHSEPERATOR + HOST_INFO;
         }
 
         public static string GetUpdateConfigPath()
         {
-            string updateConfigPath = GetDotNetAgentPath() + PATHSEPERATOR + UPDATER_CONFIGFILE;
-            return updateConfigPath;
+            return GetDotNetAgentPath() + PATHSEPERATOR + UPDATER_CONFIGFILE;
         }
 
         public static void CreateFolder(string folderName)
@@ -267,7 +264,7 @@ namespace DotNetAgent.Util
 
             string msiexecPath = ProcessUtility.Is64BitProcess ? Path.Combine(windir, @"System32\msiexec.exe") : Path.Combine(windir, @"Syswow64\msiexec.exe");
 
-            Process unInstaller = Process.Start(msiexecPath, @" -x " + AGENT_PRODUCT_CODE + @" /quiet /log " + unInstallLog);
+            Process.Start(msiexecPath, @" -x " + AGENT_PRODUCT_CODE + @" /quiet /log " + unInstallLog);
         }
 
         private static bool? isLocalCollector = null;
@@ -379,8 +376,7 @@ namespace DotNetAgent.Util
                     minutes = 15; break;
             }
 
-            int retryIntervalInMs = minutes * min;
-            return retryIntervalInMs;
+            return minutes * min;
         }
 
         /// <summary>

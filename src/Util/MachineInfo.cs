@@ -106,8 +106,7 @@ namespace DotNetAgent.Util
         {
             get
             {
-                string name = Environment.UserName;
-                return name;
+                return Environment.UserName;
             }
         }
 

@@ -27,8 +27,7 @@ namespace DotNetAgent.Util.Cloud
                 }
                 // No timeout is set here, so the call waits for the HttpClient default.
                 var client = new HttpClient();
-                string response = client.GetStringAsync(instanceIdUrl).GetAwaiter().GetResult();
-                return response;
+                return client.GetStringAsync(instanceIdUrl).GetAwaiter().GetResult();
             }
             catch
             {

@@ -66,8 +66,6 @@ namespace DotNetAgent.Util.StackTraces
                     if (trace != null) frames = trace.GetFrames();
                     if (frames == null) return;
 
-                    StackFrame firstFrame = null;
-                    StackFrame lastFrame = null;
                     int addedFrames = 0;
                     for (int i = 0; i < frames.Length; i++)
                     {
@@ -81,9 +79,6 @@ namespace DotNetAgent.Util.StackTraces
                         {
                             continue;
                         }
-
-                        if (i == 0) firstFrame = frames[i];
-                        if (i == frames.Length-1) lastFrame = frames[i];
 
                         Frames.Add(frameModel);
                         addedFrames++;

@@ -220,10 +220,7 @@ namespace WelreRel.DotNetAgent.Logging
 
         private int GetLogLevel(IAgentLogConfig logConfig)
         {
-            string logLevelConfig = logConfig.LogLevel;
-            
-            int logLevel = GetLogLevel(logLevelConfig);
-            return logLevel;
+            return GetLogLevel(logConfig.LogLevel);
         }
 
         private string CreateDefaultPath(IAgentLogConfig config)

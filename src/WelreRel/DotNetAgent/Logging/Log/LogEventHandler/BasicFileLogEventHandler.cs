@@ -34,8 +34,7 @@ namespace WelreRel.DotNetAgent.Logging.Log.LogEventHandler
                     this.filename = filename;
                     actualFileName = Path.GetFileName(filename);
                     dirPath = Path.GetDirectoryName(filename);
-                    FileMode mode = FileMode.Append;
-                    FileStream stream = new FileStream(filename, mode, FileAccess.Write, FileShare.Read);
+                    FileStream stream = new FileStream(filename, FileMode.Append, FileAccess.Write, FileShare.Read);
                     this.stream = new StreamWriter(stream, Encoding.UTF8);
                     this.maxFileSize = maxFileSize;
                     this.maxFileCount = maxFileCount;
@@ -114,8 +113,7 @@ namespace WelreRel.DotNetAgent.Logging.Log.LogEventHandler
                     filename = dirPath + Path.DirectorySeparatorChar + name;
                 }
 
-                FileMode mode = FileMode.Append;
-                FileStream stream = new FileStream(filename, mode, FileAccess.Write, FileShare.Read);
+                FileStream stream = new FileStream(filename, FileMode.Append, FileAccess.Write, FileShare.Read);
 
                 this.stream = new StreamWriter(stream, Encoding.UTF8);
             }
