@@ -70,7 +70,7 @@ namespace DotNetAgent.Config
         public float ApdexT
         {
             // The stored value is scaled on read. For example, a stored 0.5 is returned as 500.
-            get { return ((float)(apdexT * 1000)); }
+            get { return apdexT * 1000; }
             private set { apdexT = value; }
         }
 
@@ -80,7 +80,7 @@ namespace DotNetAgent.Config
         {
             // The setter stores its argument unscaled, but the getter scales it. So STT = 2 reads
             // back as 2000.
-            get { return ((float)(stt * 1000)); }
+            get { return stt * 1000; }
             set { stt = value; }
         }
         /// <summary>
@@ -93,7 +93,7 @@ namespace DotNetAgent.Config
         public bool CanRemoveQueryLiterals { get; private set; }
         public float SqlTraceT
         {
-            get { return ((float)(sqlTraceT * 1000)); }
+            get { return sqlTraceT * 1000; }
             set { sqlTraceT = value; }
         }
         public bool ShowAbnormalQueries { get; private set; }
@@ -107,7 +107,7 @@ namespace DotNetAgent.Config
 
         public float TrackMetricInterval
         {
-            get { return (float)trackMetricInterval * 1000; }
+            get { return trackMetricInterval * 1000; }
             private set { trackMetricInterval = value; }
         }
 

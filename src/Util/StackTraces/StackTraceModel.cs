@@ -75,7 +75,7 @@ namespace DotNetAgent.Util.StackTraces
                             continue;
                         }
 
-                        if (frameModel.MethodName.ToString().ToLower() == "system.environment.get_stacktrace()")
+                        if (frameModel.MethodName.ToLower() == "system.environment.get_stacktrace()")
                         {
                             continue;
                         }

@@ -219,7 +219,7 @@ namespace WelreRel.DotNetAgent.Logging
         /// </summary>
         public void AddLogEventHandler(int level, String filename)
         {
-            this.AddLogEventHandler(level, (LoggerEventHandler)new BasicFileLogEventHandler(filename, LogConstants.MAX_FILE_SIZE, LogConstants.MAX_FILE_COUNT));
+            this.AddLogEventHandler(level, new BasicFileLogEventHandler(filename, LogConstants.MAX_FILE_SIZE, LogConstants.MAX_FILE_COUNT));
         }
 
         /// <summary>
