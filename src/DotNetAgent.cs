@@ -217,7 +217,7 @@ namespace DotNetAgent
                 var appName = GetApplicationName();
                 ApplicationName = string.IsNullOrEmpty(appName) ? GeneralUtility.GetAppDomainName() : appName;
                 ApplicationType = ApplicationType.DOTNET_CORE;
-                AgentLogger.Instance.Log.DebugFormat("Agent version is {0}", "4.5.1");
+                AgentLogger.Instance.Log.DebugFormat("Agent version is {0}", BasicTypesConstants.AGENT_MINOR_VERSION_NUMBER);
                 AgentLogger.Instance.Log.DebugFormat("Application name is {0}", ApplicationName);
                 AgentLogger.Instance.Log.DebugFormat("ApplicationType is {0}", ApplicationType);
                 // StopAgent does nothing here because agentStarted is still false; the early

@@ -1,4 +1,5 @@
 using System;
+using DotNetAgent.BasicTypes;
 using DotNetAgent.BasicTypes.Config;
 using WelreRel.DotNetAgent.BasicTypes.Logging;
 using System.Collections;
@@ -87,7 +88,7 @@ namespace DotNetAgent.Config
         /// This uses the raw apdexT, not the scaled ApdexT. With apdexT 0.5 it gives 2, which is
         /// the raw default for STT in Initialize.
         /// </summary>
-        public float ApdexSTT { get { return (apdexT * 4); } }
+        public float ApdexSTT { get { return (apdexT * BasicTypesConstants.TRACE_APDEX_RATIO); } }
         public bool CanCaptureSql { get; private set; }
 
         public bool CanRemoveQueryLiterals { get; private set; }
@@ -644,26 +645,26 @@ namespace DotNetAgent.Config
                 agentConfigProp = new PropertyFileReader(new StringDictionary());
 
             IsSTEnabled = agentConfigProp.GetBooleanProperty("transaction.trace.enabled", true);
-            apdexT = agentConfigProp.GetFloatProperty("apdex.threshold", 0.5f);
+            apdexT = agentConfigProp.GetFloatProperty("apdex.threshold", BasicTypesConstants.APDEX_THRESHOLD_DV);
             // This goes through the unscaled setter. With the default apdexT of 0.5, stt becomes
             // 2, and STT reads back as 2000.
             STT = agentConfigProp.GetFloatProperty("transaction.trace.threshold", ApdexSTT);
             CanCaptureSql = agentConfigProp.GetBooleanProperty("sql.capture.enabled", true);
-            sqlTraceT = agentConfigProp.GetFloatProperty("transaction.trace.sql.stacktrace.threshold", 3);
+            sqlTraceT = agentConfigProp.GetFloatProperty("transaction.trace.sql.stacktrace.threshold", BasicTypesConstants.SQL_STACKTRACE_THRESHOLD_DV);
             LogLevel = agentConfigProp.GetStringProperty("apminsight.log.level", "CRITICAL");
-            transactionTrackingRequestInterval = agentConfigProp.GetIntProperty("transaction.tracking.request.interval", 5);
+            transactionTrackingRequestInterval = agentConfigProp.GetIntProperty("transaction.tracking.request.interval", BasicTypesConstants.TRANSACTION_TRACKING_REQUEST_INTERVAL_DV);
             TransactionTraceSqlParameterize = agentConfigProp.GetBooleanProperty("transaction.trace.sql.parametrize", true);
             RecordHttpParams = agentConfigProp.GetBooleanProperty("webtransaction.trace.input.params.record", false);
             IgnoreKeys = agentConfigProp.GetStringProperty("webtransaction.trace.input.params.ignore", "password, authKey");
-            ComponentTraceThreshold = agentConfigProp.GetIntProperty("component.trace.threshold", 30);
-            CPUTimeThreshold = agentConfigProp.GetIntProperty("cputime.threshold", 60);
+            ComponentTraceThreshold = agentConfigProp.GetIntProperty("component.trace.threshold", BasicTypesConstants.COMPONENT_TRACE_THRESHOLD_DV);
+            CPUTimeThreshold = agentConfigProp.GetIntProperty("cputime.threshold", BasicTypesConstants.CPU_TIME_THRESHOLD_DV);
             CPUTimeCaptureEnabled = agentConfigProp.GetBooleanProperty("cputime.capture.enabled", false);
             // This default survives UpdateFromFile, which overrides the polling interval only when
             // the key is present.
-            trackMetricInterval = agentConfigProp.GetFloatProperty("agent.polling.interval", 50);
-            MetricStoreBucketSize = agentConfigProp.GetIntProperty("metricstore.metric.bucket.size", 250);
-            BgMetricStoreBucketSize = agentConfigProp.GetIntProperty("metricstore.bgmetric.bucket.size", 100);
-            DbMetricStoreBucketSize = agentConfigProp.GetIntProperty("metricstore.dbmetric.bucket.size", 500);
+            trackMetricInterval = agentConfigProp.GetFloatProperty("agent.polling.interval", BasicTypesConstants.TRACK_METRIC_INTERVAL_DV);
+            MetricStoreBucketSize = agentConfigProp.GetIntProperty("metricstore.metric.bucket.size", BasicTypesConstants.METRICSTORE_METRIC_BUCKET_SIZE_DV);
+            BgMetricStoreBucketSize = agentConfigProp.GetIntProperty("metricstore.bgmetric.bucket.size", BasicTypesConstants.BG_METRICSTORE_METRIC_BUCKET_SIZE_DV);
+            DbMetricStoreBucketSize = agentConfigProp.GetIntProperty("metricstore.dbmetric.bucket.size", BasicTypesConstants.DB_METRICSTORE_METRIC_BUCKET_SIZE_DV);
             // Loads the remaining settings and applies the debug-mode values.
             UpdateFromFile();
             // A null argument forces the multiplier back to 1.
@@ -685,50 +686,50 @@ namespace DotNetAgent.Config
 
             ShowAbnormalQueries = agentConfigProp.GetBooleanProperty("show.abnormal.queries", false);
             EnableGCCollect = agentConfigProp.GetBooleanProperty("enable.gc.collect", false);
-            GCCollectInterval = agentConfigProp.GetIntProperty("gc.collect.interval", 600000);
+            GCCollectInterval = agentConfigProp.GetIntProperty("gc.collect.interval", BasicTypesConstants.GC_COLLECT_INTERVAL_DV);
             // Guarded so that the default from Initialize, or a pushed value, is not reset when
             // the file omits the key.
             if (agentConfigProp.Properties.ContainsKey("agent.polling.interval"))
                 trackMetricInterval = agentConfigProp.GetFloatProperty("agent.polling.interval");
             EnableLogs = agentConfigProp.GetBooleanProperty("enable.logs", true);
-            MetricCollectionThreshold = agentConfigProp.GetIntProperty("metric.collection.threshold", 50);
-            MetricCollectionRestInterval = agentConfigProp.GetIntProperty("metric.collection.rest.interval", 1000);
-            TraceCollectionThreshold = agentConfigProp.GetIntProperty("trace.collection.threshold", 50);
-            TraceCollectionRestInterval = agentConfigProp.GetIntProperty("trace.collection.rest.interval", 1000);
+            MetricCollectionThreshold = agentConfigProp.GetIntProperty("metric.collection.threshold", BasicTypesConstants.METRIC_COLLECTION_THRESHOLD_DV);
+            MetricCollectionRestInterval = agentConfigProp.GetIntProperty("metric.collection.rest.interval", BasicTypesConstants.METRIC_COLLECTION_REST_INTERVAL_DV);
+            TraceCollectionThreshold = agentConfigProp.GetIntProperty("trace.collection.threshold", BasicTypesConstants.TRACE_COLLECTION_THRESHOLD_DV);
+            TraceCollectionRestInterval = agentConfigProp.GetIntProperty("trace.collection.rest.interval", BasicTypesConstants.TRACE_COLLECTION_REST_INTERVAL_DV);
             EnableMetricTraceCollectionOptimisation = agentConfigProp.GetBooleanProperty("enable.metric.trace.collection.optimisation", true);
             // The bucket sizes are guarded the same way, so their defaults from Initialize or
             // pushed values survive a file that omits them.
             if (agentConfigProp.Properties.ContainsKey("metricstore.metric.bucket.size"))
-                MetricStoreBucketSize = agentConfigProp.GetIntProperty("metricstore.metric.bucket.size", 250);
+                MetricStoreBucketSize = agentConfigProp.GetIntProperty("metricstore.metric.bucket.size", BasicTypesConstants.METRICSTORE_METRIC_BUCKET_SIZE_DV);
             if (agentConfigProp.Properties.ContainsKey("metricstore.bgmetric.bucket.size"))
                 BgMetricStoreBucketSize = agentConfigProp.GetIntProperty("metricstore.bgmetric.bucket.size");
             if (agentConfigProp.Properties.ContainsKey("metricstore.dbmetric.bucket.size"))
-                DbMetricStoreBucketSize = agentConfigProp.GetIntProperty("metricstore.dbmetric.bucket.size", 500);
-            TransactionStoreBucketSize = agentConfigProp.GetIntProperty("transaction.tracestore.size", 30);
+                DbMetricStoreBucketSize = agentConfigProp.GetIntProperty("metricstore.dbmetric.bucket.size", BasicTypesConstants.DB_METRICSTORE_METRIC_BUCKET_SIZE_DV);
+            TransactionStoreBucketSize = agentConfigProp.GetIntProperty("transaction.tracestore.size", BasicTypesConstants.TRANSACTION_TRACESTORE_SIZE_DV);
             DisableFinishSequence = agentConfigProp.GetBooleanProperty("disable.finish.sequence", false);
             TransactionSkipListening = agentConfigProp.GetStringProperty("transaction.skip.listening", "*.css,*.js,*.gif,*.jpg,*.jpeg,*.bmp,*.png,*.ico,*.svg,*.csx,*.json");
             IgnoreExceptionTransactions = agentConfigProp.GetBooleanProperty("ignore.exception.transactions", true);
             DirectCommunication = agentConfigProp.GetBooleanProperty("direct.communication", false);
             TidyUrlPattern = agentConfigProp.GetBooleanProperty("tidy.url.pattern", false);
             NormalizeSeqInAppThread = agentConfigProp.GetBooleanProperty("normalize.seq.in.app.thread", true);
-            MaxMonitors = agentConfigProp.GetIntProperty("max.monitors.threshold", 30);
+            MaxMonitors = agentConfigProp.GetIntProperty("max.monitors.threshold", BasicTypesConstants.MAX_MONITOR_THRESHOLD_DV);
             EnableExternalServerCall = agentConfigProp.GetBooleanProperty("external.servercall.enabled", true);
             EnablePrependMethodType = agentConfigProp.GetBooleanProperty("methodtype.prepend.enabled", true);
             EnableErrorTracking = agentConfigProp.GetBooleanProperty("enable.error.tracking", true);
             InstrumentNativeApps = agentConfigProp.GetBooleanProperty("instrument.native.apps", false);
             TransactionTraceDuplicate = agentConfigProp.GetBooleanProperty("transaction.trace.duplicate", false);
-            TraceCollectionThresholdMin = agentConfigProp.GetIntProperty("trace.collection.threshold.min", 1);
+            TraceCollectionThresholdMin = agentConfigProp.GetIntProperty("trace.collection.threshold.min", BasicTypesConstants.TRACE_COLLECTION_THRESHOLD_MIN_DV);
             EnableHttpCodeTracking = agentConfigProp.GetBooleanProperty("enable.httpcode.tracking", true);
             DebugModeEnabled = agentConfigProp.GetBooleanProperty("debug.mode.enabled", false);
-            DebugModeInterval = agentConfigProp.GetLongProperty("debug.mode.interval", 3);
+            DebugModeInterval = agentConfigProp.GetLongProperty("debug.mode.interval", BasicTypesConstants.DEBUG_MODE_INTERVAL_DV);
             ThreadProfilingEnabled = agentConfigProp.GetBooleanProperty("thread.profiling.enabled", true);
-            ThreadProfilingDurationInSec = agentConfigProp.GetIntProperty("thread.profile.duration", 300);
-            ThreadSamplingIntervalInSec = agentConfigProp.GetIntProperty("thread.sampling.interval", 60);
-            ProfilingStackTraceDepth = agentConfigProp.GetIntProperty("profiling.stacktrace.depth", 30);
-            ProfilingTopMethodCount = agentConfigProp.GetIntProperty("profiling.top.method.count", 10);
+            ThreadProfilingDurationInSec = agentConfigProp.GetIntProperty("thread.profile.duration", BasicTypesConstants.THREAD_PROFILE_DURATION_DV);
+            ThreadSamplingIntervalInSec = agentConfigProp.GetIntProperty("thread.sampling.interval", BasicTypesConstants.THREAD_SAMPLING_INTERVAL_DV);
+            ProfilingStackTraceDepth = agentConfigProp.GetIntProperty("profiling.stacktrace.depth", BasicTypesConstants.PROFILING_STACKTRACE_DEPTH_DV);
+            ProfilingTopMethodCount = agentConfigProp.GetIntProperty("profiling.top.method.count", BasicTypesConstants.PROFILING_TOP_METHOD_COUNT_DV);
             EnableLoopDetection = agentConfigProp.GetBooleanProperty("enable.loop.detection", true);
             EnableRecursiveDetection = agentConfigProp.GetBooleanProperty("enable.recursive.detection", true);
-            MinimumTrackerDuration = agentConfigProp.GetIntProperty("minimum.tracker.duration", 1);
+            MinimumTrackerDuration = agentConfigProp.GetIntProperty("minimum.tracker.duration", BasicTypesConstants.MINIMUM_TRACKER_DURATION_DV);
             StartUpDebugEnabled = agentConfigProp.GetBooleanProperty("startup.debug.enabled", true);
             ExceptionsIgnoreList = agentConfigProp.GetStringProperty("exceptions.ignore", "");
             UseRequestUrlEnabled = agentConfigProp.GetBooleanProperty("webtransaction.naming.use.requesturl", false);
@@ -767,7 +768,7 @@ namespace DotNetAgent.Config
 
         int GetApplicationPort()
         {
-            return 80;
+            return BasicTypesConstants.AGENT_SERVER_PORT_DV;
         }
 
         /// <summary>
@@ -778,7 +779,7 @@ namespace DotNetAgent.Config
         {
             if (agentConfigProp == null) return;
             EnableTraceDropping = agentConfigProp.GetBooleanProperty("enable.trace.dropping", true);
-            CallStackSize = agentConfigProp.GetIntProperty("transaction.trackerstore.size", 1000);
+            CallStackSize = agentConfigProp.GetIntProperty("transaction.trackerstore.size", BasicTypesConstants.CALLSTACK_SIZE_DV);
         }
     }
 }

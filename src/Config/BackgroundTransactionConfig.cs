@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.IO;
+using DotNetAgent.BasicTypes;
 using DotNetAgent.BasicTypes.Config;
 using DotNetAgent.Util;
 using WelreRel.DotNetAgent.Logging;
@@ -193,8 +194,8 @@ namespace DotNetAgent.Config
                 configProp = new PropertyFileReader(new StringDictionary());
             this.BackgroundTransaction = configProp.GetBooleanProperty("bgtransaction.tracking.enabled", true);
             this.IsTraceEnabled = configProp.GetBooleanProperty("bgtransaction.trace.enabled", true);
-            this.traceT = configProp.GetFloatProperty("bgtransaction.trace.threshold", 2.0F);
-            this.transactionTrackingRequestInterval = configProp.GetIntProperty("bgtransaction.tracking.request.interval", 1);
+            this.traceT = configProp.GetFloatProperty("bgtransaction.trace.threshold", BasicTypesConstants.BGTRANSACTION_TRACE_THRESHOLD_DV);
+            this.transactionTrackingRequestInterval = configProp.GetIntProperty("bgtransaction.tracking.request.interval", BasicTypesConstants.BGTRANSACTION_TRACKING_REQUEST_INTERVAL_DV);
             this.EnableWebServices = this.configProp.GetBooleanProperty("bgtransaction.enable.web.services", false);
             // Null resets the multiplier to 1 so a freshly loaded config starts unscaled.
             UpdateMultiplier(null);

@@ -3,6 +3,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 
+using DotNetAgent.BasicTypes;
 using DotNetAgent.BasicTypes.Config;
 using DotNetAgent.Util;
 using System.IO;
@@ -229,7 +230,7 @@ namespace DotNetAgent.Config
                 agentConfigProp = new PropertyFileReader(new StringDictionary());
 
             //set collectorInfo properties from conf file
-            collectorInfo = new CollectorInfo() { DataCollectionInterval = agentConfigProp.GetFloatProperty("agent.polling.interval", 60) * 1000 };
+            collectorInfo = new CollectorInfo() { DataCollectionInterval = agentConfigProp.GetFloatProperty("agent.polling.interval", BasicTypesConstants.DATA_COLLECTION_INTERVAL_DV) * 1000 };
             UpdateFromFile();
             UpdateMultiplier(null);
         }
@@ -264,7 +265,7 @@ namespace DotNetAgent.Config
             collectorInfo.ApmPort = agentConfigProp.GetIntProperty("apm.port", IsLicenseKeyAvailable ? 443 : 9090);
             collectorInfo.IsBehindProxy = agentConfigProp.GetBooleanProperty("behind.proxy", false);
             collectorInfo.ProxyServerHost = agentConfigProp.GetStringProperty("proxy.server.host", "localhost");
-            collectorInfo.ProxyServerPort = agentConfigProp.GetIntProperty("proxy.server.port", 9090);
+            collectorInfo.ProxyServerPort = agentConfigProp.GetIntProperty("proxy.server.port", BasicTypesConstants.PROXY_SERVER_PORT_DV);
             collectorInfo.ProxyAuthUser = agentConfigProp.GetStringProperty("proxy.auth.username", "");
             collectorInfo.ProxyAuthPassword = agentConfigProp.GetStringProperty("proxy.auth.password", "");
             InstrumentNativeApps = agentConfigProp.GetBooleanProperty("instrument.native.apps", false);

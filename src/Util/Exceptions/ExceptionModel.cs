@@ -1,4 +1,5 @@
 using System;
+using DotNetAgent.BasicTypes;
 using DotNetAgent.BasicTypes.Exceptions;
 using DotNetAgent.Util.StackTraces;
 
@@ -66,11 +67,11 @@ namespace DotNetAgent.Util.Exceptions
                 Message = ex.Message;
                 if (bCopyStack) {
                     // Keeps at most 30 frames per exception.
-                    StackTraceModel = new StackTraceModel(30, ex);
+                    StackTraceModel = new StackTraceModel(BasicTypesConstants.MAX_STACK_FRAME_COUNT, ex);
                 }
                 else
                 {
-                    StackTraceModel = new StackTraceModel(30);
+                    StackTraceModel = new StackTraceModel(BasicTypesConstants.MAX_STACK_FRAME_COUNT);
                 }
                 if (ex.InnerException != null)
                 {

@@ -74,7 +74,7 @@ namespace WelreRel.DotNetAgent.Logging
             if (Log is AgentLog)
             {
                 int logLevelCode = GetLogLevel(logLevel);
-                if (logLevelCode == -1)
+                if (logLevelCode == LogConstants.OFF_LEVEL)
                 {
                     (Log as AgentLog).LogEnabled = false;
                 }
@@ -172,7 +172,7 @@ namespace WelreRel.DotNetAgent.Logging
                 string path = CreateDefaultPath(config);
                 // The size limit is 10 * 1024 * 1024 = 10,485,760 bytes, passed together with a
                 // count of 5. If construction fails, this returns null instead of throwing.
-                eventhandler = new BasicFileLogEventHandler(path, (10L * 1024) * 1024, 5);
+                eventhandler = new BasicFileLogEventHandler(path, LogConstants.MAX_FILE_SIZE, LogConstants.MAX_FILE_COUNT);
             }
             catch
             {
@@ -209,7 +209,7 @@ namespace WelreRel.DotNetAgent.Logging
                     logLevel = (int)WelreRel.DotNetAgent.BasicTypes.Logging.eLogLevel.FINE;
                     break;
                 case "OFF":
-                    logLevel = -1;
+                    logLevel = LogConstants.OFF_LEVEL;
                     break;
                 default:
                     logLevel = (int)WelreRel.DotNetAgent.BasicTypes.Logging.eLogLevel.INFO;

@@ -18,8 +18,8 @@ namespace WelreRel.DotNetAgent.Logging.Log.LogEventHandler
         String actualFileName = String.Empty;
         int filenameIncrementer = 1;
         String dirPath = String.Empty;
-        int maxFileCount = 5;
-        long maxFileSize = 10485760L;
+        int maxFileCount = LogConstants.MAX_FILE_COUNT;
+        long maxFileSize = TEN_MB;
 
         /// <summary>
         /// A null filename leaves stream null, so log() drops every message. FileShare.Read lets
