@@ -195,7 +195,7 @@ namespace DotNetAgent.Util
             String folderPath = GetDotNetAgentPath();
             if (!string.IsNullOrEmpty(appName))
                 folderPath = folderPath + PATHSEPERATOR + appName;
-            return Path.Combine(folderPath, configFile); ;
+            return Path.Combine(folderPath, configFile);
         }
 
         public static string ProcessType

@@ -69,7 +69,7 @@ namespace WelreRel.DotNetAgent.Logging
             {
                 // Both flags must be true. IsLogThreadAlive starts false and is raised only
                 // through its setter, so a new instance logs nothing until a caller sets it.
-                return (isLogThreadAlive && isLogEnabled); ;
+                return (isLogThreadAlive && isLogEnabled);
             }
             set
             {
