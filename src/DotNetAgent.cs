@@ -210,7 +210,6 @@ namespace DotNetAgent
         {
             try
             {
-                DateTime t1 = DateTime.Now;
                 ConfigManager = configManager;
                 AgentLoggerBootStrapper.ConfigureLogger(AgentLogger.Instance, AgentLoggerConfig.Instance, ConfigManager.GetCurrentConfig<IAPMApplicationConfig>());
                 // With StartUpDebugEnabled, debug-level logging covers start-up.
@@ -218,7 +217,7 @@ namespace DotNetAgent
                 var appName = GetApplicationName();
                 ApplicationName = string.IsNullOrEmpty(appName) ? GeneralUtility.GetAppDomainName() : appName;
                 ApplicationType = ApplicationType.DOTNET_CORE;
-                AgentLogger.Instance.Log.DebugFormat("Agent version is {0}", "4.5.1");
+                AgentLogger.Instance.Log.DebugFormat("Agent version is {0}", BasicTypesConstants.AGENT_MINOR_VERSION_NUMBER);
                 AgentLogger.Instance.Log.DebugFormat("Application name is {0}", ApplicationName);
                 AgentLogger.Instance.Log.DebugFormat("ApplicationType is {0}", ApplicationType);
                 // StopAgent does nothing here because agentStarted is still false; the early
@@ -252,7 +251,6 @@ namespace DotNetAgent
                     return;
 				}
                 Connect();
-                DateTime t2 = DateTime.Now;
             }
             catch (Exception ex)
             {

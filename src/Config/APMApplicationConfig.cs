@@ -1,4 +1,5 @@
 using System;
+using DotNetAgent.BasicTypes;
 using DotNetAgent.BasicTypes.Config;
 using WelreRel.DotNetAgent.BasicTypes.Logging;
 using System.Collections;
@@ -70,7 +71,7 @@ namespace DotNetAgent.Config
         public float ApdexT
         {
             // The stored value is scaled on read. For example, a stored 0.5 is returned as 500.
-            get { return ((float)(apdexT * 1000)); }
+            get { return apdexT * 1000; }
             private set { apdexT = value; }
         }
 
@@ -80,20 +81,20 @@ namespace DotNetAgent.Config
         {
             // The setter stores its argument unscaled, but the getter scales it. So STT = 2 reads
             // back as 2000.
-            get { return ((float)(stt * 1000)); }
+            get { return stt * 1000; }
             set { stt = value; }
         }
         /// <summary>
         /// This uses the raw apdexT, not the scaled ApdexT. With apdexT 0.5 it gives 2, which is
         /// the raw default for STT in Initialize.
         /// </summary>
-        public float ApdexSTT { get { return (apdexT * 4); } }
+        public float ApdexSTT { get { return (apdexT * BasicTypesConstants.TRACE_APDEX_RATIO); } }
         public bool CanCaptureSql { get; private set; }
 
         public bool CanRemoveQueryLiterals { get; private set; }
         public float SqlTraceT
         {
-            get { return ((float)(sqlTraceT * 1000)); }
+            get { return sqlTraceT * 1000; }
             set { sqlTraceT = value; }
         }
         public bool ShowAbnormalQueries { get; private set; }
@@ -107,7 +108,7 @@ namespace DotNetAgent.Config
 
         public float TrackMetricInterval
         {
-            get { return (float)trackMetricInterval * 1000; }
+            get { return trackMetricInterval * 1000; }
             private set { trackMetricInterval = value; }
         }
 
@@ -223,7 +224,7 @@ namespace DotNetAgent.Config
         {
             get
             {
-                Dictionary<string, object> configMap = new Dictionary<string, object>()
+                return new Dictionary<string, object>()
                 {
                     {"webtransaction.trace.input.params.record", RecordHttpParams},
                     {"webtransaction.trace.input.params.ignore", IgnoreKeys},
@@ -232,7 +233,6 @@ namespace DotNetAgent.Config
                     {"cputime.capture.enabled", CPUTimeCaptureEnabled},
                     {"component.trace.threshold", ComponentTraceThreshold}
                 };
-                return configMap;
             }
         }
 
@@ -244,7 +244,7 @@ namespace DotNetAgent.Config
         {
             get
             {
-                Dictionary<string, object> agentMap = new Dictionary<string, object>()
+                return new Dictionary<string, object>()
                 {
                     {"apdex.threshold", apdexT},
                     {"sql.capture.enabled", CanCaptureSql},
@@ -274,7 +274,6 @@ namespace DotNetAgent.Config
                     { "minimum.tracker.duration", MinimumTrackerDuration },
                     { "startup.debug.enabled", StartUpDebugEnabled }
                 };
-                return agentMap;
             }
         }
 
@@ -549,9 +548,9 @@ namespace DotNetAgent.Config
         public void UpdateConfiguration(IConfig agentConfig)
         {
             IAPMApplicationConfig apmAppConfig = agentConfig as IAPMApplicationConfig;
-            int multiplib = 1;
+            int multiplier = 1;
             var agentConfigMultiplier = agentConfig as IAPMApplicationConfigMultiplier;
-            if (agentConfigMultiplier != null) multiplib = agentConfigMultiplier.SamplingFactorMultiplier;
+            if (agentConfigMultiplier != null) multiplier = agentConfigMultiplier.SamplingFactorMultiplier;
             
             if (apmAppConfig != null)
             {
@@ -576,7 +575,7 @@ namespace DotNetAgent.Config
                 // Integer division removes the source's multiplier, so the raw interval is stored.
                 // For example, 15 divided by 3 gives 5. A remainder is lost, so 16 divided by 3
                 // also gives 5.
-                transactionTrackingRequestInterval = apmAppConfig.TransactionTrackingRequestInterval / multiplib;
+                transactionTrackingRequestInterval = apmAppConfig.TransactionTrackingRequestInterval / multiplier;
                 MetricCollectionThreshold = apmAppConfig.MetricCollectionThreshold;
                 MetricCollectionRestInterval = apmAppConfig.MetricCollectionRestInterval;
                 TraceCollectionThreshold = apmAppConfig.TraceCollectionThreshold;
@@ -646,26 +645,26 @@ namespace DotNetAgent.Config
                 agentConfigProp = new PropertyFileReader(new StringDictionary());
 
             IsSTEnabled = agentConfigProp.GetBooleanProperty("transaction.trace.enabled", true);
-            apdexT = agentConfigProp.GetFloatProperty("apdex.threshold", 0.5f);
+            apdexT = agentConfigProp.GetFloatProperty("apdex.threshold", BasicTypesConstants.APDEX_THRESHOLD_DV);
             // This goes through the unscaled setter. With the default apdexT of 0.5, stt becomes
             // 2, and STT reads back as 2000.
             STT = agentConfigProp.GetFloatProperty("transaction.trace.threshold", ApdexSTT);
             CanCaptureSql = agentConfigProp.GetBooleanProperty("sql.capture.enabled", true);
-            sqlTraceT = agentConfigProp.GetFloatProperty("transaction.trace.sql.stacktrace.threshold", 3);
+            sqlTraceT = agentConfigProp.GetFloatProperty("transaction.trace.sql.stacktrace.threshold", BasicTypesConstants.SQL_STACKTRACE_THRESHOLD_DV);
             LogLevel = agentConfigProp.GetStringProperty("apminsight.log.level", "CRITICAL");
-            transactionTrackingRequestInterval = agentConfigProp.GetIntProperty("transaction.tracking.request.interval", 5);
+            transactionTrackingRequestInterval = agentConfigProp.GetIntProperty("transaction.tracking.request.interval", BasicTypesConstants.TRANSACTION_TRACKING_REQUEST_INTERVAL_DV);
             TransactionTraceSqlParameterize = agentConfigProp.GetBooleanProperty("transaction.trace.sql.parametrize", true);
             RecordHttpParams = agentConfigProp.GetBooleanProperty("webtransaction.trace.input.params.record", false);
             IgnoreKeys = agentConfigProp.GetStringProperty("webtransaction.trace.input.params.ignore", "password, authKey");
-            ComponentTraceThreshold = agentConfigProp.GetIntProperty("component.trace.threshold", 30);
-            CPUTimeThreshold = agentConfigProp.GetIntProperty("cputime.threshold", 60);
+            ComponentTraceThreshold = agentConfigProp.GetIntProperty("component.trace.threshold", BasicTypesConstants.COMPONENT_TRACE_THRESHOLD_DV);
+            CPUTimeThreshold = agentConfigProp.GetIntProperty("cputime.threshold", BasicTypesConstants.CPU_TIME_THRESHOLD_DV);
             CPUTimeCaptureEnabled = agentConfigProp.GetBooleanProperty("cputime.capture.enabled", false);
             // This default survives UpdateFromFile, which overrides the polling interval only when
             // the key is present.
-            trackMetricInterval = agentConfigProp.GetFloatProperty("agent.polling.interval", 50);
-            MetricStoreBucketSize = agentConfigProp.GetIntProperty("metricstore.metric.bucket.size", 250);
-            BgMetricStoreBucketSize = agentConfigProp.GetIntProperty("metricstore.bgmetric.bucket.size", 100);
-            DbMetricStoreBucketSize = agentConfigProp.GetIntProperty("metricstore.dbmetric.bucket.size", 500);
+            trackMetricInterval = agentConfigProp.GetFloatProperty("agent.polling.interval", BasicTypesConstants.TRACK_METRIC_INTERVAL_DV);
+            MetricStoreBucketSize = agentConfigProp.GetIntProperty("metricstore.metric.bucket.size", BasicTypesConstants.METRICSTORE_METRIC_BUCKET_SIZE_DV);
+            BgMetricStoreBucketSize = agentConfigProp.GetIntProperty("metricstore.bgmetric.bucket.size", BasicTypesConstants.BG_METRICSTORE_METRIC_BUCKET_SIZE_DV);
+            DbMetricStoreBucketSize = agentConfigProp.GetIntProperty("metricstore.dbmetric.bucket.size", BasicTypesConstants.DB_METRICSTORE_METRIC_BUCKET_SIZE_DV);
             // Loads the remaining settings and applies the debug-mode values.
             UpdateFromFile();
             // A null argument forces the multiplier back to 1.
@@ -687,50 +686,50 @@ namespace DotNetAgent.Config
 
             ShowAbnormalQueries = agentConfigProp.GetBooleanProperty("show.abnormal.queries", false);
             EnableGCCollect = agentConfigProp.GetBooleanProperty("enable.gc.collect", false);
-            GCCollectInterval = agentConfigProp.GetIntProperty("gc.collect.interval", 600000);
+            GCCollectInterval = agentConfigProp.GetIntProperty("gc.collect.interval", BasicTypesConstants.GC_COLLECT_INTERVAL_DV);
             // Guarded so that the default from Initialize, or a pushed value, is not reset when
             // the file omits the key.
             if (agentConfigProp.Properties.ContainsKey("agent.polling.interval"))
                 trackMetricInterval = agentConfigProp.GetFloatProperty("agent.polling.interval");
             EnableLogs = agentConfigProp.GetBooleanProperty("enable.logs", true);
-            MetricCollectionThreshold = agentConfigProp.GetIntProperty("metric.collection.threshold", 50);
-            MetricCollectionRestInterval = agentConfigProp.GetIntProperty("metric.collection.rest.interval", 1000);
-            TraceCollectionThreshold = agentConfigProp.GetIntProperty("trace.collection.threshold", 50);
-            TraceCollectionRestInterval = agentConfigProp.GetIntProperty("trace.collection.rest.interval", 1000);
+            MetricCollectionThreshold = agentConfigProp.GetIntProperty("metric.collection.threshold", BasicTypesConstants.METRIC_COLLECTION_THRESHOLD_DV);
+            MetricCollectionRestInterval = agentConfigProp.GetIntProperty("metric.collection.rest.interval", BasicTypesConstants.METRIC_COLLECTION_REST_INTERVAL_DV);
+            TraceCollectionThreshold = agentConfigProp.GetIntProperty("trace.collection.threshold", BasicTypesConstants.TRACE_COLLECTION_THRESHOLD_DV);
+            TraceCollectionRestInterval = agentConfigProp.GetIntProperty("trace.collection.rest.interval", BasicTypesConstants.TRACE_COLLECTION_REST_INTERVAL_DV);
             EnableMetricTraceCollectionOptimisation = agentConfigProp.GetBooleanProperty("enable.metric.trace.collection.optimisation", true);
             // The bucket sizes are guarded the same way, so their defaults from Initialize or
             // pushed values survive a file that omits them.
             if (agentConfigProp.Properties.ContainsKey("metricstore.metric.bucket.size"))
-                MetricStoreBucketSize = agentConfigProp.GetIntProperty("metricstore.metric.bucket.size", 250);
+                MetricStoreBucketSize = agentConfigProp.GetIntProperty("metricstore.metric.bucket.size", BasicTypesConstants.METRICSTORE_METRIC_BUCKET_SIZE_DV);
             if (agentConfigProp.Properties.ContainsKey("metricstore.bgmetric.bucket.size"))
                 BgMetricStoreBucketSize = agentConfigProp.GetIntProperty("metricstore.bgmetric.bucket.size");
             if (agentConfigProp.Properties.ContainsKey("metricstore.dbmetric.bucket.size"))
-                DbMetricStoreBucketSize = agentConfigProp.GetIntProperty("metricstore.dbmetric.bucket.size", 500);
-            TransactionStoreBucketSize = agentConfigProp.GetIntProperty("transaction.tracestore.size", 30);
+                DbMetricStoreBucketSize = agentConfigProp.GetIntProperty("metricstore.dbmetric.bucket.size", BasicTypesConstants.DB_METRICSTORE_METRIC_BUCKET_SIZE_DV);
+            TransactionStoreBucketSize = agentConfigProp.GetIntProperty("transaction.tracestore.size", BasicTypesConstants.TRANSACTION_TRACESTORE_SIZE_DV);
             DisableFinishSequence = agentConfigProp.GetBooleanProperty("disable.finish.sequence", false);
             TransactionSkipListening = agentConfigProp.GetStringProperty("transaction.skip.listening", "*.css,*.js,*.gif,*.jpg,*.jpeg,*.bmp,*.png,*.ico,*.svg,*.csx,*.json");
             IgnoreExceptionTransactions = agentConfigProp.GetBooleanProperty("ignore.exception.transactions", true);
             DirectCommunication = agentConfigProp.GetBooleanProperty("direct.communication", false);
             TidyUrlPattern = agentConfigProp.GetBooleanProperty("tidy.url.pattern", false);
             NormalizeSeqInAppThread = agentConfigProp.GetBooleanProperty("normalize.seq.in.app.thread", true);
-            MaxMonitors = agentConfigProp.GetIntProperty("max.monitors.threshold", 30);
+            MaxMonitors = agentConfigProp.GetIntProperty("max.monitors.threshold", BasicTypesConstants.MAX_MONITOR_THRESHOLD_DV);
             EnableExternalServerCall = agentConfigProp.GetBooleanProperty("external.servercall.enabled", true);
             EnablePrependMethodType = agentConfigProp.GetBooleanProperty("methodtype.prepend.enabled", true);
             EnableErrorTracking = agentConfigProp.GetBooleanProperty("enable.error.tracking", true);
             InstrumentNativeApps = agentConfigProp.GetBooleanProperty("instrument.native.apps", false);
             TransactionTraceDuplicate = agentConfigProp.GetBooleanProperty("transaction.trace.duplicate", false);
-            TraceCollectionThresholdMin = agentConfigProp.GetIntProperty("trace.collection.threshold.min", 1);
+            TraceCollectionThresholdMin = agentConfigProp.GetIntProperty("trace.collection.threshold.min", BasicTypesConstants.TRACE_COLLECTION_THRESHOLD_MIN_DV);
             EnableHttpCodeTracking = agentConfigProp.GetBooleanProperty("enable.httpcode.tracking", true);
             DebugModeEnabled = agentConfigProp.GetBooleanProperty("debug.mode.enabled", false);
-            DebugModeInterval = agentConfigProp.GetLongProperty("debug.mode.interval", 3);
+            DebugModeInterval = agentConfigProp.GetLongProperty("debug.mode.interval", BasicTypesConstants.DEBUG_MODE_INTERVAL_DV);
             ThreadProfilingEnabled = agentConfigProp.GetBooleanProperty("thread.profiling.enabled", true);
-            ThreadProfilingDurationInSec = agentConfigProp.GetIntProperty("thread.profile.duration", 300);
-            ThreadSamplingIntervalInSec = agentConfigProp.GetIntProperty("thread.sampling.interval", 60);
-            ProfilingStackTraceDepth = agentConfigProp.GetIntProperty("profiling.stacktrace.depth", 30);
-            ProfilingTopMethodCount = agentConfigProp.GetIntProperty("profiling.top.method.count", 10);
+            ThreadProfilingDurationInSec = agentConfigProp.GetIntProperty("thread.profile.duration", BasicTypesConstants.THREAD_PROFILE_DURATION_DV);
+            ThreadSamplingIntervalInSec = agentConfigProp.GetIntProperty("thread.sampling.interval", BasicTypesConstants.THREAD_SAMPLING_INTERVAL_DV);
+            ProfilingStackTraceDepth = agentConfigProp.GetIntProperty("profiling.stacktrace.depth", BasicTypesConstants.PROFILING_STACKTRACE_DEPTH_DV);
+            ProfilingTopMethodCount = agentConfigProp.GetIntProperty("profiling.top.method.count", BasicTypesConstants.PROFILING_TOP_METHOD_COUNT_DV);
             EnableLoopDetection = agentConfigProp.GetBooleanProperty("enable.loop.detection", true);
             EnableRecursiveDetection = agentConfigProp.GetBooleanProperty("enable.recursive.detection", true);
-            MinimumTrackerDuration = agentConfigProp.GetIntProperty("minimum.tracker.duration", 1);
+            MinimumTrackerDuration = agentConfigProp.GetIntProperty("minimum.tracker.duration", BasicTypesConstants.MINIMUM_TRACKER_DURATION_DV);
             StartUpDebugEnabled = agentConfigProp.GetBooleanProperty("startup.debug.enabled", true);
             ExceptionsIgnoreList = agentConfigProp.GetStringProperty("exceptions.ignore", "");
             UseRequestUrlEnabled = agentConfigProp.GetBooleanProperty("webtransaction.naming.use.requesturl", false);
@@ -769,7 +768,7 @@ namespace DotNetAgent.Config
 
         int GetApplicationPort()
         {
-            return 80;
+            return BasicTypesConstants.AGENT_SERVER_PORT_DV;
         }
 
         /// <summary>
@@ -780,7 +779,7 @@ namespace DotNetAgent.Config
         {
             if (agentConfigProp == null) return;
             EnableTraceDropping = agentConfigProp.GetBooleanProperty("enable.trace.dropping", true);
-            CallStackSize = agentConfigProp.GetIntProperty("transaction.trackerstore.size", 1000);
+            CallStackSize = agentConfigProp.GetIntProperty("transaction.trackerstore.size", BasicTypesConstants.CALLSTACK_SIZE_DV);
         }
     }
 }

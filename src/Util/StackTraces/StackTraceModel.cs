@@ -66,29 +66,24 @@ namespace DotNetAgent.Util.StackTraces
                     if (trace != null) frames = trace.GetFrames();
                     if (frames == null) return;
 
-                    StackFrame firstFrame = null;
-                    StackFrame lastFrame = null;
-                    int itertrace = 0;
+                    int addedFrames = 0;
                     for (int i = 0; i < frames.Length; i++)
                     {
-                        StackFrameModel ft0 = new StackFrameModel(frames[i]);
-                        if (ft0.IsDotNetProfilerFrame || IsIgnoreFrame(ft0))
+                        StackFrameModel frameModel = new StackFrameModel(frames[i]);
+                        if (frameModel.IsDotNetProfilerFrame || IsIgnoreFrame(frameModel))
                         {
                             continue;
                         }
 
-                        if (ft0.MethodName.ToString().ToLower() == "system.environment.get_stacktrace()")
+                        if (frameModel.MethodName.ToLower() == "system.environment.get_stacktrace()")
                         {
                             continue;
                         }
 
-                        if (i == 0) firstFrame = frames[i];
-                        if (i == frames.Length-1) lastFrame = frames[i];
+                        Frames.Add(frameModel);
+                        addedFrames++;
 
-                        Frames.Add(ft0);
-                        itertrace++;
-
-                        if (!(frameCount > itertrace))
+                        if (!(frameCount > addedFrames))
                         {
                             break;
                         }

@@ -69,7 +69,7 @@ namespace WelreRel.DotNetAgent.Logging
             {
                 // Both flags must be true. IsLogThreadAlive starts false and is raised only
                 // through its setter, so a new instance logs nothing until a caller sets it.
-                return (isLogThreadAlive && isLogEnabled); ;
+                return (isLogThreadAlive && isLogEnabled);
             }
             set
             {
@@ -219,7 +219,7 @@ namespace WelreRel.DotNetAgent.Logging
         /// </summary>
         public void AddLogEventHandler(int level, String filename)
         {
-            this.AddLogEventHandler(level, (LoggerEventHandler)new BasicFileLogEventHandler(filename, LogConstants.MAX_FILE_SIZE, LogConstants.MAX_FILE_COUNT));
+            this.AddLogEventHandler(level, new BasicFileLogEventHandler(filename, LogConstants.MAX_FILE_SIZE, LogConstants.MAX_FILE_COUNT));
         }
 
         /// <summary>
